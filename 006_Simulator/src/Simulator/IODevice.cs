@@ -23,6 +23,11 @@ namespace Simulator
         public const sbyte INVAL_NETID = 100;
 
         /// <summary>
+        /// Direction of a project's IO entry.
+        /// </summary>
+        public enum EIODeviceType { OUT = 0, IN = 1 }
+
+        /// <summary>
         /// The first global id of each channel kind; local ids are zero-based offsets from these.
         /// </summary>
         public int dinStart = 0;

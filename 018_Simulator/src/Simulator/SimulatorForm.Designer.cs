@@ -196,6 +196,7 @@ namespace Simulator
             this.libTable.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
             this.libTable.Dock = System.Windows.Forms.DockStyle.Fill;
             this.libTable.Location = new System.Drawing.Point(0, 100);
+            this.libTable.MinimumSize = new System.Drawing.Size(270, 0);
             this.libTable.Name = "libTable";
             this.libTable.Padding = new System.Windows.Forms.Padding(0, 3, 0, 3);
             this.libTable.RowCount = 1;
