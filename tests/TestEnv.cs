@@ -16,12 +16,18 @@ namespace Tests
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "simtests-" + Guid.NewGuid().ToString("N"));
-        public static readonly string Devices = Path.Combine(Home, "RTCU Emulator", "devices");
+        public static readonly string Devices;
 
         static TestEnv()
         {
-            Directory.CreateDirectory(Devices);
+            Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
+            // The host's own device folder, below the home folder.
+            using (var form = new Simulator.SimulatorForm())
+            {
+                Devices = Field<string>(form, "deviceFolder");
+            }
+            Directory.CreateDirectory(Devices);
             Simulator.Common.SetBasePath(Bin);
         }
 
