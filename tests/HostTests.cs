@@ -125,11 +125,15 @@ namespace Tests
             server.OnPMEvent += (t, v) => events.Add(t + ":" + v);
             server.Close += (s, e) => events.Add("close");
             server.ProjectPath = "/tmp/p.prj";
-            server.CommPort = 23999;
+            var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server.CommPort = port;
             server.Start();
             try
             {
-                using (var client = new TcpClient("127.0.0.1", 23999))
+                using (var client = new TcpClient("127.0.0.1", port))
                 using (var reader = new StreamReader(client.GetStream()))
                 using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" })
                 {
