@@ -857,6 +857,7 @@ namespace PwrMan
             this.statusLabel.Size = new System.Drawing.Size(49, 15);
             this.statusLabel.TabIndex = 0;
             this.statusLabel.Text = "Stopped";
+            this.statusLabel.UseCompatibleTextRendering = true;
             // 
             // tableLayoutPanel1
             // 
@@ -871,6 +872,7 @@ namespace PwrMan
             this.tableLayoutPanel1.Controls.Add(this.groupBox4, 1, 1);
             this.tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tableLayoutPanel1.Location = new System.Drawing.Point(0, 15);
+            this.tableLayoutPanel1.MinimumSize = new System.Drawing.Size(0, 250);
             this.tableLayoutPanel1.Name = "tableLayoutPanel1";
             this.tableLayoutPanel1.RowCount = 2;
             this.tableLayoutPanel1.RowStyles.Add(new System.Windows.Forms.RowStyle());
@@ -973,7 +975,7 @@ namespace PwrMan
             // 
             // groupBox6
             // 
-            this.groupBox6.AutoSize = true;
+            this.groupBox6.AutoSize = false;
             this.groupBox6.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.groupBox6.Controls.Add(this.flowLayoutPanel3);
             this.groupBox6.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -1051,6 +1053,7 @@ namespace PwrMan
             this.batLevelPanel.Controls.Add(this.batLevelStatus);
             this.batLevelPanel.Dock = System.Windows.Forms.DockStyle.Top;
             this.batLevelPanel.Location = new System.Drawing.Point(3, 70);
+            this.batLevelPanel.MinimumSize = new System.Drawing.Size(103, 0);
             this.batLevelPanel.Name = "batLevelPanel";
             this.batLevelPanel.Size = new System.Drawing.Size(103, 44);
             this.batLevelPanel.TabIndex = 3;
@@ -1118,6 +1121,7 @@ namespace PwrMan
             this.timeoutLabel.Size = new System.Drawing.Size(58, 15);
             this.timeoutLabel.TabIndex = 2;
             this.timeoutLabel.Text = "Not active";
+            this.timeoutLabel.UseCompatibleTextRendering = true;
             // 
             // timeWakeButton
             // 
