@@ -54,7 +54,7 @@ namespace ControlLibrary
             Graphics g = e.Graphics;
             g.SmoothingMode = SmoothingMode.HighQuality;
             Color fill = Checked ? onColor : offColor;
-            using (Brush b = new SolidBrush(Enabled ? fill : ControlPaint.LightLight(fill)))
+            using (Brush b = new SolidBrush(Enabled ? fill : SystemColors.ControlLight))
             {
                 g.FillPolygon(b, arrow);
             }

@@ -27,6 +27,8 @@ namespace virtIO
         public IOForm(VirtIO virtIO, ILibManager manager)
         {
             InitializeComponent();
+            // The update thread started by ShowIO invokes on the window at once.
+            CreateHandle();
             lib = manager;
 
             this.virtIO = virtIO;
@@ -1063,7 +1065,6 @@ namespace virtIO
             this.aInputPanel.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.aInputPanel.Count = 0;
             this.aInputPanel.DefaultName = "AI {0}";
-            this.aInputPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.aInputPanel.Location = new System.Drawing.Point(3, 3);
             this.aInputPanel.MaxCount = 8;
             this.aInputPanel.MinimumSize = new System.Drawing.Size(40, 30);
@@ -1081,7 +1082,6 @@ namespace virtIO
             this.aOutputPanel.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.aOutputPanel.Count = 0;
             this.aOutputPanel.DefaultName = "AO {0}";
-            this.aOutputPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.aOutputPanel.Location = new System.Drawing.Point(3, 132);
             this.aOutputPanel.MaxCount = 8;
             this.aOutputPanel.MinimumSize = new System.Drawing.Size(40, 30);
@@ -1109,7 +1109,6 @@ namespace virtIO
             // 
             this.s0Status.AutoSize = true;
             this.s0Status.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-            this.s0Status.Dock = System.Windows.Forms.DockStyle.Top;
             this.s0Status.LedOn = false;
             this.s0Status.Location = new System.Drawing.Point(3, 16);
             this.s0Status.Name = "s0Status";
@@ -1139,7 +1138,6 @@ namespace virtIO
             // 
             this.dcout2.AutoSize = true;
             this.dcout2.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-            this.dcout2.Dock = System.Windows.Forms.DockStyle.Top;
             this.dcout2.LedOn = false;
             this.dcout2.Location = new System.Drawing.Point(3, 38);
             this.dcout2.Name = "dcout2";
@@ -1155,7 +1153,6 @@ namespace virtIO
             // 
             this.dcout1.AutoSize = true;
             this.dcout1.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-            this.dcout1.Dock = System.Windows.Forms.DockStyle.Top;
             this.dcout1.LedOn = false;
             this.dcout1.Location = new System.Drawing.Point(3, 16);
             this.dcout1.Name = "dcout1";

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using Simulator;
-using Simulator.IODevice;
+using static Simulator.IODevice;
 
 namespace virtIO
 {
