@@ -230,7 +230,7 @@ namespace PwrMan
                 acVoltage = (ushort)((config & 0x4) != 0 ? 240 : 160);
                 if (settings.ContainsKey("ACOn"))
                 {
-                    bool.TryParse(settings["ACOn"], out extAcOn);
+                    if (bool.TryParse(settings["ACOn"], out bool acOn)) extAcOn = acOn;
                 }
             }
             else
@@ -244,20 +244,21 @@ namespace PwrMan
             if (settings.ContainsKey("batLevel"))
             {
                 // The level is forwarded to the form only when parsing succeeds.
-                if (sbyte.TryParse(settings["batLevel"], out _batteryLevel))
+                if (sbyte.TryParse(settings["batLevel"], out sbyte level))
                 {
+                    _batteryLevel = level;
                     ApplyBatteryLevel(_batteryLevel);
                 }
             }
 
             if (settings.ContainsKey("DCOn"))
             {
-                bool.TryParse(settings["DCOn"], out extDcOn);
+                if (bool.TryParse(settings["DCOn"], out bool dcOn)) extDcOn = dcOn;
             }
 
             if (settings.ContainsKey("DCVoltage"))
             {
-                ushort.TryParse(settings["DCVoltage"], out _supplyVoltage);
+                if (ushort.TryParse(settings["DCVoltage"], out ushort voltage)) _supplyVoltage = voltage;
             }
 
             form.FetchValues();
