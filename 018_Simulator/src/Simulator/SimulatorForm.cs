@@ -686,17 +686,18 @@ namespace Simulator
                 Simulator.flash.FlashPrepare.Clear();
 
                 System.Console.WriteLine("rtcu_main exited!");
-                // A normal return from RtcuStart, without an exit request, is treated as a crash:
-                // the session is marked stopped, torn down and reported as SWITCH_SLEEP.
+                // A return from RtcuStart that nobody asked for is treated as a crash: the session
+                // is marked stopped, torn down and reported as SWITCH_SLEEP.
                 if (mainThreadExit)
                 {
                     break;
                 }
                 mainThreadRunning = false;
                 // device crashed
+                bool crashed = !stoppingRtcuThread;
                 mainThreadStopped.Set();
                 StopRtcuThread();
-                libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                if (crashed) libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
             }
             mainThreadRunning = false;
             FWCalls.mpkUnInstall();
@@ -794,9 +795,9 @@ namespace Simulator
                     if (stopComplete == null) stopComplete = () =>
                     {
                         libMan.OnLibraryEvent(LibraryEvents.SIM_STOP, 0);
-                        physLEDs.SetValue(physLEDs.UserCount, false);
-                        physLEDs.SetValue(physLEDs.UserCount + 1, false);
-                        physLEDs.SetValue(physLEDs.UserCount + 2, false);
+                        physLEDs.SetValue(4, false);
+                        physLEDs.SetValue(5, false);
+                        physLEDs.SetValue(6, false);
                         LockLibMenu(false);
                     };
                     this.BeginInvoke(stopComplete);
