@@ -686,18 +686,18 @@ namespace Simulator
                 Simulator.flash.FlashPrepare.Clear();
 
                 System.Console.WriteLine("rtcu_main exited!");
-                // A return from RtcuStart that nobody asked for is treated as a crash: the session
-                // is marked stopped, torn down and reported as SWITCH_SLEEP.
+                // A normal return from RtcuStart, without an exit request, is treated as a crash:
+                // the session is marked stopped, torn down and reported as SWITCH_SLEEP, except
+                // for a power-down, whose state stays until the device wakes or is stopped.
                 if (mainThreadExit)
                 {
                     break;
                 }
                 mainThreadRunning = false;
                 // device crashed
-                bool crashed = !stoppingRtcuThread;
                 mainThreadStopped.Set();
                 StopRtcuThread();
-                if (crashed) libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                if (!poweredDown) libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
             }
             mainThreadRunning = false;
             FWCalls.mpkUnInstall();
