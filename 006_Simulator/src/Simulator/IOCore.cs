@@ -132,6 +132,9 @@ namespace Simulator
             }
             calls = null;
             view = null;
+            // The unloaded libraries' handlers go with them, so a reload does not call them.
+            InternalWritten = null;
+            DipSwChanged = null;
         }
 
         public void SetIOView(IIOView view)
