@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using ControlLibrary;
+using Simulator;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The IO and power management plug-ins in the main window, run against the firmware stand-in.
+    /// The plug-ins are loaded from a modules folder of their own, as the program loads bin/modules/,
+    /// and reached through reflection only, so their types stay the ones the host loaded.
+    /// </summary>
+    public class IoPowerTests
+    {
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void PrintCb(IntPtr msg, int len, int linsec);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void RegisterGui(PrintCb cb);
+
+        static readonly string Modules = Path.Combine(TestEnv.Home, "modules");
+        static readonly string App = Path.Combine(TestEnv.Home, "app.vsx");
+        readonly List<string> log = new List<string>();
+        PrintCb print;
+
+        public IoPowerTests()
+        {
+            TestEnv.Init();
+            Simulator.Properties.Settings.Default.LastDevice = 0;
+            Simulator.Properties.Settings.Default.LastProject = "";
+            if (!Directory.Exists(Modules))
+            {
+                Directory.CreateDirectory(Modules);
+                foreach (string f in new[] { "PwrMan.dll", "PwrMan.xml", "virtIO.dll", "virtIO.xml", "modules/areas.xml" })
+                {
+                    File.Copy(Path.Combine(TestEnv.Bin, f), Path.Combine(Modules, Path.GetFileName(f)));
+                }
+                File.WriteAllBytes(App, new byte[4096]);
+            }
+        }
+
+        /// <summary>
+        /// The main window with the device (a new one unless fresh is false) loaded as Devices... >
+        /// Load does, the firmware's debug messages collected in log.
+        /// </summary>
+        SimulatorForm Open(uint serial, bool fresh = true)
+        {
+            string dir = Path.Combine(TestEnv.Devices, serial.ToString("D9"));
+            if (fresh && Directory.Exists(dir)) Directory.Delete(dir, true);
+            if (fresh) TestEnv.NewDevice(serial);
+            var form = new SimulatorForm();
+            TestEnv.Init();
+            typeof(SimulatorForm).GetField("targets", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(form, Common.LoadData<Simulator.data.Targets>(Path.Combine(TestEnv.Bin, "targets.xml")));
+            Man(form).LibraryPath = Modules;
+            form.Show();
+            Assert.Equal(LibraryManager.LoadError.OK, TestEnv.Call(form, "LoadDevice", serial));
+            print = (msg, len, sec) => { lock (log) log.Add(Marshal.PtrToStringAnsi(msg, len)); };
+            Common.FindFunction<RegisterGui>("registerGUI")(print);
+            return form;
+        }
+
+        static void Close(SimulatorForm form)
+        {
+            TestEnv.Call(form, "SelectDevice", (Simulator.data.Device)null);
+            form.Close();
+        }
+
+        static LibraryManager Man(SimulatorForm form) => TestEnv.Field<LibraryManager>(form, "libMan");
+        static GuiLib Lib(SimulatorForm form, string bus, string name) => (GuiLib)TestEnv.Call(Man(form), "GetGUILib", bus, name);
+        static Form Window(SimulatorForm form, string bus, string name) => TestEnv.Field<Form>(Lib(form, bus, name), "form");
+        static T Control<T>(SimulatorForm form, string bus, string name, string control) => TestEnv.Field<T>(Window(form, bus, name), control);
+        static string Status(SimulatorForm form) => Control<Label>(form, "pwr", "pwrman", "statusLabel").Text;
+        static Button Button(SimulatorForm form, string name) => TestEnv.Field<Button>(form, name);
+        static bool Running(SimulatorForm form) => Button(form, "stopButton").Text == "Stop" && Button(form, "stopButton").Enabled && Status(form) == "Running";
+        static object Panel(SimulatorForm form, string name) => Control<object>(form, "IO", "virtio", name);
+        static object Set(SimulatorForm form, string panel, int id, object value) => TestEnv.Call(Panel(form, panel), "SetValue", id, value);
+
+        bool Logged(string line) => TestEnv.WaitFor(() => { lock (log) return log.Contains(line); });
+
+        static void LoadAndRun(SimulatorForm form)
+        {
+            Assert.True((bool)TestEnv.Call(form, "SetFile", App));
+            Button(form, "restartButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Running(form)));
+        }
+
+        [Fact]
+        public void LibraryListShowsIoAndPowerAndTheirWindowsComeBackAfterARestart()
+        {
+            var form = Open(123999401);
+            var menus = TestEnv.Field<List<LibraryMenu>>(form, "libMenu");
+            Assert.Equal(new[] { "IO", "Power Management" }, menus.Select(m => TestEnv.Field<CheckBox>(m, "checkBox1").Text).OrderBy(t => t));
+            LibraryMenu io = menus.First(m => TestEnv.Field<CheckBox>(m, "checkBox1").Text == "IO");
+            LibraryMenu pwr = menus.First(m => m != io);
+            io.Checked = true;
+            pwr.Checked = true;
+            Assert.True(Window(form, "IO", "virtio").Visible && Window(form, "pwr", "pwrman").Visible);
+            io.Checked = false;
+            Assert.False(Window(form, "IO", "virtio").Visible);
+
+            TestEnv.Field<ToolStripMenuItem>(form, "resetLayoutToolStripMenuItem1").PerformClick();
+            Point beside = new Point(form.Left + form.Width, form.Top);
+            Lib(form, "IO", "virtio").GetGUIPos(out Point ioAt, out Size size);
+            Lib(form, "pwr", "pwrman").GetGUIPos(out Point pwrAt, out size);
+            Assert.Equal(beside, ioAt);
+            Assert.Equal(beside, pwrAt);
+            Window(form, "pwr", "pwrman").Location = new Point(500, 60);
+            Close(form);
+
+            form = Open(123999401, false);
+            Assert.False(Window(form, "IO", "virtio").Visible);
+            Assert.True(Window(form, "pwr", "pwrman").Visible);
+            Assert.Equal(new Point(500, 60), Window(form, "pwr", "pwrman").Location);
+            Close(form);
+        }
+
+        [Fact]
+        public void LoadAndRunShowsRunningStopBringsStartBackAndResetRestarts()
+        {
+            var form = Open(123999402);
+            LoadAndRun(form);
+            Button(form, "stopButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Button(form, "stopButton").Text == "Start" && Status(form) == "Stopped"));
+
+            Button(form, "stopButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Running(form)));
+            lock (log) log.Clear();
+            TestEnv.Call(form, "resetButton_MouseDown", form, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+            Assert.True(Logged("Reset"));
+            Assert.True(Logged("Power on"));
+            Assert.True(TestEnv.WaitFor(() => Running(form)));
+            Close(form);
+        }
+
+        [Fact]
+        public void IoWindowEchoesInputsKeepsTheDipSwitchesInStepAndClearsOutputsOnStop()
+        {
+            var form = Open(123999403);
+            LoadAndRun(form);
+            IODevice onboard = IOCore.Instance.GetOnboard();
+            Set(form, "inputPanel", 1, true);
+            Set(form, "aInputPanel", 0, 512 << 6);
+            Assert.True(TestEnv.WaitFor(() => onboard.OutputVal == 2 && onboard.AOutVal[0] == 512 << 6));
+
+            Set(form, "swPanel", 0, true);
+            var dip = TestEnv.Field<DIPSW>(form, "dipsw1");
+            Assert.Equal(1, dip.Value);
+            var leds = TestEnv.Field<object>(form, "physLEDs");
+            Assert.True(TestEnv.WaitFor(() => (bool)TestEnv.Call(leds, "GetValue", 0)));
+            dip.Value = 3;
+            TestEnv.Call(form, "dipsw1_ValueChanged", dip, EventArgs.Empty);
+            Assert.True((bool)TestEnv.Call(Panel(form, "swPanel"), "GetValue", 1));
+
+            IOCore.Instance.SetIONames(new Dictionary<int, List<IODevice.IOName>>
+            {
+                { 0x10001, new List<IODevice.IOName> { new IODevice.IOName("Door", "Door contact") } }
+            });
+            Control input = TestEnv.Field<Control[]>(Panel(form, "inputPanel"), "controls")[1];
+            Assert.Equal("Door", input.Text);
+            Assert.Equal("Door\n\tDoor contact\n", ((string)input.GetType().GetProperty("ToolTip").GetValue(input)).Replace("\r", ""));
+
+            Button(form, "stopButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => onboard.OutputVal == 0 && onboard.LEDVal == 0 && onboard.AOutVal[0] == 0));
+            Assert.False((bool)TestEnv.Call(leds, "GetValue", 0));
+            Close(form);
+        }
+
+        [Fact]
+        public void PowerWindowSendsSupplyAndBatteryToTheFirmwareAndShowsItsWakeSources()
+        {
+            var form = Open(123999404);
+            LoadAndRun(form);
+            Assert.True(TestEnv.WaitFor(() => Control<LedWithLabel>(form, "pwr", "pwrman", "wakeIgn").LedOn));
+            Assert.True(Control<LedWithLabel>(form, "pwr", "pwrman", "wakeTime").LedOn);
+
+            Control<NumericUpDown>(form, "pwr", "pwrman", "dcVoltage").Value = 7.5m;
+            Assert.True(Logged("Supply voltage 7.5 V"));
+            Assert.True(Logged("Power fail"));
+            Control<CheckBox>(form, "pwr", "pwrman", "extAc").Checked = true;
+            Assert.True(Logged("Supply voltage 24.0 V"));
+            Assert.True(Logged("Power good"));
+            Control<CheckBox>(form, "pwr", "pwrman", "extAc").Checked = false;
+            Control<CheckBox>(form, "pwr", "pwrman", "extDC").Checked = false;
+            Assert.True(Logged("Supply voltage 0.0 V"));
+            Control<TrackBar>(form, "pwr", "pwrman", "batteryLevel").Value = 50;
+            Assert.True(Logged("Battery level 50 %"));
+
+            bool notice = false;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Power manager");
+                if (box == null) return;
+                notice = true;
+                timer.Stop();
+                box.Close();
+            };
+            timer.Start();
+            Control<CheckBox>(form, "pwr", "pwrman", "runOnBattery").Checked = true;
+            Assert.True(notice);
+            Assert.True(Logged("Persistent record 1/26 written (3 bytes)"));
+            Assert.Equal("RUN", File.ReadAllText(Common.GetProfilePath("persistent_1_26.bin")));
+            Close(form);
+        }
+
+        [Fact]
+        public void IgnitionOffPutsTheDeviceToSleepUntilTheIgnitionIsOnAndStopEndsTheSleep()
+        {
+            var form = Open(123999405);
+            LoadAndRun(form);
+            Set(form, "inputPanel", 0, true);
+            Assert.True(Logged("Input 1 on, output 1 follows"));
+            Set(form, "inputPanel", 0, false);
+            Assert.True(TestEnv.WaitFor(() => Status(form) == "Power down"));
+            Assert.StartsWith("Wakeup at", Control<Label>(form, "pwr", "pwrman", "timeoutLabel").Text);
+            Assert.Equal("Stop", Button(form, "stopButton").Text);
+
+            lock (log) log.Clear();
+            Set(form, "inputPanel", 0, true);
+            Assert.True(Logged("Power on"));
+            Assert.True(TestEnv.WaitFor(() => Running(form)));
+
+            Set(form, "inputPanel", 0, false);
+            Assert.True(TestEnv.WaitFor(() => Status(form) == "Power down"));
+            Button(form, "stopButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Button(form, "stopButton").Text == "Start" && Status(form) == "Stopped"));
+            Close(form);
+        }
+    }
+}
