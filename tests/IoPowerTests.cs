@@ -72,8 +72,46 @@ namespace Tests
             form.Close();
         }
 
+        /// <summary>
+        /// The device's libraries loaded by a library manager of the test's own, which records the
+        /// power-down and wake requests that the main window would carry out.
+        /// </summary>
+        LibraryManager Load(uint serial, List<string> requests, Dictionary<string, string> pwrSettings = null)
+        {
+            string dir = Path.Combine(TestEnv.Devices, serial.ToString("D9"));
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            TestEnv.NewDevice(serial);
+            var man = new LibraryManager();
+            TestEnv.Init();
+            man.LibraryPath = Modules;
+            var targets = Common.LoadData<Simulator.data.Targets>(Path.Combine(TestEnv.Bin, "targets.xml"));
+            var dev = new Simulator.data.Device { target = 1, Name = "Test", Serial = serial };
+            Assert.Equal(LibraryManager.LoadError.OK, man.SetDevice(dev, TestEnv.Devices, targets.Get(1)));
+            if (pwrSettings != null)
+            {
+                var lib = new Library { bus = "pwr", name = "pwrman" };
+                foreach (var kv in pwrSettings) lib.config[kv.Key] = kv.Value;
+                man.AppSettings.AddLibrary(lib);
+            }
+            Assert.True(man.LoadLibraries(serial));
+            man.EnableInstance("IO", "virtio", true);
+            man.EnableInstance("pwr", "pwrman", true);
+            man.DoPowerDownEvent = time => { lock (requests) requests.Add("down " + time.ToString("o")); return true; };
+            man.DoWakePowerDownEvent = resume => { lock (requests) requests.Add("wake"); return true; };
+            print = (msg, len, sec) => { lock (log) log.Add(Marshal.PtrToStringAnsi(msg, len)); };
+            Common.FindFunction<RegisterGui>("registerGUI")(print);
+            return man;
+        }
+
+        static void Unload(LibraryManager man)
+        {
+            man.UnloadLibraries();
+            man.CloseDevice();
+        }
+
         static LibraryManager Man(SimulatorForm form) => TestEnv.Field<LibraryManager>(form, "libMan");
-        static GuiLib Lib(SimulatorForm form, string bus, string name) => (GuiLib)TestEnv.Call(Man(form), "GetGUILib", bus, name);
+        static GuiLib Lib(SimulatorForm form, string bus, string name) => Lib(Man(form), bus, name);
+        static GuiLib Lib(LibraryManager man, string bus, string name) => (GuiLib)TestEnv.Call(man, "GetGUILib", bus, name);
         static Form Window(SimulatorForm form, string bus, string name) => TestEnv.Field<Form>(Lib(form, bus, name), "form");
         static T Control<T>(SimulatorForm form, string bus, string name, string control) => TestEnv.Field<T>(Window(form, bus, name), control);
         static string Status(SimulatorForm form) => Control<Label>(form, "pwr", "pwrman", "statusLabel").Text;
@@ -227,11 +265,131 @@ namespace Tests
             Assert.True(Logged("Power on"));
             Assert.True(TestEnv.WaitFor(() => Running(form)));
 
+            lock (log) log.Clear();
             Set(form, "inputPanel", 0, false);
             Assert.True(TestEnv.WaitFor(() => Status(form) == "Power down"));
+            Assert.True(Logged("Stopped"));
             Button(form, "stopButton").PerformClick();
             Assert.True(TestEnv.WaitFor(() => Button(form, "stopButton").Text == "Start" && Status(form) == "Stopped"));
             Close(form);
+        }
+        [Fact]
+        public void IoWindowMapsIdsToTheOnboardDeviceAndRefusesOutputsAfterAStop()
+        {
+            var requests = new List<string>();
+            var man = Load(123999411, requests);
+            var view = (IOCore.IIOView)TestEnv.Field<object>(IOCore.Instance, "view");
+            IODevice onboard = IOCore.Instance.GetOnboard();
+            onboard.DipVal = 0x8;
+            IOCore.Instance.OnDipSwChanged(this, EventArgs.Empty);
+            Assert.True(view.GetIO(IO_TYPES.TYPE_DIP, 3));
+            Assert.False(view.GetIO(IO_TYPES.TYPE_DIP, 4));
+            TestEnv.Call(TestEnv.Field<object>(view, "aInputPanel"), "SetValue", 1, 1023 << 6);
+            Assert.Equal(1023u, view.GetAnalog(IO_TYPES.TYPE_AIN, 1));
+            view.SetAnalog(IO_TYPES.TYPE_AOUT, 0, 1000);
+            Assert.Equal(1000 << 6, onboard.AOutVal[0]);
+            Assert.True(view.SetIO(IO_TYPES.TYPE_LED, 4, 1));
+            Assert.Equal(0x10, onboard.LEDVal);
+            Assert.False(view.SetIO(IO_TYPES.TYPE_DOUT, onboard.DigOutCount, 1));
+
+            man.OnLibraryEvent(LibraryEvents.SIM_STOP, 0);
+            Assert.Equal(0, onboard.LEDVal);
+            Assert.False(view.SetIO(IO_TYPES.TYPE_DOUT, 0, 1));
+            man.run_libraries();
+            Assert.True(view.SetIO(IO_TYPES.TYPE_DOUT, 0, 1));
+            Assert.Equal(1u, onboard.OutputVal);
+            Unload(man);
+        }
+
+        [Fact]
+        public void SupplyVoltageIsTheHigherSupplyAndPowerFailsBelow8VoltsOrWithoutPowerOk()
+        {
+            var requests = new List<string>();
+            var man = Load(123999412, requests);
+            man.run_libraries();
+            var changes = new List<int>();
+            man.PowerEvent += (s, type, a1, a2) => { if (type == PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE) changes.Add(a1); };
+            object pwr = Lib(man, "pwr", "pwrman");
+            Func<bool> fail = () => (int)TestEnv.Call(IOCore.Instance, "ReadIO", (byte)IO_TYPES.TYPE_INT, 4) != 0;
+
+            TestEnv.Call(pwr, "SetSupplyVoltage", (ushort)80);
+            Assert.True(Logged("Supply voltage 8.0 V"));
+            Assert.False(fail());
+            TestEnv.Call(pwr, "SetSupplyVoltage", (ushort)79);
+            Assert.True(fail());
+            TestEnv.Call(pwr, "SetSupplyVoltage", (ushort)79);
+            pwr.GetType().GetProperty("AcSupply").SetValue(pwr, true);
+            TestEnv.Call(pwr, "SetSupplyVoltage", (ushort)250);
+            Assert.True(Logged("Supply voltage 25.0 V"));
+            Assert.False(fail());
+            pwr.GetType().GetProperty("DcSupply").SetValue(pwr, false);
+            TestEnv.Call(pwr, "SetSupplyVoltage", (ushort)250);
+            Assert.True(Logged("Supply voltage 24.0 V"));
+            Assert.False(fail());
+
+            TestEnv.Call(IOCore.Instance, "WriteIO", (byte)IO_TYPES.TYPE_INT, 263, (byte)0);
+            Assert.True(fail());
+            Assert.Equal(new[] { 1, 0, 1 }, changes);
+            Unload(man);
+        }
+
+        [Fact]
+        public void MalformedPowerSettingsKeepTheDefaults()
+        {
+            var man = Load(123999413, new List<string>(), new Dictionary<string, string>
+            {
+                { "ACOn", "yes" }, { "batLevel", "full" }, { "DCOn", "on" }, { "DCVoltage", "-1" }
+            });
+            object pwr = Lib(man, "pwr", "pwrman");
+            Assert.Equal((ushort)120, pwr.GetType().GetProperty("SupplyVoltage").GetValue(pwr));
+            Assert.Equal((sbyte)80, pwr.GetType().GetProperty("BatteryLevel").GetValue(pwr));
+            Assert.True((bool)pwr.GetType().GetProperty("DcSupply").GetValue(pwr));
+            Assert.False((bool)pwr.GetType().GetProperty("AcSupply").GetValue(pwr));
+            Unload(man);
+        }
+
+        [Fact]
+        public void PowerDownWakesOnlyOnTheSourcesTheFirmwareSelected()
+        {
+            var requests = new List<string>();
+            var man = Load(123999414, requests);
+            object pwr = Lib(man, "pwr", "pwrman");
+            Form window = TestEnv.Field<Form>(pwr, "form");
+            Func<int, bool> requested = n => TestEnv.WaitFor(() => { lock (requests) return requests.Count == n; }, 500);
+
+            DateTime before = DateTime.Now;
+            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.SW_SUSPEND, 0x03u, 2u);
+            Assert.True(requested(1));
+            DateTime wake = DateTime.Parse(requests[0].Substring(5), null, System.Globalization.DateTimeStyles.RoundtripKind);
+            Assert.InRange(wake, before.AddSeconds(2), DateTime.Now.AddSeconds(2));
+            Assert.True(TestEnv.Field<LedWithLabel>(window, "wakeTime").LedOn);
+            Assert.True(TestEnv.Field<LedWithLabel>(window, "wakePwrA").LedOn);
+            Assert.False(TestEnv.Field<LedWithLabel>(window, "wakeIgn").LedOn);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, IOCore.Instance.GetIgn(), 1);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.RTC, 1, 0);
+            Assert.False(requested(2));
+            man.OnPowerEvent(this, PWR_ISR_TYPES.WAKEUP_TIMER, 0, 0);
+            Assert.True(requested(2));
+
+            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.SW_SUSPEND, 0x10u, 0u);
+            Assert.True(requested(3));
+            Assert.Equal("down " + DateTime.MaxValue.ToString("o"), requests[2]);
+            Assert.False(TestEnv.Field<LedWithLabel>(window, "wakeTime").LedOn);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, 0, 1);
+            Assert.False(requested(4));
+            IOCore.Instance.GetOnboard().DipVal = 0x4;
+            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, 0, 1);
+            Assert.True(requested(4));
+
+            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.SW_SUSPEND, 0x04u, 0u);
+            Assert.True(requested(5));
+            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, IOCore.Instance.GetIgn(), 0);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE, 1, 0);
+            Assert.False(requested(6));
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE, 0, 0);
+            Assert.True(requested(6));
+            Assert.Equal("wake", requests[5]);
+            Unload(man);
         }
     }
 }
