@@ -96,9 +96,9 @@ namespace GPS
 
             private Boolean Validate(int degree, int min, int decMin)
             {
-                // Degrees are capped at 90 for longitude too, so longitudes above 90 are rejected
-                // here.
-                return (degree <= 90 && degree >= 0 && min < 60 && min >= 0 && decMin < 10000 && decMin >= 0);
+                // Degrees go up to 90 for latitude and up to 180 for longitude.
+                int maxDegree = direction == CoordinateType.LONGITUDE ? 180 : 90;
+                return (degree <= maxDegree && degree >= 0 && min < 60 && min >= 0 && decMin < 10000 && decMin >= 0);
             }
 
             private Boolean Validate(DecimalMinutesData d)
@@ -133,9 +133,9 @@ namespace GPS
                     if (!Int32.TryParse(m.Groups[2].Value, out data.min))
                         return false;
 
-                    // Digits after the point are read as an integer, so "5.3" gives decMin 3 and
-                    // is shown as 5.0003, not 5.3000.
-                    if (!Int32.TryParse(m.Groups[3].Value, out data.decMin))
+                    // Digits after the point are ten-thousandths of a minute, so "5.3" gives
+                    // decMin 3000 and is shown as 5.3000; more than four digits are rejected.
+                    if (!Int32.TryParse(m.Groups[3].Value.PadRight(4, '0'), out data.decMin))
                         return false;
 
                     char quad = m.Groups[4].Value[0];

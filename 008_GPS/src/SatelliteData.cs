@@ -102,8 +102,7 @@ namespace GPS
         }
 
         /// <summary>
-        /// Clears the shared totals and the per-system counts for GPS, SBAS and GLONASS only;
-        /// GALILEO counts are left unchanged.
+        /// Clears the shared totals and the per-system counts of every system.
         /// </summary>
         public static void Reset() 
         {
@@ -112,6 +111,7 @@ namespace GPS
             SatelliteType.GPS.Reset();
             SatelliteType.SBAS.Reset();
             SatelliteType.GLONASS.Reset();
+            SatelliteType.GALILEO.Reset();
         }
 
         public int Index

@@ -69,6 +69,8 @@ namespace LcdControl
 				// rows. Clear() then reallocates the text grid to match.
 				HEIGHT = lcdSize.Height / FONT_HEIGHT;
 				WIDTH = lcdSize.Width / FONT_WIDTH;
+				newBuffers();
+				OnResize(EventArgs.Empty);
 				Clear();
 			}
 		}
@@ -130,9 +132,9 @@ namespace LcdControl
 			}
 		}
 
-		// Server-side data
-		int WIDTH = 28;
-		int	HEIGHT = 11;
+		// Server-side data: the text cells of the default 144x32 LCD with an 8x16 font
+		int WIDTH = 18;
+		int	HEIGHT = 2;
 		int	FONT_HEIGHT = 16;
 		int	FONT_WIDTH = 8;
 		Font font = new Font(FontFamily.GenericMonospace, 12, FontStyle.Regular);
@@ -442,19 +444,20 @@ namespace LcdControl
 			return yPos + 1;
 		}
 		
+		// Bitmap pixels of a text cell; the bitmaps are LcdSize and OnPaint stretches them.
 		private int TextX(int col)
 		{
-			return col * FONT_WIDTH * xScale;
+			return col * FONT_WIDTH;
 		}
 		
 		private int TextY(int ln)
 		{
-			return ln * FONT_HEIGHT * yScale;
+			return ln * FONT_HEIGHT;
 		}
 		
 		private int RealX(int col) 
 		{
-			return (int)(this.TextX(col) * realScaleX * FONT_WIDTH);
+			return (int)(this.TextX(col) * realScaleX);
 		}
 
 		private int RealY(int ln) 
@@ -465,12 +468,12 @@ namespace LcdControl
 		// Convert real-scale x,y into array indexes (x, y)
 		private int IdxX(int x) 
 		{
-			return (int)(x / (realScaleX * xScale * FONT_WIDTH));
+			return (int)(x / (realScaleX * FONT_WIDTH));
 		}
 
 		private int IdxY(int y) 
 		{
-			return (int)(y / (realScaleY * yScale * FONT_HEIGHT));
+			return (int)(y / (realScaleY * FONT_HEIGHT));
 		}
 		
 		// Clear current line
@@ -614,8 +617,8 @@ namespace LcdControl
 										// 8, j=0 tests mask 0x80 and j=7 tests 0x01, so any higher
 										// bits in a row value are ignored.
 										if ((data[line] & (1 << (FONT_WIDTH - j - 1))) != 0) {
-											int xPos = (int)(xStart + j*xScale);
-											int yPos = (int)(yStart + line*yScale);
+											int xPos = xStart + j;
+											int yPos = yStart + line;
 											// Set glyph pixels toggle what is already in the
 											// buffer. Only the red channel is compared, so a pixel
 											// counts as foreground whenever its red matches

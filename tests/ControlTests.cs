@@ -1,0 +1,93 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using GPS;
+using LcdControl;
+using Xunit;
+
+namespace Tests
+{
+    public class ControlTests
+    {
+        private static bool Validate(CoordinateBox box, string text)
+        {
+            box.Text = text;
+            var e = new CancelEventArgs();
+            typeof(Control).GetMethod("OnValidating", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { e });
+            return !e.Cancel;
+        }
+
+        [Fact]
+        public void CoordinateBoxTakesALongitudeOver90AndFractionalMinutes()
+        {
+            var box = new CoordinateBox() { Type = CoordinateBox.CoordinateType.LONGITUDE };
+            Assert.True(Validate(box, "120 5.3E"));
+            Assert.Equal("120° 5.3000'E", box.Text);
+            Assert.Equal(3000, box.Value.DecMin);
+            Assert.False(Validate(box, "181 0.0E"));
+            Assert.False(Validate(box, "10 0.12345E"));
+
+            var lat = new CoordinateBox() { Type = CoordinateBox.CoordinateType.LATITUDE };
+            Assert.False(Validate(lat, "91 0.0N"));
+            Assert.False(Validate(lat, "45 0.0E"));
+            lat.Value = new CoordinateBox.DecimalMinutesData(55, 40, 1234, false);
+            Assert.Equal("55° 40.1234'S", lat.Text);
+        }
+
+        [Fact]
+        public void ResetClearsTheCountsOfEverySystem()
+        {
+            SatelliteData.Reset();
+            var galileo = new SatelliteData() { Type = SatelliteData.SatelliteType.GALILEO };
+            var gps = new SatelliteData() { Type = SatelliteData.SatelliteType.GPS };
+            galileo.Used = true;
+            gps.InView = true;
+            Assert.Equal(1, SatelliteData.SatelliteType.GALILEO.InUse);
+            Assert.Equal(1, SatelliteData.SatelliteType.GALILEO.InView);
+            Assert.Equal(2, gps.TotalInView);
+            gps.InView = false;
+            Assert.Equal(1, gps.TotalInView);
+            SatelliteData.Reset();
+            Assert.Equal(0, SatelliteData.SatelliteType.GALILEO.InUse);
+            Assert.Equal(0, SatelliteData.SatelliteType.GALILEO.InView);
+            Assert.Equal(0, galileo.TotalUsed);
+        }
+
+        private static Bitmap Paint(LCD lcd)
+        {
+            var bmp = new Bitmap(lcd.Width, lcd.Height);
+            lcd.DrawToBitmap(bmp, new Rectangle(0, 0, lcd.Width, lcd.Height));
+            return bmp;
+        }
+
+        [Fact]
+        public void LcdDrawsTextUpToTheLastCellOfEachSize()
+        {
+            using (var form = new Form())
+            {
+                var lcd = new LCD() { Size = new Size(144, 32), BackColor = Color.White, ForeColor = Color.Black };
+                form.Controls.Add(lcd);
+                lcd.Clear();
+                lcd.DefineChar('#', new string('F', 32));
+                lcd.GoTo(18, 2);
+                lcd.Write("##");
+                Assert.Equal(19, lcd.GetX());
+                Bitmap bmp = Paint(lcd);
+                Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(143, 31).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(135, 31).ToArgb());
+
+                lcd.LcdSize = new Size(288, 64);
+                lcd.GoTo(36, 4);
+                lcd.Write("#");
+                bmp = Paint(lcd);
+                Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(143, 31).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(139, 27).ToArgb());
+
+                lcd.LcdScale = 2;
+                Paint(lcd);
+            }
+        }
+    }
+}
