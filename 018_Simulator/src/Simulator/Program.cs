@@ -27,7 +27,13 @@ namespace Simulator
                 Properties.Settings.Default.mustUpgrade = false;
                 Properties.Settings.Default.Save();
             }
-            Application.Run(new SimulatorForm());
+            // The message loop ends once the window is disposed: under Mono, Application.Run(form)
+            // misses the window's end when messages are pumped while it is disposed, as the LED
+            // panel does to stop its update thread.
+            SimulatorForm form = new SimulatorForm();
+            form.Disposed += (s, e) => Application.ExitThread();
+            form.Show();
+            Application.Run();
             return term_code;
         }
     }
