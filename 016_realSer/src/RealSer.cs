@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Simulator;
 using Unclassified.Util;
 using VComCommon;
+using BusStatus = Simulator.Status;
 
 namespace realSer
 {
@@ -700,13 +701,13 @@ namespace realSer
 
             public override bool ShowConfig(IntPtr handle)
             {
-                port.ShowConfig(portNo, handle);
+                if(!port.ShowConfig(portNo, handle)) return false;
                 return base.ShowConfig(handle);
             }
         
             public override bool  CloseConfig(bool save)
             {
-                port.CloseConfig(portNo, save);
+                if(!port.CloseConfig(portNo, save)) return false;
                 return base.CloseConfig(save);
             }
 
