@@ -147,7 +147,7 @@ namespace WrapMiscDLL
 			// or selects.
 			if ((e.Modifiers | Keys.Control) == Keys.Control)
 			{
-				if (e.KeyCode == Keys.C)
+				if (e.KeyCode == Keys.C && stringList1.GetSelectedData().Length > 0)
 				{
 					// Selected lines are copied in the order they were selected, not in list
 					// order.
@@ -616,7 +616,7 @@ namespace WrapMiscDLL
 		{
 			// Row under the cursor is the first visible index plus the clicked row offset.
 			int idx = vs.Value + (e.Y / ItemHeight);
-			if (e.Button == MouseButtons.Left && idx <= items.Count)
+			if (e.Button == MouseButtons.Left && idx < items.Count)
 			{
 				if (multiSelect)
 				{
@@ -665,13 +665,13 @@ namespace WrapMiscDLL
 			// by DrawCount rows.
 			if (SystemInformation.MouseWheelScrollLines == -1)
 			{
-				if (e.Delta > 0)
+				if (e.Delta < 0)
 				{
 					newIndex = Math.Min(items.Count - 1, vs.Value + DrawCount);
 					newIndex = Math.Max(0, newIndex);
 					vs.Value = newIndex;
 				}
-				else if (e.Delta < 0)
+				else if (e.Delta > 0)
 				{
 					newIndex = Math.Max(vs.Minimum, vs.Value - DrawCount);
 					vs.Value = newIndex;
