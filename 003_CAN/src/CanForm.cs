@@ -40,6 +40,9 @@ namespace CAN
             PacketVisualization pv = new PacketVisualization(pd);
 
             incomingList.Add(pv);
+            // Mono does not size AllCells columns again when a bound row is added.
+            incomingListView.AutoResizeColumn(idCol.Index);
+            incomingListView.AutoResizeColumn(dataCol.Index);
 
             if (pd.Period == 1)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Simulator;
-using Simulator.Exceptions;
 using MessageControls;
 
 namespace CAN

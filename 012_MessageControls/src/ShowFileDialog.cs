@@ -44,6 +44,7 @@ namespace MessageControls
             close.Dock = DockStyle.Bottom;
             Controls.AddRange(new Control[] { split, description, close });
             CancelButton = close;
+            ActiveControl = close;
             ClientSize = new Size(720, 360);
             MinimizeBox = false;
             ShowInTaskbar = false;
@@ -78,11 +79,12 @@ namespace MessageControls
                 hex.Append(' ').Append(chars).Append("\r\n");
             }
             hexView.Text = hex.ToString();
-            // Line breaks of the text are kept; other control characters are shown as dots.
+            // Line breaks of the text are kept; other control characters and bytes that are no text
+            // are shown as dots.
             StringBuilder text = new StringBuilder(Encoding.Default.GetString(data, 0, len).Replace("\r\n", "\n"));
             for (int i = 0; i < text.Length; i++)
             {
-                if (char.IsControl(text[i]) && text[i] != '\n' && text[i] != '\t') text[i] = '.';
+                if (char.IsControl(text[i]) && text[i] != '\n' && text[i] != '\t' || text[i] == '\uFFFD') text[i] = '.';
             }
             textView.Text = text.ToString().Replace("\n", "\r\n");
         }
