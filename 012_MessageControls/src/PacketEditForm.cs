@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using ControlLibrary;
@@ -104,7 +103,7 @@ namespace MessageControls
         }
 
         /// <summary>
-        /// The edited packet; null while the data text is not valid hex.
+        /// The edited packet, set when OK finds the data valid.
         /// </summary>
         public PacketData Packet { get; private set; }
 

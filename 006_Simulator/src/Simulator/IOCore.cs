@@ -132,6 +132,8 @@ namespace Simulator
             }
             calls = null;
             view = null;
+            // The libraries are unloaded with the IO core: their handlers are not called again.
+            InternalWritten = null;
         }
 
         public void SetIOView(IIOView view)
