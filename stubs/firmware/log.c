@@ -125,10 +125,11 @@ EXPORT int logDestroy(void)
     return LOGRC_OK;
 }
 
+/* The inputs are read before the log opens, so that the first change after it is recorded. */
 static void log_boot(void)
 {
+    for (int i = 0; i < LOG_VALUES; i++) last_in[i] = io_get(TYPE_DIN, i);
     fw_lock();
-    exists = 1;
     first = count = 0;
     for (int r = 0; r < LOG_READERS; r++) cursor[r] = -1;
     FILE *f = fw_device_dir()[0] ? fopen(fw_device_file("datalog.bin"), "rb") : NULL;
@@ -137,7 +138,7 @@ static void log_boot(void)
         count = (int)fread(records, sizeof(record), count, f);
         fclose(f);
     }
-    for (int i = 0; i < LOG_VALUES; i++) last_in[i] = -1;
+    exists = 1;
     int n = count;
     fw_unlock();
     fw_log("Data log: %d records", n);
@@ -174,11 +175,9 @@ static void log_tick(void)
     for (int i = 0; i < LOG_VALUES; i++) in[i] = io_get(TYPE_DIN, i);
     for (int i = 0; i < LOG_VALUES; i++) {
         if (in[i] == last_in[i]) continue;
-        if (last_in[i] >= 0) {
-            log_write((int8_t)(i + 1), in);
-            fw_log("Data log: input %d %s, %d records", i + 1, in[i] ? "on" : "off", count);
-        }
         last_in[i] = in[i];
+        log_write((int8_t)(i + 1), in);
+        fw_log("Data log: input %d %s, %d records", i + 1, in[i] ? "on" : "off", count);
     }
 }
 
