@@ -82,6 +82,7 @@ namespace DataLogger
             fetchThread = null;
             UpdateButtons();
             ShowCount();
+            grid.DataSource = entries;
             if (entries == null)
             {
                 status.Text = "The start of the time range must be before its end";
@@ -89,7 +90,6 @@ namespace DataLogger
             }
             for (int i = 0; i < valueColumns.Length; i++)
                 valueColumns[i].Visible = i < cols;
-            grid.DataSource = entries;
             status.Text = entries.Length + " entries";
         }
 

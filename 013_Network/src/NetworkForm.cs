@@ -139,7 +139,7 @@ namespace Network
             Controls.Add(gwGroup);
             Controls.Add(ethCheck);
             Controls.Add(status);
-            ClientSize = new Size(380, 360);
+            ClientSize = new Size(420, 360);
             MinimumSize = new Size(300, 300);
             Text = "Network";
         }
