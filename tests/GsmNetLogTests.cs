@@ -164,6 +164,24 @@ namespace Tests
         }
 
         [Fact]
+        public void GsmAutoSendRepeatsOnlyWhileTheFirmwareRuns()
+        {
+            GSM gsm = new GSM();
+            gsm.InitLibrary(0x0E, new Dictionary<string, string>(), manager);
+            GSMForm form = Field<GSMForm>(gsm, "form");
+            Label pending = Field<Label>(form, "pendingLabel");
+            Field<TextBox>(form, "messageBox").Text = "ping";
+            Field<NumericUpDown>(form, "autoSeconds").Value = 1;
+            Field<CheckBox>(form, "autoCheck").Checked = true;
+            Assert.False(WaitFor(() => pending.Text == "Pending: 1", 1500));
+
+            gsm.run_library();
+            Assert.True(WaitFor(() => pending.Text == "Pending: 1"));
+            manager.OnEmuSetRunning(false);
+            Assert.False(WaitFor(() => pending.Text == "Pending: 2", 1500));
+        }
+
+        [Fact]
         public void GsmSettingsComeBackAfterARestart()
         {
             var settings = new Dictionary<string, string>();
