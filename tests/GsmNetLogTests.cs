@@ -42,6 +42,15 @@ namespace Tests
         readonly List<string> log = new List<string>();
         readonly PrintHandler print;
         Thread firmware;
+        // Stopped at the end of each test, as the host stops its libraries: a library left
+        // running keeps its timers calling into the unloaded firmware.
+        readonly List<GuiLibBase> libs = new List<GuiLibBase>();
+
+        T Track<T>(T lib) where T : GuiLibBase
+        {
+            libs.Add(lib);
+            return lib;
+        }
 
         public GsmNetLogTests()
         {
@@ -60,6 +69,7 @@ namespace Tests
                 FWCalls.RtcuStop();
                 firmware.Join();
             }
+            foreach (GuiLibBase lib in libs) lib.StopLibrary();
             Common.FindFunction<RegisterGUI>("registerGUI")(null);
             IOCore.Instance.StopIO();
             Common.SetMPKLib(false);
@@ -80,7 +90,7 @@ namespace Tests
 
         GSM RunGsm(Dictionary<string, string> settings, out GSMForm form)
         {
-            GSM gsm = new GSM();
+            GSM gsm = Track(new GSM());
             gsm.InitLibrary(0x0E, settings, manager);
             gsm.run_library();
             form = Field<GSMForm>(gsm, "form");
@@ -142,7 +152,7 @@ namespace Tests
         [Fact]
         public void GsmCallsFollowTheCallState()
         {
-            GSM gsm = new GSM();
+            GSM gsm = Track(new GSM());
             gsm.InitLibrary(0x0E, new Dictionary<string, string>(), manager);
             GSMForm form = Field<GSMForm>(gsm, "form");
             Assert.Equal(-1, gsm.MakeCall("+4522"));
@@ -166,7 +176,7 @@ namespace Tests
         [Fact]
         public void GsmAutoSendRepeatsOnlyWhileTheFirmwareRuns()
         {
-            GSM gsm = new GSM();
+            GSM gsm = Track(new GSM());
             gsm.InitLibrary(0x0E, new Dictionary<string, string>(), manager);
             GSMForm form = Field<GSMForm>(gsm, "form");
             Label pending = Field<Label>(form, "pendingLabel");
@@ -185,7 +195,7 @@ namespace Tests
         public void GsmSettingsComeBackAfterARestart()
         {
             var settings = new Dictionary<string, string>();
-            GSM gsm = new GSM();
+            GSM gsm = Track(new GSM());
             gsm.InitLibrary(0x0E, settings, manager);
             GSMForm form = Field<GSMForm>(gsm, "form");
             Field<TextBox>(form, "callerIdBox").Text = "+4522";
@@ -194,7 +204,7 @@ namespace Tests
             Field<CheckBox[]>(form, "simPresent")[1].Checked = true;
             gsm.StopLibrary();
 
-            gsm = new GSM();
+            gsm = Track(new GSM());
             gsm.InitLibrary(0x0E, settings, manager);
             form = Field<GSMForm>(gsm, "form");
             Assert.Equal("+4522", Field<TextBox>(form, "callerIdBox").Text);
@@ -207,7 +217,7 @@ namespace Tests
         [Fact]
         public void NetworkGatewayIsWrittenAndReadBackAndTheCableReachesTheDevice()
         {
-            Network.Network net = new Network.Network();
+            Network.Network net = Track(new Network.Network());
             net.InitLibrary(0, new Dictionary<string, string>(), manager);
             Network.NetworkForm form = Field<Network.NetworkForm>(net, "form");
             GroupBox gateway = Field<GroupBox>(form, "gwGroup");
@@ -249,7 +259,7 @@ namespace Tests
             IOCore.Instance.InitIO(manager);
             IOCore.Instance.SetIOView(inputs);
             IOCore.Instance.RunIO();
-            DataLogger.DataLogger lib = new DataLogger.DataLogger();
+            DataLogger.DataLogger lib = Track(new DataLogger.DataLogger());
             lib.InitLibrary(0, new Dictionary<string, string>(), manager);
             DataLogger.DataForm form = Field<DataLogger.DataForm>(lib, "form");
             Assert.False(Field<Button>(form, "fetchButton").Enabled);

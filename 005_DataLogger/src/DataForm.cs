@@ -159,6 +159,7 @@ namespace DataLogger
             }
             status = new Label { Dock = DockStyle.Bottom, Height = 22 };
             refreshTimer = new System.Windows.Forms.Timer { Interval = 1000 };
+            Disposed += (s, e) => refreshTimer.Dispose();
             refreshTimer.Tick += (s, e) => ShowCount();
 
             Controls.Add(grid);

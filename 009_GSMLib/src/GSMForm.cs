@@ -359,6 +359,7 @@ namespace GSMLib
             autoCheck = new CheckBox { Text = "Auto, every (s)", AutoSize = true };
             autoSeconds = new NumericUpDown { Minimum = 1, Maximum = 3600, Value = 10, Width = 60 };
             autoTimer = new Timer { Interval = 10000 };
+            Disposed += (s, e) => autoTimer.Dispose();
             autoTimer.Tick += (s, e) => { if (autoSend) Send(); };
             autoCheck.CheckedChanged += (s, e) => autoTimer.Enabled = autoCheck.Checked;
             autoSeconds.ValueChanged += (s, e) => autoTimer.Interval = (int)autoSeconds.Value * 1000;

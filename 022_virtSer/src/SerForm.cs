@@ -243,6 +243,7 @@ namespace virtSer
 			ms.Location = new Point(286, 36);
 			ms.AutoSize = true;
 			autoTimer.Tick += (s, e) => Send();
+			Disposed += (s, e) => autoTimer.Dispose();
 			sendPanel.Controls.AddRange(new Control[] { sendText, sendButton, lineEnd, autoCheck, period, ms });
 
 			ClientSize = new Size(390, 300);
