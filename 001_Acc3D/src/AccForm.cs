@@ -34,6 +34,10 @@ namespace Acc3D
 		public AccForm(Acc a)
 		{
 			InitializeComponent();
+			// Mono sizes an AutoSize group box from the bounds its docked children already have,
+			// so each layout pass grows it: the groups keep their designed size, in one column.
+			groupBox1.AutoSize = group2.AutoSize = groupBox2.AutoSize = false;
+			accPanel.WrapContents = false;
 
 			acc = a;
 			// The starting value is (0, 0, -1000), and it is sent as the startup acceleration on
