@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Acc3D;
+using Simulator;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The accelerometer, temperature/buzzer and intrusion libraries against the firmware
+    /// stand-in, whose debug messages tell what reached the device.
+    /// </summary>
+    public class SensorTests : IDisposable
+    {
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void PrintCb(IntPtr msg, int len, int linsec);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void RegisterGui(PrintCb cb);
+
+        readonly LibraryManager manager = new LibraryManager();
+        readonly List<string> log = new List<string>();
+        readonly List<GuiLib> libs = new List<GuiLib>();
+        readonly PrintCb print;
+        Thread run;
+
+        public SensorTests()
+        {
+            TestEnv.Init();
+            Assert.True(Common.SetSingleLib("libfirmware.so"));
+            FWCalls.Init();
+            print = (msg, len, sec) => { lock (log) log.Add(Marshal.PtrToStringAnsi(msg, len)); };
+            Common.FindFunction<RegisterGui>("registerGUI")(print);
+        }
+
+        public void Dispose()
+        {
+            if (run != null)
+            {
+                FWCalls.RtcuStop();
+                Assert.True(TestEnv.WaitFor(() => !run.IsAlive));
+            }
+            IOCore.Instance.StopIO();
+            foreach (GuiLib lib in libs) lib.StopLibrary();
+            Common.FindFunction<RegisterGui>("registerGUI")(null);
+            FWCalls.Clear();
+            Common.UnloadSingleLib();
+        }
+
+        /// <summary>
+        /// Instance idx of the part's loader, set up as the host does with the firmware's config.
+        /// </summary>
+        T Load<T>(ILibLoader loader, int idx = 0, ushort config = 0) where T : GuiLib
+        {
+            if (config == 0) config = FWCalls.UsesLibrary(loader.IntId);
+            GuiLib lib = loader.GetInstance(config, idx);
+            lib.InitLibrary(config, new Dictionary<string, string>(), manager);
+            lib.run_library();
+            libs.Add(lib);
+            return (T)lib;
+        }
+
+        void Start()
+        {
+            run = new Thread(() => FWCalls.RtcuStart());
+            run.Start();
+        }
+
+        bool Logged(string line, int times = 1)
+        {
+            return TestEnv.WaitFor(() => { lock (log) return log.Count(l => l == line) >= times; });
+        }
+
+        static T Control<T>(GuiLib lib, string name)
+        {
+            return TestEnv.Field<T>(TestEnv.Field<Form>(lib, "form"), name);
+        }
+
+        static void Open(Acc acc, int mode, byte res)
+        {
+            MethodInfo open = typeof(Acc).GetMethod("open_handler", BindingFlags.Instance | BindingFlags.NonPublic);
+            open.Invoke(acc, new object[] { Enum.ToObject(open.GetParameters()[0].ParameterType, mode), (byte)50, res });
+        }
+
+        [Fact]
+        public void AccelerometerSendsTheScaledReadingAndTheEventMasks()
+        {
+            Acc acc = Load<Acc>(new Acc());
+            TestEnv.Field<Form>(acc, "form").Show();
+            Start();
+            Assert.True(Logged("Acceleration x 0, y 0, z -4000"));
+            Button setAcc = Control<Button>(acc, "setAcc");
+            Assert.True(TestEnv.WaitFor(() => setAcc.Enabled && Control<Button>(acc, "sendShock").Enabled));
+
+            Control<AccControl>(acc, "accControl1").Value = new Vector(500, 0, -1000);
+            setAcc.PerformClick();
+            Assert.True(Logged("Acceleration x 2000, y 0, z -4000"));
+
+            Control<AccControl>(acc, "accEvent").Value = new Vector(600, 0, 0);
+            Control<Button>(acc, "sendAccEvent").PerformClick();
+            Assert.True(Logged("Accelerometer event, axes 0x16: x 2400, y 0, z 0"));
+            Control<CheckBox>(acc, "xShock").Checked = true;
+            Control<Button>(acc, "sendShock").PerformClick();
+            Assert.True(Logged("Shock event, axes 0x1: x 2000, y 0, z -4000"));
+        }
+
+        [Fact]
+        public void ButtonsFollowTheSensorAndVibrationRaisesItsPowerEvent()
+        {
+            var events = new List<PWR_ISR_TYPES>();
+            manager.PowerEvent += (s, type, a1, a2) => events.Add(type);
+            Acc acc = Load<Acc>(new Acc());
+            TestEnv.Field<Form>(acc, "form").Show();
+            Button setAcc = Control<Button>(acc, "setAcc"), makeVibr = Control<Button>(acc, "makeVibr");
+            Assert.True(manager.AvailableWakeSources.HasFlag(WakeSources.Vibration));
+
+            Start();
+            manager.OnEmuSetRunning(true);
+            Assert.True(TestEnv.WaitFor(() => setAcc.Enabled && !makeVibr.Enabled));
+            FWCalls.RtcuStop();
+            Assert.True(TestEnv.WaitFor(() => !setAcc.Enabled && makeVibr.Enabled));
+            makeVibr.PerformClick();
+            Assert.Equal(new[] { PWR_ISR_TYPES.WU_GP2_WUF }, events.ToArray());
+
+            manager.OnPowerEvent(this, PWR_ISR_TYPES.WU_CLEAR_EN_STAT, 0, 0);
+            Assert.True(TestEnv.WaitFor(() => !makeVibr.Enabled));
+        }
+
+        [Fact]
+        public void ResolutionSetsTheRangeAndScalingAndAFlippedSensorTurnsTheAxes()
+        {
+            Acc acc = Load<Acc>(new Acc(), config: 0x03);
+            AccControl input = Control<AccControl>(acc, "accControl1");
+            input.Value = new Vector(0, 0, -3000);
+            Open(acc, 2, 2);
+            Assert.True(Logged("Acceleration x 0, y 0, z 48000"));
+            Assert.True(TestEnv.WaitFor(() => input.MaxRange == 2000));
+            Assert.Equal(-2000, input.Value.Z);
+
+            acc.SendAcc(new Vector(100, 200, 300));
+            Assert.True(Logged("Acceleration x 3200, y -1600, z -4800"));
+            Open(acc, 2, 0x10);
+            acc.SendAcc(new Vector(100, 200, 300));
+            Assert.True(Logged("Acceleration x 256, y -128, z -400"));
+        }
+
+        [Fact]
+        public void RelativeModeSendsTheChangeThenZero()
+        {
+            Acc acc = Load<Acc>(new Acc());
+            Open(acc, 1, 2);
+            acc.SendAcc(new Vector(100, 0, -1000));
+            lock (log)
+            {
+                Assert.Equal(new[] { "Acceleration x 0, y 0, z 0", "Acceleration x 1600, y 0, z -16000", "Acceleration x 0, y 0, z 0" }, log);
+            }
+        }
+
+        [Fact]
+        public void EventsFireOnlyOnTheRequestedAxesAndFlippedSensorsSwapXAndY()
+        {
+            Acc acc = Load<Acc>(new Acc(), config: 0x03);
+            Open(acc, 2, 2);
+            // Combined: every axis beyond 500 mg is needed, only X is.
+            TestEnv.Call(acc, "event_handler", true, true, 500, 0, true, 0x2A);
+            acc.SendAccEvent(new Vector(600, 0, 0));
+            TestEnv.Call(acc, "event_handler", true, true, 500, 0, false, 0x2A);
+            acc.SendAccEvent(new Vector(500, 600, 0));
+            TestEnv.Call(acc, "shock_handler", true, false, 0, 0, (short)0, (short)0, 0x0C);
+            acc.SendShockEvent(true, false, false);
+            acc.SendShockEvent(false, true, false);
+            lock (log)
+            {
+                Assert.Equal(new[] { "Accelerometer event, axes 0x16: x 9600, y -8000, z 0", "Shock event, axes 0x1: x 0, y 0, z 16000" },
+                    log.Where(l => l.Contains("event")));
+            }
+            Assert.True(TestEnv.WaitFor(() => !Control<Button>(acc, "sendAccEvent").Enabled));
+        }
+
+        [Fact]
+        public void TemperatureReachesTheDeviceAtOnceAndAtEachStart()
+        {
+            BoardLib.BoardLib board = Load<BoardLib.BoardLib>(new BoardLib.LibLoader());
+            Control<NumericUpDown>(board, "temperature").Value = 30;
+            Assert.True(Logged("Temperature 30 C"));
+            manager.OnEmuSetRunning(true);
+            Assert.True(Logged("Temperature 30 C", 2));
+        }
+
+        /// <summary>
+        /// The device sounds the buzzer while digital input 5 is on.
+        /// </summary>
+        class Inputs : IOCore.IIOView
+        {
+            public volatile bool Din5;
+            public bool GetIO(IO_TYPES type, int id) => type == IO_TYPES.TYPE_DIN && id == 4 && Din5;
+            public void SetIONames(Dictionary<int, List<IODevice.IOName>> names) { }
+            public bool SetIO(IO_TYPES type, int id, byte value) => true;
+            public uint GetAnalog(IO_TYPES type, int id) => 0;
+            public void SetAnalog(IO_TYPES type, int id, uint val) { }
+            public void SetDevices(IODevice[] devices) { }
+            public void SetAnalogInResolution(int res) { }
+            public void ClearOutput() { }
+        }
+
+        [Fact]
+        public void BuzzerStartsAndStopsWithTheDevice()
+        {
+            BoardLib.BoardLib board = Load<BoardLib.BoardLib>(new BoardLib.LibLoader());
+            var inputs = new Inputs();
+            IOCore.Instance.InitIO(manager);
+            IOCore.Instance.SetIOView(inputs);
+            IOCore.Instance.RunIO();
+            Start();
+            inputs.Din5 = true;
+            Assert.True(Logged("Buzzer on"));
+            Assert.True(TestEnv.Field<bool>(board, "buzzing"));
+            inputs.Din5 = false;
+            Assert.True(Logged("Buzzer off"));
+            Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);
+
+            inputs.Din5 = true;
+            Assert.True(Logged("Buzzer on", 2));
+            FWCalls.RtcuStop();
+            Assert.True(Logged("Buzzer off", 2));
+            Assert.True(TestEnv.WaitFor(() => !run.IsAlive));
+        }
+
+        [Fact]
+        public void IntrusionReachesTheDeviceAndIsAWakeSource()
+        {
+            var loader = new BoardLib.LibLoader();
+            Load<BoardLib.BoardLib>(loader);
+            BoardLib.Intrusion intrusion = Load<BoardLib.Intrusion>(loader, 1);
+            Assert.True(manager.AvailableWakeSources.HasFlag(WakeSources.IntrusionDetection));
+            Control<CheckBox>(intrusion, "detected").Checked = true;
+            Assert.True(Logged("Intrusion detected"));
+            manager.OnEmuSetRunning(true);
+            Assert.True(Logged("Intrusion detected", 2));
+            Control<CheckBox>(intrusion, "detected").Checked = false;
+            Assert.True(Logged("Intrusion cleared"));
+        }
+
+        [Fact]
+        public void BoardLoaderGivesTheLibrariesOfTheConfigBitsInOrder()
+        {
+            var loader = new BoardLib.LibLoader();
+            Assert.IsType<BoardLib.BoardLib>(loader.GetInstance(0x05, 0));
+            Assert.IsType<BoardLib.Intrusion>(loader.GetInstance(0x05, 1));
+            Assert.Null(loader.GetInstance(0x05, 2));
+            Assert.IsType<BoardLib.Intrusion>(loader.GetInstance(0x04, 0));
+            Assert.IsType<BoardLib.BoardLib>(loader.GetInstance(0x07, 0));
+            Assert.Null(loader.GetInstance(0x07, 1));
+        }
+    }
+}
