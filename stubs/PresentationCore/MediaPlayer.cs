@@ -8,16 +8,16 @@ using System.Threading;
 namespace System.Windows.Media
 {
     /// <summary>
-    /// Plays a WAV file. MediaEnded is raised on a worker thread once the sound's length has
-    /// passed, unless Stop or another Play came first.
+    /// Plays a WAV file on a thread of its own. MediaEnded is raised on that thread when the
+    /// sound has played to its end, not when Stop or another Play ended it.
     /// </summary>
     public class MediaPlayer
     {
         private readonly object sync = new object();
+        private byte[] wav;
+        // The player of the sound being played (null when none) and its thread.
         private SoundPlayer sound;
-        private TimeSpan length;
-        // Set by Stop or the next Play, so that the wait for the end of this playing gives up.
-        private ManualResetEvent playing;
+        private Thread playing;
 
         public event EventHandler MediaEnded;
 
@@ -35,15 +35,14 @@ namespace System.Windows.Media
             Stop();
             try
             {
-                byte[] wav = File.ReadAllBytes(source.LocalPath);
-                length = WavLength(wav);
-                sound = new SoundPlayer(new MemoryStream(wav));
-                sound.Load();
+                byte[] data = File.ReadAllBytes(source.LocalPath);
+                new SoundPlayer(new MemoryStream(data)).Load();
+                wav = data;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Cannot open {0}: {1}", source, ex.Message);
-                sound = null;
+                wav = null;
             }
         }
 
@@ -51,12 +50,19 @@ namespace System.Windows.Media
         {
             lock (sync)
             {
-                if (sound == null) return;
                 StopSound();
-                sound.Play();
-                ManualResetEvent stopped = playing = new ManualResetEvent(false);
-                // A thread of its own: the sound's playing may keep the thread pool busy.
-                new Thread(() => { if (!stopped.WaitOne(length)) OnEnded(stopped); }) { IsBackground = true }.Start();
+                if (wav == null) return;
+                SoundPlayer player = sound = new SoundPlayer(new MemoryStream(wav));
+                playing = new Thread(() =>
+                {
+                    player.PlaySync();
+                    if (Interlocked.CompareExchange(ref sound, null, player) == player)
+                    {
+                        EventHandler handler = MediaEnded;
+                        if (handler != null) handler(this, EventArgs.Empty);
+                    }
+                }) { IsBackground = true };
+                playing.Start();
             }
         }
 
@@ -68,44 +74,15 @@ namespace System.Windows.Media
             }
         }
 
+        /// <summary>
+        /// A Stop that comes before the player has begun is undone by its beginning, so it is
+        /// repeated until the player's thread has ended.
+        /// </summary>
         private void StopSound()
         {
-            if (playing != null)
-            {
-                playing.Set();
-                playing = null;
-            }
-            if (sound != null) sound.Stop();
-        }
-
-        private void OnEnded(ManualResetEvent stopped)
-        {
-            lock (sync)
-            {
-                if (stopped != playing) return;
-                StopSound();
-            }
-            EventHandler handler = MediaEnded;
-            if (handler != null) handler(this, EventArgs.Empty);
-        }
-
-        /// <summary>
-        /// The playing time of a RIFF WAVE file: the size of its data chunk over the byte rate of
-        /// its fmt chunk.
-        /// </summary>
-        private static TimeSpan WavLength(byte[] wav)
-        {
-            int byteRate = 0;
-            for (int pos = 12; pos + 8 <= wav.Length; )
-            {
-                string id = System.Text.Encoding.ASCII.GetString(wav, pos, 4);
-                int size = BitConverter.ToInt32(wav, pos + 4);
-                if (id == "fmt ") byteRate = BitConverter.ToInt32(wav, pos + 16);
-                if (id == "data" && byteRate > 0) return TimeSpan.FromSeconds(size / (double)byteRate);
-                // Chunks are padded to an even size.
-                pos += 8 + size + (size & 1);
-            }
-            throw new InvalidDataException("not a WAV file");
+            SoundPlayer player = Interlocked.Exchange(ref sound, null);
+            if (player == null) return;
+            do player.Stop(); while (!playing.Join(10));
         }
     }
 }
