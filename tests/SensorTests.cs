@@ -191,39 +191,23 @@ namespace Tests
             Assert.True(Logged("Temperature 30 C", 2));
         }
 
-        /// <summary>
-        /// The device sounds the buzzer while digital input 5 is on.
-        /// </summary>
-        class Inputs : IOCore.IIOView
-        {
-            public volatile bool Din5;
-            public bool GetIO(IO_TYPES type, int id) => type == IO_TYPES.TYPE_DIN && id == 4 && Din5;
-            public void SetIONames(Dictionary<int, List<IODevice.IOName>> names) { }
-            public bool SetIO(IO_TYPES type, int id, byte value) => true;
-            public uint GetAnalog(IO_TYPES type, int id) => 0;
-            public void SetAnalog(IO_TYPES type, int id, uint val) { }
-            public void SetDevices(IODevice[] devices) { }
-            public void SetAnalogInResolution(int res) { }
-            public void ClearOutput() { }
-        }
-
         [Fact]
-        public void BuzzerStartsAndStopsWithTheDevice()
+        public void BuzzerFollowsTheDeviceAndStopsWithIt()
         {
             BoardLib.BoardLib board = Load<BoardLib.BoardLib>(new BoardLib.LibLoader());
-            var inputs = new Inputs();
+            // The device sounds the buzzer while digital input 5 of the IO window is on.
             IOCore.Instance.InitIO(manager);
-            IOCore.Instance.SetIOView(inputs);
+            var inputs = Control<virtIO.DIPanel>(Load<virtIO.VirtIO>(new virtIO.VirtIO()), "inputPanel");
             IOCore.Instance.RunIO();
             Start();
-            inputs.Din5 = true;
+            inputs.SetValue(4, true);
             Assert.True(Logged("Buzzer on"));
             Assert.True(TestEnv.Field<bool>(board, "buzzing"));
-            inputs.Din5 = false;
+            inputs.SetValue(4, false);
             Assert.True(Logged("Buzzer off"));
             Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);
 
-            inputs.Din5 = true;
+            inputs.SetValue(4, true);
             Assert.True(Logged("Buzzer on", 2));
             FWCalls.RtcuStop();
             Assert.True(Logged("Buzzer off", 2));
