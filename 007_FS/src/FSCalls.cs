@@ -3,7 +3,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Threading;
-using Common;
 
 namespace FS
 {

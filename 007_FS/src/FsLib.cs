@@ -352,13 +352,13 @@ namespace FS
                 // If Media is not open, try to open
                 if (FSCalls.fsMediaIsOpen(media) != FS_ERR.F_NO_ERROR)
                 {
-                    FS_ERR res = FSCalls.fsMediaOpen(media);
-                    Debug.WriteLine("Media open {0} = {1}",media,res);
-                    if (res != FS_ERR.F_NO_ERROR)
+                    FS_ERR openRes = FSCalls.fsMediaOpen(media);
+                    Debug.WriteLine("Media open {0} = {1}",media,openRes);
+                    if (openRes != FS_ERR.F_NO_ERROR)
                     {
                         // Only the not-formatted error stops the refresh here. Other open failures
                         // fall through to the inserted check and the load.
-                        if (res == FS_ERR.F_ERR_NOTFORMATTED)
+                        if (openRes == FS_ERR.F_ERR_NOTFORMATTED)
                         {
                             rootDirs[media].error = FS_ERR.F_ERR_NOTFORMATTED;
                             return false;
