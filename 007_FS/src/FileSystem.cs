@@ -502,6 +502,7 @@ namespace FS
                 }
 
                 ApplyFilter(n, filter.Text);
+                fileList.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.DisplayedCells);
 
                 fileList.Enabled = true;
             }
@@ -1059,7 +1060,7 @@ namespace FS
                 {
                     if (Monitor.TryEnter(fsLock))
                     {
-                        string newDir = Path.Combine(activeDir.FullName, id.Value);
+                        string newDir = activeDir.FullName.TrimEnd('\\') + "\\" + id.Value;
                         FS_ERR err = lib.CreateDir(newDir);
                         if (err == FS_ERR.F_NO_ERROR)
                         {
@@ -1223,14 +1224,15 @@ namespace FS
                 }));
                 largeFile = null;
             }
-            else if (result == FS_ERR.F_NO_ERROR && data != null)
+            else if (result == FS_ERR.F_NO_ERROR)
             {
-                // A chunk shorter than 32000 bytes is taken as the last one. The dialog then shows
-                // the whole buffer and clears largeFile.
-                if (size < 32000)
+                // A chunk shorter than 32000 bytes is taken as the last one, and so is the final
+                // call without data after a full last chunk. The dialog then shows the whole
+                // buffer and clears largeFile.
+                if (data == null || size < 32000)
                 {
                     // End of file.
-                    Array.Copy(data, 0, largeFile, pos, size);
+                    if (data != null) Array.Copy(data, 0, largeFile, pos, size);
                     BeginInvoke(new Action(delegate()
                     {
                         MessageControls.ShowFileDialog fileViewDlg = new ShowFileDialog();
@@ -1433,7 +1435,7 @@ namespace FS
                 var f = importFileList[i];
                 // Only the file name is kept. For example "C:\data\log.txt" imported into "\DIR"
                 // becomes "\DIR\log.txt".
-                var dest = Path.Combine(importDir.FullName, Path.GetFileName(f));
+                var dest = importDir.FullName.TrimEnd('\\') + "\\" + Path.GetFileName(f);
 
                 importDialog.AddProgress("Importing " + f, i);
                 FS_ERR err = lib.ImportFile(importDir.Media, dest, f);

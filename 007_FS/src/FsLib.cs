@@ -434,7 +434,7 @@ namespace FS
                                 // Directory
                                 string dirname = name.Substring(1, name.Length - 2);
                                 FsDirectory sub = new FsDirectory(media,dirname);
-                                sub.FullName = Path.Combine(path, dirname);
+                                sub.FullName = path.TrimEnd('\\') + "\\" + dirname;
                                 sub.Media = media;
                                 sub.ReadOnly = dirItem.ReadOnly;
                                 sub.Parent = dirItem;
@@ -445,7 +445,7 @@ namespace FS
                                 // File
                                 FsFile file = new FsFile();
                                 file.Name = name;
-                                file.FullName = Path.Combine(path, name);
+                                file.FullName = path.TrimEnd('\\') + "\\" + name;
                                 file.Media = media;
                                 // Throws when the catalog returns an invalid date, for example
                                 // month 0.
@@ -685,6 +685,7 @@ namespace FS
                 saveErr = result;
                 return;
             }
+            if (data == null) return;
             try
             {
                 fs.Write(data, 0, size);
@@ -757,7 +758,7 @@ namespace FS
             try
             {
                 writeRunning = true;
-                fs = new System.IO.FileStream(realFile, System.IO.FileMode.Open);
+                fs = new System.IO.FileStream(realFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                 t = new Thread(
                     delegate()
                     {
