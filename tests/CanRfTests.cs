@@ -228,7 +228,7 @@ namespace Tests
                 WhenShown<ShowFileDialog>(dlg =>
                 {
                     description = dlg.Description;
-                    hex = TestEnv.Field<TextBox>(dlg, "hexView").Text;
+                    hex = (string)TestEnv.Field<ListBox>(dlg, "hexView").Items[0];
                     dlg.LoadSettings("700;300;250");
                     dlg.Close();
                 });
@@ -321,8 +321,8 @@ namespace Tests
                 dlg.Description = "A:/x.txt";
                 dlg.SetData(new byte[] { 0x41, 0x0A, 0x00, 0x42, 0xFF }, 4);
                 dlg.Show();
-                Assert.Equal("0000  41 0A 00 42" + new string(' ', 38) + "A..B\r\n", TestEnv.Field<TextBox>(dlg, "hexView").Text);
-                Assert.Equal("A\r\n.B", TestEnv.Field<TextBox>(dlg, "textView").Text);
+                Assert.Equal(new object[] { "0000  41 0A 00 42" + new string(' ', 38) + "A..B" }, TestEnv.Field<ListBox>(dlg, "hexView").Items.Cast<object>());
+                Assert.True(TestEnv.WaitFor(() => TestEnv.Field<TextBox>(dlg, "textView").Text == "A\r\n.B"));
                 dlg.LoadSettings("800;500;300");
                 Assert.Equal("800;500;300", dlg.GetSettings());
                 dlg.LoadSettings("not a layout");

@@ -15,7 +15,8 @@ namespace MessageControls
     {
         private Label description = new Label();
         private SplitContainer split = new SplitContainer();
-        private TextBox hexView = new TextBox();
+        // A list of lines: a text box of thousands of lines takes Mono many seconds to lay out.
+        private ListBox hexView = new ListBox();
         private TextBox textView = new TextBox();
         private Button close = new Button();
 
@@ -27,15 +28,16 @@ namespace MessageControls
             description.AutoSize = true;
             description.Font = mono;
             description.Padding = new Padding(3);
-            foreach (TextBox view in new[] { hexView, textView })
+            textView.Multiline = true;
+            textView.ReadOnly = true;
+            textView.ScrollBars = ScrollBars.Both;
+            textView.WordWrap = false;
+            foreach (Control view in new Control[] { hexView, textView })
             {
-                view.Multiline = true;
-                view.ReadOnly = true;
-                view.ScrollBars = ScrollBars.Both;
-                view.WordWrap = false;
                 view.Font = mono;
                 view.Dock = DockStyle.Fill;
             }
+            hexView.IntegralHeight = false;
             split.Dock = DockStyle.Fill;
             split.Panel1.Controls.Add(hexView);
             split.Panel2.Controls.Add(textView);
@@ -66,9 +68,11 @@ namespace MessageControls
         /// </summary>
         public void SetData(byte[] data, int len)
         {
-            StringBuilder hex = new StringBuilder();
+            hexView.BeginUpdate();
+            hexView.Items.Clear();
             for (int line = 0; line < len; line += 16)
             {
+                StringBuilder hex = new StringBuilder();
                 StringBuilder chars = new StringBuilder();
                 hex.AppendFormat("{0:X4}  ", line);
                 for (int i = line; i < line + 16; i++)
@@ -76,9 +80,9 @@ namespace MessageControls
                     hex.Append(i < len ? data[i].ToString("X2") + " " : "   ");
                     if (i < len) chars.Append(data[i] >= 0x20 && data[i] < 0x7F ? (char)data[i] : '.');
                 }
-                hex.Append(' ').Append(chars).Append("\r\n");
+                hexView.Items.Add(hex.Append(' ').Append(chars).ToString());
             }
-            hexView.Text = hex.ToString();
+            hexView.EndUpdate();
             // Line breaks of the text are kept; other control characters and bytes that are no text
             // are shown as dots.
             StringBuilder text = new StringBuilder(Encoding.Default.GetString(data, 0, len).Replace("\r\n", "\n"));
@@ -86,7 +90,18 @@ namespace MessageControls
             {
                 if (char.IsControl(text[i]) && text[i] != '\n' && text[i] != '\t' || text[i] == '\uFFFD') text[i] = '.';
             }
-            textView.Text = text.ToString().Replace("\n", "\r\n");
+            shownText = text.ToString().Replace("\n", "\r\n");
+            if (Visible) textView.Text = shownText;
+        }
+
+        private string shownText;
+
+        // The text is set once the window has its size: Mono lays a long text out again at each
+        // change of the box's size.
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            textView.Text = shownText;
         }
 
         public DialogResult ShowDialog(IWin32Window owner, string title, string description, byte[] data, int len)
