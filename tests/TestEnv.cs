@@ -9,24 +9,17 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Shared set-up: a home folder of the tests' own (devices and user settings go there), the
+    /// Shared set-up: a folder of the tests' own (its devices/ takes the tests' devices), the
     /// firmware stand-in beside the tests, and reflection helpers for the windows' controls.
     /// </summary>
     static class TestEnv
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "simtests-" + Guid.NewGuid().ToString("N"));
-        public static readonly string Devices;
+        public static readonly string Devices = Path.Combine(Home, "devices");
 
         static TestEnv()
         {
-            Directory.CreateDirectory(Home);
-            Environment.SetEnvironmentVariable("HOME", Home);
-            // The host's own device folder, below the home folder.
-            using (var form = new Simulator.SimulatorForm())
-            {
-                Devices = Field<string>(form, "deviceFolder");
-            }
             Directory.CreateDirectory(Devices);
             Simulator.Common.SetBasePath(Bin);
         }
