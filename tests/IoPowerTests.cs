@@ -58,6 +58,7 @@ namespace Tests
             TestEnv.Init();
             typeof(SimulatorForm).GetField("targets", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(form, Common.LoadData<Simulator.data.Targets>(Path.Combine(TestEnv.Bin, "targets.xml")));
+            typeof(SimulatorForm).GetField("deviceFolder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, TestEnv.Devices);
             Man(form).LibraryPath = Modules;
             form.Show();
             Assert.Equal(LibraryManager.LoadError.OK, TestEnv.Call(form, "LoadDevice", serial));

@@ -132,7 +132,7 @@ namespace Simulator
             }
             calls = null;
             view = null;
-            // The unloaded libraries' handlers go with them, so a reload does not call them.
+            // The libraries are unloaded with the IO core: their handlers are not called again.
             InternalWritten = null;
             DipSwChanged = null;
         }
