@@ -134,6 +134,7 @@ namespace Simulator
             view = null;
             // The libraries are unloaded with the IO core: their handlers are not called again.
             InternalWritten = null;
+            DipSwChanged = null;
         }
 
         public void SetIOView(IIOView view)
