@@ -263,9 +263,14 @@ namespace Simulator
                 // second instance opening the same profile therefore gets an IOException here and
                 // reports the device as in use.
                 LockFile = File.Open(Common.GetProfilePath("lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                // Mono enforces the sharing mode only within one process; a lock on the first
+                // byte keeps other instances out.
+                LockFile.Lock(0, 1);
             }
             catch (IOException)
             {
+                if (LockFile != null) LockFile.Close();
+                LockFile = null;
                 return false;
             }
 

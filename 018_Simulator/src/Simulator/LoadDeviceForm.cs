@@ -273,7 +273,8 @@ namespace Simulator
                 // exception here is taken to mean the device is in use. OpenOrCreate leaves the
                 // file behind if it did not exist.
                 FileStream fs = File.Open(Path.Combine(dir , "lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                fs.Close();
+                // Another instance holds a lock on the first byte (see LibraryManager.LoadSettings).
+                using (fs) fs.Lock(0, 1);
                 return false;
             }
             catch (Exception)
