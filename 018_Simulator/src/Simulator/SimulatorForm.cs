@@ -436,7 +436,8 @@ namespace Simulator
             {
                 case 1:
                     // Type 1 with value 1 starts and 0 stops, acting only when the button is
-                    // enabled and shows the matching text.
+                    // enabled and shows the matching text. A start loads the files the IDE set,
+                    // as Load & Run does (the Start button itself keeps the flash).
                     if (!stopButton.Enabled) return;
                     if (val == 1)
                     {
@@ -445,11 +446,11 @@ namespace Simulator
                         {
                             if (this.InvokeRequired)
                             {
-                                this.Invoke(new EventHandler(stopButton_Click), this, EventArgs.Empty);
+                                this.Invoke(new EventHandler(restartButton_Click), this, EventArgs.Empty);
                             }
                             else
                             {
-                                stopButton_Click(this, EventArgs.Empty);
+                                restartButton_Click(this, EventArgs.Empty);
                             }
                         }
                     }
