@@ -688,7 +688,8 @@ namespace Simulator
 
                 System.Console.WriteLine("rtcu_main exited!");
                 // A normal return from RtcuStart, without an exit request, is treated as a crash:
-                // the session is marked stopped, torn down and reported as SWITCH_SLEEP.
+                // the session is marked stopped, torn down and reported as SWITCH_SLEEP, except
+                // for a power-down, whose state stays until the device wakes or is stopped.
                 if (mainThreadExit)
                 {
                     break;
@@ -697,7 +698,7 @@ namespace Simulator
                 // device crashed
                 mainThreadStopped.Set();
                 StopRtcuThread();
-                libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                if (!poweredDown) libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
             }
             mainThreadRunning = false;
             FWCalls.mpkUnInstall();
@@ -795,9 +796,9 @@ namespace Simulator
                     if (stopComplete == null) stopComplete = () =>
                     {
                         libMan.OnLibraryEvent(LibraryEvents.SIM_STOP, 0);
-                        physLEDs.SetValue(physLEDs.UserCount, false);
-                        physLEDs.SetValue(physLEDs.UserCount + 1, false);
-                        physLEDs.SetValue(physLEDs.UserCount + 2, false);
+                        physLEDs.SetValue(4, false);
+                        physLEDs.SetValue(5, false);
+                        physLEDs.SetValue(6, false);
                         LockLibMenu(false);
                     };
                     this.BeginInvoke(stopComplete);
