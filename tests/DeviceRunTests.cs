@@ -110,7 +110,7 @@ namespace Tests
         [Fact]
         public void EditWithANewSerialMovesTheDeviceAndCloneCopiesIt()
         {
-            // Mono keeps the home folder it started with, so the devices of earlier runs are there.
+            // Devices of an earlier run may still be there.
             foreach (string serial in new[] { "321999002", "321999003" })
             {
                 if (Directory.Exists(Path.Combine(TestEnv.Devices, serial))) Directory.Delete(Path.Combine(TestEnv.Devices, serial), true);
@@ -317,10 +317,9 @@ namespace Tests
 
         static Process StartProgram(string args)
         {
-            return Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnv.Bin, "Simulator.exe") + "\" " + args)
-            {
-                UseShellExecute = false,
-            });
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnv.Bin, "Simulator.exe") + "\" " + args) { UseShellExecute = false };
+            start.EnvironmentVariables["HOME"] = TestEnv.Home;
+            return Process.Start(start);
         }
 
         static TcpClient Connect(int port)
@@ -374,9 +373,13 @@ namespace Tests
         [Fact]
         public void CommandLineRunsTheDeviceAndTheIdeRunsTheRememberedOneAtTheNextStart()
         {
-            // Mono keeps the home folder it started with, and this process's devices lie below it;
-            // the program started here has the tests' own home.
-            string devices = TestEnv.Home + TestEnv.Devices.Substring(Environment.GetFolderPath(Environment.SpecialFolder.Personal).Length);
+            // The program started here gets the tests' folder as its home, and its devices lie
+            // there as the host's lie below this process's home.
+            string devices;
+            using (var form = new SimulatorForm())
+            {
+                devices = TestEnv.Home + TestEnv.Field<string>(form, "deviceFolder").Substring(Environment.GetFolderPath(Environment.SpecialFolder.Personal).Length);
+            }
             Assert.Equal(Device.SaveResult.SUCCESS, new Device { target = 1, Name = "Cmd", Serial = 321999060 }.Save(devices, true));
             string flash = Path.Combine(devices, "321999060", "memory_f.bin");
             byte[] image = Bytes(2000, 6);
