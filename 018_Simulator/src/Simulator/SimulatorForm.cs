@@ -1382,10 +1382,6 @@ namespace Simulator
             else
             {
                 commServer.Stop();
-                // Hiding the LED panel ends its update thread while messages are still pumped:
-                // under Mono the pumping it does once the window is gone would swallow the quit
-                // message of the main loop, and the program would not end.
-                physLEDs.Visible = false;
                 // ExitSim ends the worker before the device is closed and the halt descriptor is
                 // freed, since the worker and firmware may still use them.
                 ExitSim();
