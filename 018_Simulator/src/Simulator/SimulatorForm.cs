@@ -1143,10 +1143,12 @@ namespace Simulator
                     return false;
                 }
             }
+            // The restart thread clears its field as it ends, so it is read once, before the wake.
+            Thread pdThread = restartThread;
             WakePowerDownAndStop();
-            if (wait && restartThread != null && restartThread.IsAlive)
+            if (wait && pdThread != null && pdThread.IsAlive)
             {
-                restartThread.Join();
+                pdThread.Join();
             }
             return true;
         }
