@@ -90,6 +90,13 @@ namespace MemoryIO
             memCtl.StartValue = newAddr;
 
             tabControl1.TabPages.Insert(tabIdx, memCtl);
+            // Mono keeps the selected index on an insert, where Windows moves it with the page it
+            // was on: that page is hidden and the new page is selected from none.
+            if (tabControl1.SelectedIndex == tabIdx)
+            {
+                tabControl1.TabPages[tabIdx + 1].Hide();
+                tabControl1.SelectedIndex = -1;
+            }
             // This raises SelectedIndexChanged, which records the new page in oldTab and refreshes
             // it.
             tabControl1.SelectedIndex = tabIdx;
