@@ -104,6 +104,8 @@ namespace Persistent
             modifyText = new ModifyText();
             modifyBin = new ModifyBinary();
             InitializeComponent();
+            // Under Mono the auto-sized button panel takes no height from its anchored buttons.
+            panel1.MinimumSize = new System.Drawing.Size(0, panel2.Bottom + panel2.Top);
             // Rows whose Contents is null are hidden. Set before the first UpdateGrid so unfetched
             // and erased entries never show.
             bindingSource.Filter = "[Contents] NOT IS Null";
