@@ -155,7 +155,8 @@ namespace Tests
             var manager = NewManager();
             var persistent = NewPersistent(manager, 123999712);
             Assert.True(persistent.WriteMemory(false, MemoryType.XFLASH, 1000, 1, new[] { Entry(1000, PersistentEntryType.TEXT, Encoding.ASCII.GetBytes("far")) }));
-            var loader = TestEnv.Field<PersistentLoader>(TestEnv.Field<PersistForm>(persistent, "form"), "xflashLoader");
+            var form = TestEnv.Field<PersistForm>(persistent, "form");
+            var loader = TestEnv.Field<PersistentLoader>(form, "xflashLoader");
             Assert.False(loader.Enabled);
 
             manager.OnEmuSetRunning(true);
@@ -165,6 +166,9 @@ namespace Tests
             var grid = TestEnv.Field<DataGridView>(loader, "dataGridView1");
             Assert.True(TestEnv.WaitFor(() => grid.Rows.Count == 1));
             Assert.Equal("[far]", grid.Rows[0].Cells[1].Value);
+            TestEnv.Field<TabControl>(form, "tabControl1").SelectedIndex = 2;
+            form.Show();
+            Assert.True(TestEnv.WaitFor(() => grid.Columns[1].AutoSizeMode == DataGridViewAutoSizeColumnMode.Fill && grid.Columns[1].Width > 300));
 
             manager.OnEmuSetRunning(false);
             Assert.True(TestEnv.WaitFor(() => !loader.Enabled && !loader.AutoUpdate));
@@ -216,6 +220,22 @@ namespace Tests
                 Assert.Equal(5, dialog.DataSize);
                 Assert.Equal(new byte[] { 0xAF, 0x72, 3, 0, 0 }, dialog.GetData());
                 Assert.Equal(new byte[] { 1, 2, 3 }, original);
+            }
+        }
+
+        [Fact]
+        public void AnIndexTypedOutsideTheRangeIsTakenAtTheRangesEndOnSave()
+        {
+            using (var dialog = new ModifyText())
+            {
+                dialog.MaxIndex = 10;
+                dialog.Index = -1;
+                var box = TestEnv.Field<NumericUpDown>(dialog, "indexVal");
+                box.Text = "5";
+                Assert.Equal(5, dialog.Index);
+                box.Text = "50";
+                TestEnv.Call(dialog, "ModifyText_FormClosing", dialog, new FormClosingEventArgs(CloseReason.None, false));
+                Assert.Equal(10, dialog.Index);
             }
         }
     }

@@ -189,6 +189,7 @@ namespace PersistentData
             this.Name = "ModifyBinary";
             this.Text = "Modify binary";
             this.Activated += new System.EventHandler(this.ModifyBinary_Activated);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ModifyBinary_FormClosing);
             this.VisibleChanged += new System.EventHandler(this.ModifyBinary_VisibleChanged);
             this.flowLayoutPanel1.ResumeLayout(false);
             this.panel1.ResumeLayout(false);

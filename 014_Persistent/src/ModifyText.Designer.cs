@@ -153,6 +153,7 @@ namespace Persistent
             this.Name = "ModifyText";
             this.Text = "Modify text";
             this.Activated += new System.EventHandler(this.ModifyText_Activated);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ModifyText_FormClosing);
             this.VisibleChanged += new System.EventHandler(this.ModifyText_VisibleChanged);
             this.flowLayoutPanel1.ResumeLayout(false);
             this.panel1.ResumeLayout(false);

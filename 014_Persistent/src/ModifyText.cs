@@ -70,6 +70,22 @@ namespace Persistent
             }
         }
 
+        /// <summary>
+        /// Mono misses a number typed in a box once the box has shown a number it was given, so
+        /// the text is taken here, within the box's limits.
+        /// </summary>
+        private void ModifyText_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            foreach (NumericUpDown box in new NumericUpDown[] { this.indexVal })
+            {
+                decimal typed;
+                if (decimal.TryParse(box.Text, out typed))
+                {
+                    box.Value = Math.Max(box.Minimum, Math.Min(box.Maximum, Math.Round(typed)));
+                }
+            }
+        }
+
         private void ModifyText_Activated(object sender, EventArgs e)
         {
             this.text.Focus();

@@ -134,16 +134,21 @@ namespace Persistent
             if (bindingSource.DataSource != null)
             {
                 dataGridView1.DataSource = bindingSource;
-                // Grid columns exist only after binding has generated them. Column 0 is Num and
-                // column 1 is Contents.
-                if (dataGridView1.Columns.Count >= 2)
-                {
-                    dataGridView1.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
-                    dataGridView1.Columns[0].SortMode = DataGridViewColumnSortMode.Programmatic;
-                    dataGridView1.Columns[0].Frozen = true;
-                    dataGridView1.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-                    dataGridView1.Columns[1].SortMode = DataGridViewColumnSortMode.Programmatic;
-                }
+                SetColumns();
+            }
+        }
+
+        private void SetColumns()
+        {
+            // Grid columns exist only after binding has generated them. Column 0 is Num and
+            // column 1 is Contents.
+            if (dataGridView1.Columns.Count >= 2)
+            {
+                dataGridView1.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
+                dataGridView1.Columns[0].SortMode = DataGridViewColumnSortMode.Programmatic;
+                dataGridView1.Columns[0].Frozen = true;
+                dataGridView1.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                dataGridView1.Columns[1].SortMode = DataGridViewColumnSortMode.Programmatic;
             }
         }
 
@@ -604,6 +609,12 @@ namespace Persistent
 
         private void dataGridView1_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
         {
+            // Mono makes the columns again when the grid is first shown, without their modes.
+            if (dataGridView1.Columns.Count >= 2 && dataGridView1.Columns[1].AutoSizeMode == DataGridViewAutoSizeColumnMode.NotSet)
+            {
+                SetColumns();
+                FillContent = true;
+            }
             CheckColWidth();
         }
 
