@@ -238,5 +238,34 @@ namespace Tests
                 Assert.Equal(10, dialog.Index);
             }
         }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate void SaveData(int type, int index, IntPtr data, int size);
+
+        [Fact]
+        public void ARecordTheDeviceSavesShowsInThePersistentWindow()
+        {
+            var manager = NewManager();
+            var persistent = NewPersistent(manager, 123999714);
+            Simulator.flash.FlashPrepare.Init();
+            Simulator.flash.FlashPrepare.LoadFlash(Common.GetProfilePath("memory"));
+            FWCalls.Init();
+            var run = new System.Threading.Thread(() => FWCalls.RtcuStart());
+            run.Start();
+            manager.OnEmuSetRunning(true);
+
+            IntPtr data = Marshal.AllocHGlobal(3);
+            Marshal.Copy(Encoding.ASCII.GetBytes("RUN"), 0, data, 3);
+            Common.FindFunction<SaveData>("persistentSaveData")(1, 26, data, 3);
+            Marshal.FreeHGlobal(data);
+            var fram = TestEnv.Field<PersistentLoader>(TestEnv.Field<PersistForm>(persistent, "form"), "framLoader");
+            Assert.True(TestEnv.WaitFor(() => TestEnv.Field<PersistentEntry[]>(fram, "data")[26].Contents == "[Len=  3::52 55 4E ]"));
+
+            FWCalls.RtcuStop();
+            run.Join();
+            manager.OnEmuSetRunning(false);
+            persistent.StopLibrary();
+            Common.UnloadSingleLib();
+        }
     }
 }

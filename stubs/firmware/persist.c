@@ -2,7 +2,8 @@
  * kinds: FLASH (type 0) and XFLASH (type 2), the two flash devices, and FRAM (type 1), kept in the
  * battery-backed SRAM. A slot holds a record as the program writes it: a two-byte marker (CA FE
  * text, FA CE binary), the data's length, then the data; an empty slot has length 0. The program
- * reads and writes the slots of a range through an iterator, under the MPK lock. */
+ * reads and writes the slots of a range through an iterator, under the MPK lock; what the device
+ * itself saves (persist_save) it learns through the notify callback. */
 #include "fw.h"
 #include <errno.h>
 #include <stdio.h>
@@ -24,6 +25,9 @@ static uint32_t seq;
 
 typedef uint8_t (*notify_cb)(int type, int index, int binary, const void *data, int size);
 static notify_cb notify;
+/* The slots the device itself changed since the last turn of the loop. */
+static uint8_t changed[TYPES][1024];
+static int any_changed;
 
 EXPORT void persistentRegisterNotify(notify_cb cb)
 {
@@ -138,3 +142,47 @@ EXPORT int persistentIteratorWrite(int conn, const uint8_t *rec, int32_t *writte
     fw_unlock();
     return ret;
 }
+
+/* A save of the device itself (pwr.c's persistentSaveData), slot index counted from 0. The
+ * program is told at the next turn of the loop, outside the MPK lock its caller may hold. */
+int persist_save(int type, int index, int binary, const void *data, int size)
+{
+    if (type < 0 || type >= TYPES || index < 0 || (uint32_t)index >= slots[type] || size < 0 || size > 255) return -1;
+    fw_lock();
+    uint8_t *slot = mem[type][index];
+    memset(slot, 0, REC_SIZE);
+    slot[0] = binary ? 0xFA : 0xCA;
+    slot[1] = binary ? 0xCE : 0xFE;
+    slot[2] = (uint8_t)size;
+    memcpy(slot + 3, data, size);
+    changed[type][index] = 1;
+    any_changed = 1;
+    seq++;
+    fw_unlock();
+    return 0;
+}
+
+static void persist_tick(void)
+{
+    if (!any_changed) return;
+    fw_lock();
+    any_changed = 0;
+    fw_unlock();
+    uint8_t rec[REC_SIZE];
+    for (int type = 0; type < TYPES; type++) {
+        for (uint32_t i = 0; i < slots[type]; i++) {
+            fw_lock();
+            int found = changed[type][i];
+            changed[type][i] = 0;
+            if (found) memcpy(rec, mem[type][i], REC_SIZE);
+            fw_unlock();
+            if (!found) continue;
+            notify_cb cb = notify;
+            if (cb) cb(type, (int)i, rec[0] == 0xFA, rec + 3, rec[2]);
+            fw_log("Persistent %s entry %u saved by the device", names[type], i);
+        }
+    }
+}
+
+static fw_module persist = { NULL, persist_tick, NULL };
+FW_MODULE(persist)

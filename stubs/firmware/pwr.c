@@ -107,8 +107,11 @@ static const char *record_file(int32_t type, int32_t index)
     return fw_device_file(name);
 }
 
+int persist_save(int type, int index, int binary, const void *data, int size);
+
 EXPORT void persistentSaveData(int32_t type, int32_t index, const void *data, int32_t size)
 {
+    persist_save(type, index, 1, data, size);
     FILE *f = fopen(record_file(type, index), "wb");
     if (!f) return;
     fwrite(data, 1, size, f);
