@@ -49,7 +49,8 @@ namespace Tests
             var mem = new MemIO();
             mem.InitLibrary(1, new Dictionary<string, string>(), manager);
             mem.run_library();
-            var tabs = TestEnv.Field<TabControl>(TestEnv.Field<MemForm>(mem, "form"), "tabControl1");
+            var form = TestEnv.Field<MemForm>(mem, "form");
+            var tabs = TestEnv.Field<TabControl>(form, "tabControl1");
             var page = (MemoryControl)tabs.SelectedTab;
             Assert.Equal("1 - 16", page.Text);
             var entries = TestEnv.Field<MemoryEntry[]>(page, "memoryEntries");
@@ -68,9 +69,12 @@ namespace Tests
             next.StartValue = 4081;
             next.UpdateValues();
             Assert.Equal(-1, TestEnv.Field<MemoryEntry[]>(next, "memoryEntries")[15].Value);
+            // Closing the selected page selects the first one.
+            TestEnv.Call(form, "CloseTab", next);
+            Assert.Same(page, tabs.SelectedTab);
 
             manager.OnLibraryEvent(LibraryEvents.STOP, 0);
-            Assert.True(next.ReadOnly);
+            Assert.True(page.ReadOnly);
             mem.StopLibrary();
             Common.UnloadSingleLib();
         }

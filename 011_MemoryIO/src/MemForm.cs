@@ -104,11 +104,17 @@ namespace MemoryIO
 
         private void CloseTab(TabPage page)
         {
+            TabPage keep = tabControl1.SelectedTab;
             tabControl1.TabPages.Remove(page);
             if (page is MemoryControl)
             {
                 memControls.Remove((MemoryControl)page);
             }
+            // Windows keeps the selected page, or selects the first page when the selected one is
+            // closed; Mono keeps the selected index. That page is selected again from none.
+            if (keep == page) keep = tabControl1.TabPages[0];
+            tabControl1.SelectedIndex = -1;
+            tabControl1.SelectedTab = keep;
         }
 
         private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
