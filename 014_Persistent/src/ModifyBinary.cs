@@ -101,20 +101,9 @@ namespace PersistentData
             }
         }
 
-        /// <summary>
-        /// Mono misses a number typed in a box once the box has shown a number it was given, so
-        /// the text is taken here, within the box's limits.
-        /// </summary>
         private void ModifyBinary_FormClosing(object sender, FormClosingEventArgs e)
         {
-            foreach (NumericUpDown box in new NumericUpDown[] { this.indexVal, this.sizeVal })
-            {
-                decimal typed;
-                if (decimal.TryParse(box.Text, out typed))
-                {
-                    box.Value = Math.Max(box.Minimum, Math.Min(box.Maximum, Math.Round(typed)));
-                }
-            }
+            Persistent.ModifyText.TakeTyped(this.indexVal, this.sizeVal);
         }
 
         private void ModifyBinary_Activated(object sender, EventArgs e)

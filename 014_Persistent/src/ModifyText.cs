@@ -70,13 +70,18 @@ namespace Persistent
             }
         }
 
-        /// <summary>
-        /// Mono misses a number typed in a box once the box has shown a number it was given, so
-        /// the text is taken here, within the box's limits.
-        /// </summary>
         private void ModifyText_FormClosing(object sender, FormClosingEventArgs e)
         {
-            foreach (NumericUpDown box in new NumericUpDown[] { this.indexVal })
+            TakeTyped(this.indexVal);
+        }
+
+        /// <summary>
+        /// Mono misses a number typed in a box once the box has shown a number it was given, so
+        /// the dialogs take the text when they close, within the box's limits.
+        /// </summary>
+        internal static void TakeTyped(params NumericUpDown[] boxes)
+        {
+            foreach (NumericUpDown box in boxes)
             {
                 decimal typed;
                 if (decimal.TryParse(box.Text, out typed))
