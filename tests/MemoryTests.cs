@@ -94,7 +94,7 @@ namespace Tests
             Assert.Equal(1, raised);
             Assert.Equal(-1, entry.Value);
         }
-    
+
         private static readonly MemoryType[] Types = { MemoryType.FLASH, MemoryType.FRAM, MemoryType.XFLASH };
 
         /// <summary>
