@@ -90,6 +90,13 @@ namespace MemoryIO
             memCtl.StartValue = newAddr;
 
             tabControl1.TabPages.Insert(tabIdx, memCtl);
+            // Mono keeps the selected index on an insert, where Windows moves it with the page it
+            // was on: that page is hidden and the new page is selected from none.
+            if (tabControl1.SelectedIndex == tabIdx)
+            {
+                tabControl1.TabPages[tabIdx + 1].Hide();
+                tabControl1.SelectedIndex = -1;
+            }
             // This raises SelectedIndexChanged, which records the new page in oldTab and refreshes
             // it.
             tabControl1.SelectedIndex = tabIdx;
@@ -97,11 +104,17 @@ namespace MemoryIO
 
         private void CloseTab(TabPage page)
         {
+            TabPage keep = tabControl1.SelectedTab;
             tabControl1.TabPages.Remove(page);
             if (page is MemoryControl)
             {
                 memControls.Remove((MemoryControl)page);
             }
+            // Windows keeps the selected page, or selects the first page when the selected one is
+            // closed; Mono keeps the selected index. That page is selected again from none.
+            if (keep == page) keep = tabControl1.TabPages[0];
+            tabControl1.SelectedIndex = -1;
+            tabControl1.SelectedTab = keep;
         }
 
         private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)

@@ -70,6 +70,27 @@ namespace Persistent
             }
         }
 
+        private void ModifyText_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            TakeTyped(this.indexVal);
+        }
+
+        /// <summary>
+        /// Mono misses a number typed in a box once the box has shown a number it was given, so
+        /// the dialogs take the text when they close, within the box's limits.
+        /// </summary>
+        internal static void TakeTyped(params NumericUpDown[] boxes)
+        {
+            foreach (NumericUpDown box in boxes)
+            {
+                decimal typed;
+                if (decimal.TryParse(box.Text, out typed))
+                {
+                    box.Value = Math.Max(box.Minimum, Math.Min(box.Maximum, Math.Round(typed)));
+                }
+            }
+        }
+
         private void ModifyText_Activated(object sender, EventArgs e)
         {
             this.text.Focus();
