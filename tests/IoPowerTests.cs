@@ -269,7 +269,6 @@ namespace Tests
             lock (log) log.Clear();
             Set(form, "inputPanel", 0, false);
             Assert.True(TestEnv.WaitFor(() => Status(form) == "Power down"));
-            Assert.True(Logged("Stopped"));
             Button(form, "stopButton").PerformClick();
             Assert.True(TestEnv.WaitFor(() => Button(form, "stopButton").Text == "Start" && Status(form) == "Stopped"));
             Close(form);

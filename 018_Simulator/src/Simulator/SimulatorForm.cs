@@ -1144,11 +1144,13 @@ namespace Simulator
                 }
             }
             // The restart thread clears its field as it ends, so it is read once, before the wake.
+            // Messages are pumped while it ends: the libraries it tells of the stop may wait for
+            // this thread.
             Thread pdThread = restartThread;
             WakePowerDownAndStop();
-            if (wait && pdThread != null && pdThread.IsAlive)
+            while (wait && pdThread != null && pdThread.IsAlive)
             {
-                pdThread.Join();
+                Application.DoEvents();
             }
             return true;
         }
