@@ -47,8 +47,12 @@ namespace Simulator
             return singleLib != IntPtr.Zero;
         }
 
+        /// <summary>
+        /// Frees the target library; the MPK lock goes with it.
+        /// </summary>
         public static void UnloadSingleLib()
         {
+            SetMPKLib(false);
             if (singleLib != IntPtr.Zero)
             {
                 FreeLibrary(singleLib);
