@@ -179,6 +179,27 @@ namespace Tests
         }
 
         [Fact]
+        public void StopAfterSwitchingDevicesStopsAndARefusedDeviceLeavesNoDeviceShown()
+        {
+            var form = Open(123999406);
+            Man(form).ShowGui("pwr", "pwrman", true);
+            LoadAndRun(form);
+            TestEnv.NewDevice(123999407);
+            Assert.Equal(LibraryManager.LoadError.OK, TestEnv.Call(form, "LoadDevice", 123999407u));
+            LoadAndRun(form);
+            Button(form, "stopButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Button(form, "stopButton").Text == "Start" && Status(form) == "Stopped"));
+            // A further run starts: no handler of the first device ended the run thread at the stop.
+            LoadAndRun(form);
+
+            var refused = new Simulator.data.Device { target = 1, Name = "Refused", Serial = 123456789 };
+            Assert.Equal(LibraryManager.LoadError.INVALID_DEV, TestEnv.Call(form, "SelectDevice", refused));
+            Assert.Equal("No device", form.Text);
+            Assert.Equal("N/A", TestEnv.Field<Label>(form, "serialNumber").Text);
+            Close(form);
+        }
+
+        [Fact]
         public void IoWindowEchoesInputsKeepsTheDipSwitchesInStepAndClearsOutputsOnStop()
         {
             var form = Open(123999403);

@@ -732,10 +732,16 @@ namespace Simulator
             FWCalls.Clear();
             Console.WriteLine("Unload lib");
             Common.UnloadSingleLib();
-            // Running and stopping subscribers are dropped, so handlers from unloaded libraries
-            // are not called after a reload.
+            // The libraries' subscribers are dropped (the host keeps its power state handler), so
+            // handlers from unloaded libraries are not called after a reload.
             EmuStopping = null;
             EmuRunning = null;
+            PowerEvent = null;
+            ApplyWakeInterrupts = null;
+            foreach (Delegate handler in PowerStateChanged?.GetInvocationList() ?? new Delegate[0])
+            {
+                if (handler.Target is GuiLib) PowerStateChanged -= (PowerStateChangedHandler)handler;
+            }
             if (GuiLibsDomain != null)
             {
                 Console.WriteLine("Unload domain");

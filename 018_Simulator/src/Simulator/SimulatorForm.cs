@@ -1529,11 +1529,13 @@ namespace Simulator
             LibraryManager.LoadError ret = libMan.SetDevice(dev, deviceFolder, targets.Get(dev.target));
             if (ret != LibraryManager.LoadError.OK)
             {
+                ShowDevice(null);
                 populateLibMenu();
                 return ret;
             }
             if (!libMan.LoadLibraries(dev.Serial))
             {
+                ShowDevice(null);
                 return LibraryManager.LoadError.LIB_LOAD;
             }
             IOCore.Instance.DipSwChanged += new EventHandler(IO_DipSwChanged);
