@@ -200,6 +200,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedLoadBringsStartBackAndAGoodFileRunsAfterIt()
+        {
+            var form = Open(123999408);
+            var boxCloser = new Timer { Interval = 200 };
+            boxCloser.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.Close();
+            };
+            boxCloser.Start();
+            Assert.True((bool)TestEnv.Call(form, "SetFile", Path.Combine(TestEnv.Home, "app.rpc")));
+            Button(form, "restartButton").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Button(form, "stopButton").Enabled && Button(form, "stopButton").Text == "Start"));
+            boxCloser.Stop();
+            LoadAndRun(form);
+            Close(form);
+        }
+
+        [Fact]
         public void IoWindowEchoesInputsKeepsTheDipSwitchesInStepAndClearsOutputsOnStop()
         {
             var form = Open(123999403);

@@ -1225,6 +1225,8 @@ namespace Simulator
                     start_sim();
                     return true;
                 }
+                // The load failed: the buttons come back as they were before the attempt.
+                UpdatePowerState(pm_pwr_event.SWITCH_SLEEP);
             }
             return false;
         }
