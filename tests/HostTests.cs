@@ -133,7 +133,12 @@ namespace Tests
             server.Start();
             try
             {
-                using (var client = new TcpClient("127.0.0.1", port))
+                // A client that drops its connection with replies unread ends only itself.
+                var dropped = new TcpClient("127.0.0.1", port) { LingerState = new LingerOption(true, 0) };
+                dropped.GetStream().Write(Encoding.ASCII.GetBytes("JUMP\nJUMP\n"), 0, 10);
+                System.Threading.Thread.Sleep(200);
+                dropped.Client.Close();
+                using (var client = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 })
                 using (var reader = new StreamReader(client.GetStream()))
                 using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" })
                 {

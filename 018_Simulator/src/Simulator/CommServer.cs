@@ -114,11 +114,21 @@ namespace Simulator
         private void Listen()
         {
             TcpListener l = listener;
-            try
+            while (true)
             {
-                while (true)
+                TcpClient c;
+                try
                 {
-                    using (TcpClient c = l.AcceptTcpClient())
+                    c = l.AcceptTcpClient();
+                }
+                catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    // The listener was stopped.
+                    return;
+                }
+                try
+                {
+                    using (c)
                     using (StreamReader reader = new StreamReader(c.GetStream(), Encoding.UTF8))
                     {
                         lock (clientLock)
@@ -130,16 +140,16 @@ namespace Simulator
                         {
                             Send(Command(line.Trim()) ? "OK" : "ERROR " + line.Trim());
                         }
-                        lock (clientLock)
-                        {
-                            client = null;
-                        }
                     }
                 }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
-            {
-                // The listener was stopped.
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    // The connection of this client failed; the next one is served.
+                }
+                lock (clientLock)
+                {
+                    client = null;
+                }
             }
         }
 
