@@ -218,6 +218,20 @@ namespace Tests
         }
 
         [Fact]
+        public void HaltEndsTheEnergyMeasurementAndTheFirmwareRunsOn()
+        {
+            var form = Open(123999409);
+            LoadAndRun(form);
+            // The firmware's report of the energy measurement (ENERGY_MEAS).
+            TestEnv.Call(Lib(form, "pwr", "pwrman"), "pm_eventNotif", 6, 0u, 0u);
+            Assert.True(TestEnv.WaitFor(() => Button(form, "haltButton").Enabled));
+            Button(form, "haltButton").PerformClick();
+            Assert.True(Logged("Halted, running on"));
+            Assert.True(TestEnv.WaitFor(() => Running(form) && !Button(form, "haltButton").Enabled));
+            Close(form);
+        }
+
+        [Fact]
         public void IoWindowEchoesInputsKeepsTheDipSwitchesInStepAndClearsOutputsOnStop()
         {
             var form = Open(123999403);

@@ -165,9 +165,13 @@ EXPORT void moncInstallHaltHandler(void *desc, halt_cb handler)
     fw_unlock();
 }
 
+void pwr_energy(void);
+void pwr_halted(void);
+
 EXPORT void moncCallHaltHandlers(void)
 {
     for (int i = 0; i < halt_count; i++) halt_handlers[i]();
+    pwr_halted();
 }
 
 EXPORT int mpkUnInstall(void)
@@ -191,11 +195,12 @@ static int program_present(void)
 }
 
 /* A line of text the device received: "exit <code>" ends the program with that exit code,
- * "fault <text>" reports a fault. */
+ * "fault <text>" reports a fault, "energy" enters the energy measurement (ENERGY_MEAS). */
 void fw_command(const char *line)
 {
     if (strncmp(line, "exit ", 5) == 0) fw_terminate((int16_t)atoi(line + 5));
     else if (strncmp(line, "fault ", 6) == 0) fw_fault(line + 6);
+    else if (strcmp(line, "energy") == 0) pwr_energy();
 }
 
 EXPORT int rtcurt_main(void)

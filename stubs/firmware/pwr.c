@@ -2,8 +2,11 @@
  * At each start the device reports NORMAL_POWER and selects the ignition and a timer as its wake
  * sources. When the ignition input falls while it runs, it suspends (SW_SUSPEND) with those wake
  * sources; a RESET interrupt is answered with HOT_BOOT, the host's stop (SWITCH_SLEEP) with the
- * state SWITCH_SLEEP. The battery takes the supply voltage and level the program sets: the
- * charger is on from 8 V up, and the battery then charges by 1 % every 10 s up to 100 %.
+ * state SWITCH_SLEEP. The energy measurement (ENERGY_MEAS), entered by a received line "energy",
+ * ends when the host calls the halt handlers: NORMAL_POWER follows in the next turn of the loop,
+ * since the host holds the MPK lock in that call. The battery takes the supply voltage and level
+ * the program sets: the charger is on from 8 V up, and the battery then charges by 1 % every 10 s
+ * up to 100 %.
  * Persistent records written by the program (the run-on-battery marker "RUN" is type 1, index
  * 26) are kept as files in the device's folder. */
 #include "fw.h"
@@ -11,7 +14,7 @@
 #include <string.h>
 
 /* Power states (pm_pwr_event) and interrupt codes (PWR_ISR_TYPES) as the program numbers them. */
-enum { HOT_BOOT = 1, SW_SUSPEND = 2, NORMAL_POWER = 4, SWITCH_SLEEP = 5 };
+enum { HOT_BOOT = 1, SW_SUSPEND = 2, NORMAL_POWER = 4, SWITCH_SLEEP = 5, ENERGY_MEAS = 6 };
 #define ISR_RESET 0x80000000u
 #define ISR_STOPPED 0x18000000u
 /* Wake sources (WakeSources) and the SW_SUSPEND wake bits. */
@@ -47,7 +50,7 @@ static bat_level_cb battery_level;
 static bat_init_cb battery_init;
 
 static uint32_t pending_isr;
-static int suspended, ignition, power_fail, charger, charging;
+static int suspended, ignition, power_fail, charger, charging, halted;
 static int8_t level;
 static uint16_t supply;
 static uint64_t charge_since;
@@ -130,10 +133,24 @@ EXPORT int32_t pmBatteryOperation(void)
     return n == 3 && memcmp(buf, "RUN", 3) == 0;
 }
 
+void pwr_energy(void)
+{
+    fw_log("Energy measurement");
+    if (notify) notify(ENERGY_MEAS, 0, 0);
+}
+
+void pwr_halted(void)
+{
+    fw_lock();
+    halted = 1;
+    fw_unlock();
+}
+
 static void pwr_boot(void)
 {
     fw_lock();
     pending_isr = 0;
+    halted = 0;
     fw_unlock();
     suspended = 0;
     charger = charging = power_fail = -1;
@@ -151,8 +168,14 @@ static void pwr_tick(void)
     if (suspended) return;
     fw_lock();
     uint32_t isr = pending_isr;
+    int resume = halted;
     pending_isr = 0;
+    halted = 0;
     fw_unlock();
+    if (resume) {
+        fw_log("Halted, running on");
+        if (notify) notify(NORMAL_POWER, 0, 0);
+    }
     if (isr & ISR_RESET) {
         fw_log("Reset");
         suspended = 1;
