@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using GPS;
 using LcdControl;
@@ -34,6 +36,35 @@ namespace Tests
             Assert.False(Validate(lat, "45 0.0E"));
             lat.Value = new CoordinateBox.DecimalMinutesData(55, 40, 1234, false);
             Assert.Equal("55° 40.1234'S", lat.Text);
+        }
+
+        [Fact]
+        public void GpsExampleTabsOnFromACorrectedCoordinate()
+        {
+            Exception thrown = null;
+            ThreadExceptionEventHandler caught = (s, e) => thrown = e.Exception;
+            Application.ThreadException += caught;
+            try
+            {
+                using (var form = new GpsExample.GpsExampleForm())
+                {
+                    form.Show();
+                    CoordinateBox longitude = form.Controls[1].Controls.OfType<CoordinateBox>().Single(b => b.Type == CoordinateBox.CoordinateType.LONGITUDE);
+                    longitude.Focus();
+                    longitude.Text = "181 0.0E";
+                    form.SelectNextControl(longitude, true, true, true, true);
+                    Assert.True(longitude.Focused);
+                    longitude.Text = "45 5.3E";
+                    form.SelectNextControl(longitude, true, true, true, true);
+                    Application.DoEvents();
+                    Assert.Null(thrown);
+                    Assert.False(longitude.Focused);
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= caught;
+            }
         }
 
         [Fact]

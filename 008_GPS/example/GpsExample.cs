@@ -49,9 +49,11 @@ namespace GpsExample
             };
             format.SelectedIndex = 0;
             FlowLayoutPanel coords = new FlowLayoutPanel() { Dock = DockStyle.Top, AutoSize = true };
-            coords.Controls.AddRange(new Control[] { new Label() { Text = "Format", AutoSize = true }, format,
-                new Label() { Text = "Latitude", AutoSize = true }, latitude,
-                new Label() { Text = "Longitude", AutoSize = true }, longitude });
+            // The format box follows the coordinates: under Mono a refused Tab into a satellite row
+            // (a UserControl) leaves the row holding the coordinate box, and entering it later throws.
+            coords.Controls.AddRange(new Control[] { new Label() { Text = "Latitude", AutoSize = true }, latitude,
+                new Label() { Text = "Longitude", AutoSize = true }, longitude,
+                new Label() { Text = "Format", AutoSize = true }, format });
 
             Controls.Add(panel);
             Controls.Add(coords);
