@@ -68,6 +68,21 @@ namespace Tests
         }
 
         [Fact]
+        public void GpsExampleOffersOnlyFormatsTheBoxChecks()
+        {
+            using (var form = new GpsExample.GpsExampleForm())
+            {
+                ComboBox format = form.Controls[1].Controls.OfType<ComboBox>().Single();
+                CoordinateBox longitude = form.Controls[1].Controls.OfType<CoordinateBox>().Single(b => b.Type == CoordinateBox.CoordinateType.LONGITUDE);
+                foreach (object system in format.Items)
+                {
+                    format.SelectedItem = system;
+                    Assert.False(Validate(longitude, "181 0.0E"));
+                }
+            }
+        }
+
+        [Fact]
         public void ResetClearsTheCountsOfEverySystem()
         {
             SatelliteData.Reset();

@@ -7,7 +7,7 @@ namespace GpsExample
 {
     /// <summary>
     /// Example of the GPS controls: satellite rows of each system with their shared counts, and a
-    /// latitude and a longitude box in each coordinate format.
+    /// latitude and a longitude box in each coordinate format the box converts.
     /// </summary>
     class GpsExampleForm : Form
     {
@@ -39,9 +39,7 @@ namespace GpsExample
             latitude.Value = new CoordinateBox.DecimalMinutesData(55, 40, 1234, true);
             longitude.Value = new CoordinateBox.DecimalMinutesData(120, 5, 3000, true);
             ComboBox format = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 180 };
-            format.Items.AddRange(new object[] { CoordinateBox.CoordinateSystem.DegreeDecimalMinutes,
-                CoordinateBox.CoordinateSystem.DegreeMinuteSecond, CoordinateBox.CoordinateSystem.DecimalDegrees,
-                CoordinateBox.CoordinateSystem.UTM });
+            format.Items.AddRange(new object[] { CoordinateBox.CoordinateSystem.DegreeDecimalMinutes });
             format.SelectedIndexChanged += (s, e) =>
             {
                 latitude.System = (CoordinateBox.CoordinateSystem)format.SelectedItem;
