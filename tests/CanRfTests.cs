@@ -271,6 +271,7 @@ namespace Tests
                     dev.Stop();
                     Assert.False(canSend.AutoSenderEnabled || rfSend.AutoSenderEnabled);
                 }
+                Assert.Single(TestEnv.Field<Delegate>(IOCore.Instance, "InternalWritten").GetInvocationList());
                 Assert.True(TestEnv.WaitFor(() => !SendingEnabled(canSend) && !SendingEnabled(rfSend)));
                 can.StopLibrary();
                 rf.StopLibrary();

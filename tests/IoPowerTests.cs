@@ -175,6 +175,8 @@ namespace Tests
             Assert.True(Logged("Reset"));
             Assert.True(Logged("Power on"));
             Assert.True(TestEnv.WaitFor(() => Running(form)));
+            // Three starts: the IO and the power window each handle an internal write once.
+            Assert.Equal(2, TestEnv.Field<Delegate>(IOCore.Instance, "InternalWritten").GetInvocationList().Length);
             Close(form);
         }
 

@@ -57,6 +57,7 @@ namespace CAN
 
         public override int run_library()
         {
+            Simulator.IOCore.Instance.InternalWritten -= Instance_InternalWritten;
             Simulator.IOCore.Instance.InternalWritten += new IOCore.IntWrittenHandler(Instance_InternalWritten);
 
             // The delegate is kept in a field so the garbage collector does not reclaim it while

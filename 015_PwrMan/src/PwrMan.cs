@@ -178,8 +178,8 @@ namespace PwrMan
             // still null.
             BatCalls.registerHandler(chgrHandler, batLevelHandler, bat_init_handler);
 
-            // The hook is attached on each run, so running again adds another subscription.
             form.SetNames(IOCore.Instance.GetIONames());
+            IOCore.Instance.InternalWritten -= Instance_InternalWritten;
             IOCore.Instance.InternalWritten += new IOCore.IntWrittenHandler(Instance_InternalWritten);
             return 0;
         }

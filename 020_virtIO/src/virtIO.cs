@@ -39,8 +39,7 @@ namespace virtIO
 
         public override int run_library()
         {
-            // Subscribes on every call with no matching unsubscribe here, so repeated runs add
-            // duplicate handlers and each write would update the form more than once.
+            Simulator.IOCore.Instance.InternalWritten -= IntWrite;
             Simulator.IOCore.Instance.InternalWritten += new Simulator.IOCore.IntWrittenHandler(IntWrite);
 
             form.EnableOutput();
