@@ -285,6 +285,7 @@ namespace Tests
             onboard.DipVal = 0x8;
             IOCore.Instance.OnDipSwChanged(this, EventArgs.Empty);
             Assert.True(view.GetIO(IO_TYPES.TYPE_DIP, 3));
+            Assert.Equal(4, TestEnv.Call(TestEnv.Field<object>(view, "swPanel"), "get_Count"));
             Assert.False(view.GetIO(IO_TYPES.TYPE_DIP, 4));
             TestEnv.Call(TestEnv.Field<object>(view, "aInputPanel"), "SetValue", 1, 1023 << 6);
             Assert.Equal(1023u, view.GetAnalog(IO_TYPES.TYPE_AIN, 1));

@@ -688,8 +688,8 @@ namespace virtIO
 
                 ledPanel.Count = dev.LedCount;
 
-                // The switch count is capped at 3 when the device reports 4 or more switches.
-                swPanel.Count = (dev.SwCount < 4) ? dev.SwCount : 3;
+                // The switch count is capped at the panel's maximum.
+                swPanel.Count = (dev.SwCount < swPanel.MaxCount) ? dev.SwCount : swPanel.MaxCount;
 
                 aInputPanel.Count = dev.AInCount;
                 aOutputPanel.Count = dev.AOutCount;
