@@ -458,12 +458,8 @@ namespace Acc3D
                 ThreadStart d = delegate { AccCalls.acc_incoming(v.X, v.Y, v.Z, (int)AccCalls.EventTypes.SHOCK_EVENT, (byte)axes); };
                 Thread t = new Thread(d);
                 t.Start();
-                // Pumps window messages while the native call runs, so the form keeps processing
-                // until the thread ends. The Join below then returns at once.
-                while (t.IsAlive)
-                {
-                    Application.DoEvents();
-                }
+                // The caller runs off the UI thread (AccForm's worker), so it waits without pumping
+                // messages.
                 t.Join();
                 if (shockEventTriggerOnce)
                 {
