@@ -199,10 +199,16 @@ namespace Tests
             IOCore.Instance.InitIO(manager);
             var inputs = Control<virtIO.DIPanel>(Load<virtIO.VirtIO>(new virtIO.VirtIO()), "inputPanel");
             IOCore.Instance.RunIO();
+            // The buzzer's sound lies in res/ of the program's folder.
+            Common.SetBasePath(System.IO.Path.Combine(TestEnv.Bin, "..", "..", "bin"));
             Start();
             inputs.SetValue(4, true);
             Assert.True(Logged("Buzzer on"));
             Assert.True(TestEnv.Field<bool>(board, "buzzing"));
+            // Sounding (or silent without a sound card), the buzzer leaves the CPU nearly idle.
+            TimeSpan cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(1000);
+            Assert.InRange((System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds, 0, 300);
             inputs.SetValue(4, false);
             Assert.True(Logged("Buzzer off"));
             Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);

@@ -3,16 +3,26 @@
 using System;
 using System.IO;
 using System.Media;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace System.Windows.Media
 {
     /// <summary>
     /// Plays a WAV file on a thread of its own. MediaEnded is raised on that thread when the
-    /// sound has played to its end, not when Stop or another Play ended it.
+    /// sound has played to its end, not when Stop or another Play ended it. Where no sound can
+    /// play, the thread waits for the Stop instead.
     /// </summary>
     public class MediaPlayer
     {
+        [DllImport("libasound.so.2")]
+        private static extern int snd_pcm_open(out IntPtr pcm, string name, int stream, int mode);
+        [DllImport("libasound.so.2")]
+        private static extern int snd_pcm_close(IntPtr pcm);
+
+        // SoundPlayer plays on ALSA's default device; without one its PlaySync spins until stopped.
+        private static readonly bool canPlay = CanPlay();
+        private readonly ManualResetEvent stopped = new ManualResetEvent(false);
         private readonly object sync = new object();
         private byte[] wav;
         // The player of the sound being played (null when none) and its thread.
@@ -52,10 +62,11 @@ namespace System.Windows.Media
             {
                 StopSound();
                 if (wav == null) return;
+                stopped.Reset();
                 SoundPlayer player = sound = new SoundPlayer(new MemoryStream(wav));
                 playing = new Thread(() =>
                 {
-                    player.PlaySync();
+                    if (canPlay) player.PlaySync(); else stopped.WaitOne();
                     if (Interlocked.CompareExchange(ref sound, null, player) == player)
                     {
                         EventHandler handler = MediaEnded;
@@ -82,7 +93,23 @@ namespace System.Windows.Media
         {
             SoundPlayer player = Interlocked.Exchange(ref sound, null);
             if (player == null) return;
+            stopped.Set();
             do player.Stop(); while (!playing.Join(10));
+        }
+
+        private static bool CanPlay()
+        {
+            try
+            {
+                IntPtr pcm;
+                if (snd_pcm_open(out pcm, "default", 0, 0) != 0) return false;
+                snd_pcm_close(pcm);
+                return true;
+            }
+            catch (DllNotFoundException)
+            {
+                return false;
+            }
         }
     }
 }
