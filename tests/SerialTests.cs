@@ -267,6 +267,9 @@ namespace Tests
             TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.A));
             TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.C));
             Assert.Equal(string.Join("\r\n", list.GetAllData()), Clipboard.GetText());
+            Clipboard.SetText("kept");
+            TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.C));
+            Assert.Equal("kept", Clipboard.GetText());
         }
 
         [Fact]

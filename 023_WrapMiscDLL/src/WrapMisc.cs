@@ -143,9 +143,7 @@ namespace WrapMiscDLL
 
 		private void listBox1_KeyUp(object sender, KeyEventArgs e)
 		{
-			// This test is true with no modifier or with Ctrl alone, so a bare C or A also copies
-			// or selects.
-			if ((e.Modifiers | Keys.Control) == Keys.Control)
+			if (e.Modifiers == Keys.Control)
 			{
 				if (e.KeyCode == Keys.C && stringList1.GetSelectedData().Length > 0)
 				{
