@@ -133,6 +133,15 @@ namespace Tests
         }
 
         [Fact]
+        public void GsmShowsThePresentSimInUseOnceTheFirmwareRuns()
+        {
+            GSMForm form;
+            RunGsm(new Dictionary<string, string> { { "SIM0_present", "True" } }, out form);
+            manager.OnEmuSetRunning(true);
+            Assert.True(WaitFor(() => Field<Label>(form, "simLabel").Text == "SIM 1 in use"));
+        }
+
+        [Fact]
         public void GsmPduComesBackAsPduAndLongTextIsCutTo160Bytes()
         {
             GSMForm form;

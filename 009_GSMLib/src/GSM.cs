@@ -216,6 +216,8 @@ namespace GSMLib
             {
                 GSMCalls.gsm_setsimpresent(2, simPresent[1] ? 1 : 0);
             }
+            // The modem was powered before the firmware knew the SIMs: the SIM in use shows now.
+            form.Powered = powered;
 
             string s = null;
             if (storedSettings.TryGetValue("networkType", out s))
