@@ -175,6 +175,8 @@ namespace Tests
             Assert.True(Logged("Reset"));
             Assert.True(Logged("Power on"));
             Assert.True(TestEnv.WaitFor(() => Running(form)));
+            // Three starts: the IO and the power window each handle an internal write once.
+            Assert.Equal(2, TestEnv.Field<Delegate>(IOCore.Instance, "InternalWritten").GetInvocationList().Length);
             Close(form);
         }
 
@@ -336,6 +338,7 @@ namespace Tests
             onboard.DipVal = 0x8;
             IOCore.Instance.OnDipSwChanged(this, EventArgs.Empty);
             Assert.True(view.GetIO(IO_TYPES.TYPE_DIP, 3));
+            Assert.Equal(4, TestEnv.Call(TestEnv.Field<object>(view, "swPanel"), "get_Count"));
             Assert.False(view.GetIO(IO_TYPES.TYPE_DIP, 4));
             TestEnv.Call(TestEnv.Field<object>(view, "aInputPanel"), "SetValue", 1, 1023 << 6);
             Assert.Equal(1023u, view.GetAnalog(IO_TYPES.TYPE_AIN, 1));
