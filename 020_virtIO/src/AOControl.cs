@@ -39,6 +39,8 @@ namespace virtIO
 
         private void updateMode()
         {
+            // The label is redrawn at the new resolution even when the value stays the same.
+            old_value = -1;
             UpdateIO();
         }
         #region Public properties
