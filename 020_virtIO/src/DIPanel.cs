@@ -34,6 +34,9 @@ namespace virtIO
         {
             if (newCount != controls.Length)
             {
+                // An ignition channel past the new count is dropped; one within it is marked again
+                // on its new control.
+                if (ignition >= newCount) ignition = -1;
                 controls = new DIControl[newCount];
                 for (int i = 0; i < newCount; i++)
                 {
@@ -41,6 +44,7 @@ namespace virtIO
                     controls[i] = new DIControl();
                     controls[i].Value = false;
                     controls[i].ID = i;
+                    controls[i].Ignition = (i == ignition);
                     controls[i].ValueChanged += this.diChangedEvent;
                 }
                 SetControls(controls);
