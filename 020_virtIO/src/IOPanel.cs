@@ -29,8 +29,9 @@ namespace virtIO
         private Control[] controls = new Control[0];
         Label emptyLabel = null;
         int _count = 0;
-        int visible_count = 4;
-        int _max_count = 4;
+        // Both start at 0, matching the empty controls, until SetControls supplies them.
+        int visible_count = 0;
+        int _max_count = 0;
         protected delegate void CountEventHandler(int newCount);
         protected event CountEventHandler MaxCountChanged;
 
