@@ -447,5 +447,39 @@ namespace Tests
             Assert.Equal("wake", requests[5]);
             Unload(man);
         }
+
+        [Fact]
+        public void IoPanelsFollowTheirCountsAndResolutionAndTheDeviceListKeepsItsSelection()
+        {
+            var ao = new virtIO.AOControl();
+            ao.Value = 1023 << 6;
+            ao.UpdateIO();
+            ao.AnalogResolution = 12;
+            Assert.Equal("4092", TestEnv.Field<Label>(ao, "valueLabel").Text);
+
+            var inputs = new virtIO.DIPanel();
+            inputs.MaxCount = 8;
+            inputs.Ignition = 6;
+            inputs.MaxCount = 4;
+            inputs.Ignition = 1;
+            Assert.True(TestEnv.Field<virtIO.DIControl[]>(inputs, "controls")[1].Ignition);
+
+            var empty = new virtIO.IOPanel();
+            empty.Count = 2;
+            Assert.Equal(0, empty.Count);
+
+            var man = Load(123999424, new List<string>());
+            var devices = TestEnv.Field<ListBox>(TestEnv.Field<object>(IOCore.Instance, "view"), "deviceList");
+            var ext = new List<IODevice> { new IODevice(8, 8, 2, 2, 0, 0) };
+            IOCore.Instance.SetIOExt(ext);
+            Assert.True(TestEnv.WaitFor(() => devices.Items.Count == 2));
+            devices.SelectedItem = ext[0];
+            ext.Add(new IODevice(4, 4, 0, 0, 0, 0));
+            IOCore.Instance.SetIOExt(ext);
+            Assert.True(TestEnv.WaitFor(() => devices.Items.Count == 3));
+            Assert.Same(ext[0], devices.SelectedItem);
+            IOCore.Instance.SetIOExt(new List<IODevice>());
+            Unload(man);
+        }
     }
 }

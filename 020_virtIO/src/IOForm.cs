@@ -893,8 +893,9 @@ namespace virtIO
                 {
                     deviceList.Items.Add(IOCore.Instance.GetOnboard());
                 }
-                // If the previous selection is gone after the refill, the onboard device is
-                // selected.
+                // The device shown stays selected if it is in the new list; if it is gone after
+                // the refill, the onboard device is selected.
+                deviceList.SelectedItem = currentDev;
                 if (deviceList.SelectedItem == null)
                 {
                     deviceList.SelectedItem = IOCore.Instance.GetOnboard();
