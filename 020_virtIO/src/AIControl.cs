@@ -130,7 +130,10 @@ namespace virtIO
             if (!do_not_update)
             {
                 _value = track.Value;
+                // The number box follows without raising ValueChanged a second time.
+                do_not_update = true;
                 num.Value = _value >> (internalRes - resolution);
+                do_not_update = false;
                 OnValueChange();
             }
         }
