@@ -290,5 +290,15 @@ namespace Tests
             Assert.Equal(0, list.SelectedIndex);
             Assert.Equal(new[] { "a" }, list.GetSelectedData());
         }
+
+        [Fact]
+        public void MdtLeavesStandbyWhenPoweredOnAgain()
+        {
+            var form = Form<virtMdt.mdtForm>(Load(new virtMdt.virtMdt.LibLoader(), 1));
+            var panel = TestEnv.Field<NavGui.Gui.MDTPanel>(form, "mdtPanel");
+            form.MdtPower = false;
+            form.MdtPower = true;
+            Assert.False(panel.Standby);
+        }
     }
 }

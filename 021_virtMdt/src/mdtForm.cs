@@ -123,6 +123,11 @@ namespace virtMdt
         {
             if (power)
             {
+                // The panel leaves the standby that power-off set.
+                if (InvokeRequired)
+                    BeginInvoke(new Action(() => { mdtPanel.Standby = false; }));
+                else
+                    mdtPanel.Standby = false;
                 powered = true;
             }
             else
