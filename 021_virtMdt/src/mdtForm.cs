@@ -133,10 +133,12 @@ namespace virtMdt
             else
             {
                 // Panel changes must happen on the UI thread, but the flag and buffer are reset
-                // right away, so later input is ignored even before the queued clear runs.
+                // right away, so later input is ignored even before the queued clear runs. The
+                // queued clear empties the buffer again, after any chunk the UI thread was
+                // appending meanwhile.
                 if (InvokeRequired)
                     BeginInvoke(new Action(
-                        () => { mdtPanel.Standby = true; mdtPanel.Clear(); }
+                        () => { mdtPanel.Standby = true; mdtPanel.Clear(); mdtBuffer = ""; }
                     ));
                 else
                 {
