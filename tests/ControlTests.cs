@@ -135,5 +135,27 @@ namespace Tests
                 Paint(lcd);
             }
         }
+
+        [Fact]
+        public void LcdWritesIntoTheGridOfANewFontSizeAndOncePerPairedColumn()
+        {
+            using (var form = new Form())
+            {
+                var lcd = new LCD() { Size = new Size(144, 32), BackColor = Color.White, ForeColor = Color.Black };
+                form.Controls.Add(lcd);
+                lcd.FontSize = new Point(8, 8);
+                lcd.DefineChar('#', new string('F', 16));
+                lcd.GoTo(1, 4);
+                lcd.Write("#");
+                Assert.Equal(Color.Black.ToArgb(), Paint(lcd).GetPixel(0, 31).ToArgb());
+
+                // Paired, column 2 starts at cell 2, and a second Write goes on from cell 3.
+                lcd.Paired = true;
+                lcd.GoTo(2, 1);
+                lcd.Write("#");
+                lcd.Write("#");
+                Assert.Equal(Color.Black.ToArgb(), Paint(lcd).GetPixel(31, 0).ToArgb());
+            }
+        }
     }
 }

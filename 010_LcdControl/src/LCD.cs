@@ -126,9 +126,10 @@ namespace LcdControl
 				FONT_HEIGHT = value.Y;
 				FONT_WIDTH = value.X;
 
-				// Same cell-count rule as LcdSize, but the text grid is not reallocated here.
+				// Same cell-count rule as LcdSize, and Clear() reallocates the text grid to match.
 				HEIGHT = lcdSize.Height/FONT_HEIGHT;
 				WIDTH = lcdSize.Width/FONT_WIDTH;
+				Clear();
 			}
 		}
 
@@ -255,8 +256,6 @@ namespace LcdControl
 			TextState textState = TextState.STATE_CHAR;
 			CharState charFlags = CharState.None;
 
-			if (Paired) xPos *= 2;
-
 			int x = xPos;
 			int y = yPos;
 
@@ -351,6 +350,9 @@ namespace LcdControl
 				int oldY = yPos;
 				this.xPos = x - 1;
 				this.yPos = y - 1;
+				// Paired, the column is doubled here once, so that a further Write goes on from
+				// where the last one ended.
+				if (Paired) xPos *= 2;
 				if (cursor) {
 					cursorBlink = true;
 					// After writing up to the last column, xPos can equal WIDTH, so it is clamped
