@@ -157,5 +157,31 @@ namespace Tests
                 Assert.Equal(Color.Black.ToArgb(), Paint(lcd).GetPixel(31, 0).ToArgb());
             }
         }
+
+        [Fact]
+        public void LcdDrawsHighlightUnderlineAndTheCursorInAPartialRepaint()
+        {
+            using (var form = new Form())
+            {
+                var lcd = new LCD() { Size = new Size(144, 32), BackColor = Color.White, ForeColor = Color.Black, UseTextFormat = true };
+                form.Controls.Add(lcd);
+                lcd.Clear();
+                lcd.DefineChar('o', new string('0', 32));
+                lcd.GoTo(10, 1);
+                lcd.Write("\\Ho\\h\\Uo\\u");
+                lcd.ShowCursor = true;
+                var bmp = new Bitmap(144, 32);
+                using (Graphics g = Graphics.FromImage(bmp))
+                    typeof(Control).GetMethod("OnPaint", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lcd, new object[] { new PaintEventArgs(g, new Rectangle(72, 0, 72, 16)) });
+                // Cell 10 (from x 72) is highlighted, cell 11 underlined, and the cursor is in cell 12.
+                int black = Color.Black.ToArgb(), white = Color.White.ToArgb();
+                Assert.Equal(black, bmp.GetPixel(76, 4).ToArgb());
+                Assert.Equal(white, bmp.GetPixel(84, 4).ToArgb());
+                Assert.Equal(black, bmp.GetPixel(84, 15).ToArgb());
+                Assert.Equal(white, bmp.GetPixel(92, 4).ToArgb());
+                Assert.Equal(black, bmp.GetPixel(92, 15).ToArgb());
+                Assert.Equal(white, bmp.GetPixel(100, 15).ToArgb());
+            }
+        }
     }
 }

@@ -613,12 +613,17 @@ namespace LcdControl
 							// A glyph whose row count differs from FONT_HEIGHT is skipped.
 							if (data.Length == FONT_HEIGHT) {
 								for (int line = 0; line < FONT_HEIGHT; line++) {
-									if (data[line] == 0) continue;
+									// Underline sets the bottom pixel row, and highlight inverts
+									// the cell.
+									int bits = data[line];
+									if ((point.flags & CharState.CHAR_FLAG_UNDERLINE) != 0 && line == FONT_HEIGHT - 1) bits = -1;
+									if ((point.flags & CharState.CHAR_FLAG_HIGHLIGHT) != 0) bits = ~bits;
+									if (bits == 0) continue;
 									for (int j = 0; j < FONT_WIDTH; j++) {
 										// Bit FONT_WIDTH-1 is the leftmost pixel. With FONT_WIDTH
 										// 8, j=0 tests mask 0x80 and j=7 tests 0x01, so any higher
 										// bits in a row value are ignored.
-										if ((data[line] & (1 << (FONT_WIDTH - j - 1))) != 0) {
+										if ((bits & (1 << (FONT_WIDTH - j - 1))) != 0) {
 											int xPos = xStart + j;
 											int yPos = yStart + line;
 											// Set glyph pixels toggle what is already in the
@@ -632,6 +637,16 @@ namespace LcdControl
 									}
 								}
 							}
+						}
+					}
+					// The cursor, in the last cell once the row is full, toggles the bottom pixel
+					// row of its cell.
+					if (cursor && cursorBlink && y == this.yPos && x == Math.Min(this.xPos, WIDTH - 1)) {
+						int cursorY = TextY(y) + FONT_HEIGHT - 1;
+						for (int j = 0; j < FONT_WIDTH; j++) {
+							if (bmp.GetPixel(TextX(x) + j, cursorY).R == this.ForeColor.R)
+								bmp.SetPixel(TextX(x) + j, cursorY, this.BackColor);
+							else bmp.SetPixel(TextX(x) + j, cursorY, this.ForeColor);
 						}
 					}
 				}
