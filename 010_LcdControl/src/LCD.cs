@@ -520,7 +520,9 @@ namespace LcdControl
 
 				// Draw text over it
 				drawText(minX, maxX, minY, maxY, drawBuffer);
+				g3.Dispose();
 			}
+			g2.Dispose();
 		}
 		// Scroll whole display up 1 line
 		public void ScrollUp() 
@@ -684,7 +686,7 @@ namespace LcdControl
 				g2.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
 
 				if (standby) {
-					g2.FillRectangle(new SolidBrush(System.Drawing.Color.DarkGray), e.ClipRectangle);
+					g2.FillRectangle(Brushes.DarkGray, e.ClipRectangle);
 				} else {
 					// Maps the clip rectangle from screen pixels back to character cells. The +1
 					// on the upper bounds covers partially exposed cells.
@@ -723,6 +725,7 @@ namespace LcdControl
 				if (graphicsBuffer != null) {
 					Graphics g = Graphics.FromImage(graphicsBuffer);
 					g.Clear(this.BackColor);
+					g.Dispose();
 				}
 			}
 			this.Invalidate();
@@ -784,6 +787,9 @@ namespace LcdControl
 						g.FillRectangle(brush, xpos, ypos, 1, 1);
 					}
 				}
+				g.Dispose();
+				foregroundBrush.Dispose();
+				backgroundBrush.Dispose();
 			}
 			this.InvalidatePixels(bounds);
 		}
@@ -797,7 +803,7 @@ namespace LcdControl
 					display[i] = new LcdPoint[WIDTH];
 				}
 			}
-			Graphics.FromImage(textBuffer).Clear(this.BackColor);
+			using (Graphics g = Graphics.FromImage(textBuffer)) g.Clear(this.BackColor);
 			this.Invalidate();
 		}
 		public void txtSetPos(int X, int Y) 
