@@ -126,9 +126,10 @@ namespace LcdControl
 				FONT_HEIGHT = value.Y;
 				FONT_WIDTH = value.X;
 
-				// Same cell-count rule as LcdSize, but the text grid is not reallocated here.
+				// Same cell-count rule as LcdSize, and Clear() reallocates the text grid to match.
 				HEIGHT = lcdSize.Height/FONT_HEIGHT;
 				WIDTH = lcdSize.Width/FONT_WIDTH;
+				Clear();
 			}
 		}
 
@@ -255,8 +256,6 @@ namespace LcdControl
 			TextState textState = TextState.STATE_CHAR;
 			CharState charFlags = CharState.None;
 
-			if (Paired) xPos *= 2;
-
 			int x = xPos;
 			int y = yPos;
 
@@ -351,6 +350,9 @@ namespace LcdControl
 				int oldY = yPos;
 				this.xPos = x - 1;
 				this.yPos = y - 1;
+				// Paired, the column is doubled here once, so that a further Write goes on from
+				// where the last one ended.
+				if (Paired) xPos *= 2;
 				if (cursor) {
 					cursorBlink = true;
 					// After writing up to the last column, xPos can equal WIDTH, so it is clamped
@@ -518,7 +520,9 @@ namespace LcdControl
 
 				// Draw text over it
 				drawText(minX, maxX, minY, maxY, drawBuffer);
+				g3.Dispose();
 			}
+			g2.Dispose();
 		}
 		// Scroll whole display up 1 line
 		public void ScrollUp() 
@@ -611,12 +615,17 @@ namespace LcdControl
 							// A glyph whose row count differs from FONT_HEIGHT is skipped.
 							if (data.Length == FONT_HEIGHT) {
 								for (int line = 0; line < FONT_HEIGHT; line++) {
-									if (data[line] == 0) continue;
+									// Underline sets the bottom pixel row, and highlight inverts
+									// the cell.
+									int bits = data[line];
+									if ((point.flags & CharState.CHAR_FLAG_UNDERLINE) != 0 && line == FONT_HEIGHT - 1) bits = -1;
+									if ((point.flags & CharState.CHAR_FLAG_HIGHLIGHT) != 0) bits = ~bits;
+									if (bits == 0) continue;
 									for (int j = 0; j < FONT_WIDTH; j++) {
 										// Bit FONT_WIDTH-1 is the leftmost pixel. With FONT_WIDTH
 										// 8, j=0 tests mask 0x80 and j=7 tests 0x01, so any higher
 										// bits in a row value are ignored.
-										if ((data[line] & (1 << (FONT_WIDTH - j - 1))) != 0) {
+										if ((bits & (1 << (FONT_WIDTH - j - 1))) != 0) {
 											int xPos = xStart + j;
 											int yPos = yStart + line;
 											// Set glyph pixels toggle what is already in the
@@ -630,6 +639,16 @@ namespace LcdControl
 									}
 								}
 							}
+						}
+					}
+					// The cursor, in the last cell once the row is full, toggles the bottom pixel
+					// row of its cell.
+					if (cursor && cursorBlink && y == this.yPos && x == Math.Min(this.xPos, WIDTH - 1)) {
+						int cursorY = TextY(y) + FONT_HEIGHT - 1;
+						for (int j = 0; j < FONT_WIDTH; j++) {
+							if (bmp.GetPixel(TextX(x) + j, cursorY).R == this.ForeColor.R)
+								bmp.SetPixel(TextX(x) + j, cursorY, this.BackColor);
+							else bmp.SetPixel(TextX(x) + j, cursorY, this.ForeColor);
 						}
 					}
 				}
@@ -667,7 +686,7 @@ namespace LcdControl
 				g2.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
 
 				if (standby) {
-					g2.FillRectangle(new SolidBrush(System.Drawing.Color.DarkGray), e.ClipRectangle);
+					g2.FillRectangle(Brushes.DarkGray, e.ClipRectangle);
 				} else {
 					// Maps the clip rectangle from screen pixels back to character cells. The +1
 					// on the upper bounds covers partially exposed cells.
@@ -706,6 +725,7 @@ namespace LcdControl
 				if (graphicsBuffer != null) {
 					Graphics g = Graphics.FromImage(graphicsBuffer);
 					g.Clear(this.BackColor);
+					g.Dispose();
 				}
 			}
 			this.Invalidate();
@@ -767,6 +787,9 @@ namespace LcdControl
 						g.FillRectangle(brush, xpos, ypos, 1, 1);
 					}
 				}
+				g.Dispose();
+				foregroundBrush.Dispose();
+				backgroundBrush.Dispose();
 			}
 			this.InvalidatePixels(bounds);
 		}
@@ -780,7 +803,7 @@ namespace LcdControl
 					display[i] = new LcdPoint[WIDTH];
 				}
 			}
-			Graphics.FromImage(textBuffer).Clear(this.BackColor);
+			using (Graphics g = Graphics.FromImage(textBuffer)) g.Clear(this.BackColor);
 			this.Invalidate();
 		}
 		public void txtSetPos(int X, int Y) 
