@@ -78,6 +78,7 @@ namespace BoardLib
 
         private void manager_EmuStopping()
         {
+            SetBuzzer(0, 0);
         }
 
         /// <summary>
@@ -104,6 +105,7 @@ namespace BoardLib
         public override void StopLibrary()
         {
             base.StopLibrary();
+            SetBuzzer(0, 0);
             // Clears the native entry points after the base stop so they are no longer called.
             BoardCalls.Clear();
         }
