@@ -136,7 +136,8 @@ namespace BoardLib
         object buzzLock = new object();
 
         /// <summary>
-        /// Runs on its own thread; the loop wakes at least every two seconds to recheck buzzing.
+        /// Runs on its own thread; the loop pumps the thread's messages, through which the player
+        /// delivers MediaEnded, and wakes at least every 50 ms to recheck buzzing.
         /// </summary>
         private void buzzThread()
         {
@@ -148,7 +149,8 @@ namespace BoardLib
                 player.Play();
                 while (buzzing)
                 {
-                    Monitor.Wait(buzzLock, 2000);
+                    Application.DoEvents();
+                    Monitor.Wait(buzzLock, 50);
                 }
                 player.Stop();
             }
