@@ -272,5 +272,22 @@ namespace Tests
             Assert.True(UI<ComboBox>("driveList").Enabled && UI<Panel>("refreshPanel").Enabled);
             Assert.Equal(new[] { "KEEP.TXT" }, Refresh(1).Files.Select(f => f.Name));
         }
+
+        [Fact]
+        public void ACardFileWhoseDateIsOutOfRangeIsListed()
+        {
+            // A card image in the stand-in's format holding A.TXT, dated in the year 11476.
+            var image = new List<byte>(System.Text.Encoding.ASCII.GetBytes("SDIMAGE1"));
+            image.AddRange(new byte[8]);
+            image.AddRange(BitConverter.GetBytes(1L << 20));
+            image.AddRange(new byte[] { 0, 5 });
+            image.AddRange(System.Text.Encoding.ASCII.GetBytes("A.TXT"));
+            image.AddRange(BitConverter.GetBytes(300000000000L));
+            image.AddRange(BitConverter.GetBytes(0));
+            string card = Path.Combine(host, "dated.img");
+            File.WriteAllBytes(card, image.ToArray());
+            Assert.Equal(FS_ERR.F_NO_ERROR, lib.MountSDCard(card));
+            Assert.Equal(new[] { "A.TXT" }, Refresh(0).Files.Select(f => f.Name));
+        }
     }
 }

@@ -447,9 +447,15 @@ namespace FS
                                 file.Name = name;
                                 file.FullName = path.TrimEnd('\\') + "\\" + name;
                                 file.Media = media;
-                                // Throws when the catalog returns an invalid date, for example
-                                // month 0.
-                                file.Date = new DateTime(year, month, day, hour, minute, second);
+                                // An invalid catalog date, for example month 0, leaves the
+                                // file's date unset.
+                                try
+                                {
+                                    file.Date = new DateTime(year, month, day, hour, minute, second);
+                                }
+                                catch (ArgumentOutOfRangeException)
+                                {
+                                }
                                 file.Size = size;
                                 dirItem.Files.Add(file);
                             }
