@@ -128,7 +128,7 @@ namespace FS
             [UnmanagedFunctionPointer(CallingConvention.Cdecl, SetLastError = true)]
             public delegate FS_ERR fsMediaQuickFormat(int media);
         }
-        static object ffsLock = new object();
+        internal static object ffsLock = new object();
         public static Thread curFfsThread = null;
         #endregion
 
@@ -311,9 +311,14 @@ namespace FS
 
         public static Boolean QuickFormat(int media)
         {
-            // The return value of FFS_ENTER is not checked. The media calls below run even if the
-            // native enter failed.
-            FFS_ENTER();
+            // A failed enter has undone its MpkEnter but still holds the monitor, which is
+            // released here instead of by FFS_EXIT; the media calls below are not made.
+            if (!FFS_ENTER())
+            {
+                curFfsThread = null;
+                Monitor.Exit(ffsLock);
+                return false;
+            }
             // The media must be opened before it can be quick-formatted. If the open fails, its
             // error code becomes the result and no format is attempted.
             FS_ERR rc = fsMediaOpen(media);
@@ -350,8 +355,8 @@ namespace FS
             Simulator.Common.MpkEnter();
             FS_ERR rc = ffs_enter();
             // On failure the MpkEnter is undone here and false is returned, but the monitor stays
-            // held. The caller must still call FFS_EXIT, or release ffsLock, before another thread
-            // can enter.
+            // held. The caller must release ffsLock before another thread can enter; FFS_EXIT
+            // would exit the MPK lock a second time.
             if (rc != FS_ERR.F_NO_ERROR)
             {
                 Simulator.Common.MpkExit();

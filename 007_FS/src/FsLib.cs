@@ -816,8 +816,14 @@ namespace FS
 
         internal FS_ERR QuickFormat(int media)
         {
-            // Opens the media before formatting, and only formats if the open succeeds.
-            FSCalls.FFS_ENTER();
+            // Opens the media before formatting, and only formats if the open succeeds. A failed
+            // enter still holds the monitor, which is released here instead of by FFS_EXIT.
+            if (!FSCalls.FFS_ENTER())
+            {
+                FSCalls.curFfsThread = null;
+                Monitor.Exit(FSCalls.ffsLock);
+                return FS_ERR.F_ERR_UNKNOWN;
+            }
             FS_ERR res = FSCalls.fsMediaOpen(media);
             if (res == FS_ERR.F_NO_ERROR)
             {
