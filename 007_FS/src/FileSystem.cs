@@ -629,8 +629,9 @@ namespace FS
                 lock (updateDirLock)
                 {
                     // A recursive request covers only one pass. The next plain trigger refreshes
-                    // non-recursively again.
-                    updateDirRecursive = false;
+                    // non-recursively again; a request made during the pass keeps its own flag.
+                    if (!updateDirRequested)
+                        updateDirRecursive = false;
                     // Checked under the lock before waiting, so the pulse sent by
                     // EnableFileSystem(false) ends the loop instead of putting it back to sleep.
                     if (!updateDirRunning)
@@ -1056,11 +1057,13 @@ namespace FS
             id.Icon = MessageBoxIcon.Question;
             id.Validating += dirNameValidator;
             if (id.Show(this) == DialogResult.OK) {
+                // Taken before the thread starts: activeDir is reset by every mouse press on the
+                // tree.
+                string newDir = activeDir.FullName.TrimEnd('\\') + "\\" + id.Value;
                 Thread t = new Thread(() =>
                 {
                     if (Monitor.TryEnter(fsLock))
                     {
-                        string newDir = activeDir.FullName.TrimEnd('\\') + "\\" + id.Value;
                         FS_ERR err = lib.CreateDir(newDir);
                         if (err == FS_ERR.F_NO_ERROR)
                         {
@@ -1088,15 +1091,18 @@ namespace FS
         private void deleteDirectoryToolStripMenuItem_Click(object sender, EventArgs e)
         {
             Thread t;
+            // activeDir is reset by every mouse press on the tree, also while the refresh below
+            // pumps messages, so the directory is taken once here.
+            FsLib.FsDirectory dir = activeDir;
             // Files and SubDirs are only reliable after a load. A recursive refresh runs first so
             // the empty check below decides correctly between a plain and a recursive delete.
-            if (!activeDir.ContentLoaded)
+            if (!dir.ContentLoaded)
             {
                 if (Monitor.TryEnter(fsLock))
                 {
                     t = new Thread(() =>
                     {
-                        lib.RefreshWrapper(activeDir, true);
+                        lib.RefreshWrapper(dir, true);
                     });
                     t.Start();
                     // Pumps UI messages while the worker runs, so the window keeps painting. The
@@ -1117,12 +1123,12 @@ namespace FS
 
             // Captured before the delete thread starts. activeDir is reset by every mouse press on
             // the tree.
-            string path = activeDir.FullName;
-            if (activeDir.Files.Count > 0 || activeDir.SubDirs.Count > 0)
+            string path = dir.FullName;
+            if (dir.Files.Count > 0 || dir.SubDirs.Count > 0)
             {
                 if (AskPermission(ActionKind.DELETE_REC, null, path))
                 {
-                    deleteDir(activeDir);
+                    deleteDir(dir);
                 }
             }
             else
@@ -1135,7 +1141,7 @@ namespace FS
                         {
                             // Taken before the delete so the view can move to the parent once this
                             // directory is gone.
-                            var parent = activeDir.Parent;
+                            var parent = dir.Parent;
                             FS_ERR err = lib.DeleteDir(path);
                             if (err == FS_ERR.F_NO_ERROR)
                             {
