@@ -135,5 +135,22 @@ namespace Tests
                 Paint(lcd);
             }
         }
+
+        [Fact]
+        public void ARowTakesItsCountsAlongWhenItsSystemChanges()
+        {
+            SatelliteData.Reset();
+            var sat = new SatelliteData() { Type = SatelliteData.SatelliteType.GPS };
+            sat.Used = true;
+            sat.Type = SatelliteData.SatelliteType.GLONASS;
+            Assert.Equal(0, SatelliteData.SatelliteType.GPS.InView);
+            Assert.Equal(0, SatelliteData.SatelliteType.GPS.InUse);
+            Assert.Equal(1, SatelliteData.SatelliteType.GLONASS.InView);
+            Assert.Equal(1, SatelliteData.SatelliteType.GLONASS.InUse);
+            sat.InView = false;
+            Assert.Equal(0, SatelliteData.SatelliteType.GLONASS.InView);
+            Assert.Equal(0, SatelliteData.SatelliteType.GLONASS.InUse);
+            Assert.Equal(0, sat.TotalInView);
+        }
     }
 }

@@ -95,6 +95,17 @@ namespace GPS
                 if (value == null)
                     return;
 
+                // A row counted in view or used moves its counts to the new system.
+                if (this._inView)
+                {
+                    this.satType.InView--;
+                    value.InView++;
+                }
+                if (this._used)
+                {
+                    this.satType.InUse--;
+                    value.InUse++;
+                }
                 this.satType = value;
                 this.id.Minimum = value.MinId;
                 this.id.Maximum = value.MaxId;
