@@ -114,8 +114,8 @@ namespace GPS
 
 
             /// <summary>
-            /// Parses into the stored value as it goes, so a failed match can leave a partial value
-            /// in place. valid is cleared first, so GetValue reports false afterwards.
+            /// Parses into a copy that becomes the stored value only when the whole text is valid.
+            /// valid is cleared first, so GetValue reports false after a failed match.
             /// </summary>
             public Boolean Validate(String str)
             {
@@ -127,39 +127,42 @@ namespace GPS
 
                 if (m.Success)
                 {
-                    if (!Int32.TryParse(m.Groups[1].Value, out data.degree))
+                    DecimalMinutesData d = data;
+                    if (!Int32.TryParse(m.Groups[1].Value, out d.degree))
                         return false;
 
-                    if (!Int32.TryParse(m.Groups[2].Value, out data.min))
+                    if (!Int32.TryParse(m.Groups[2].Value, out d.min))
                         return false;
 
                     // Digits after the point are ten-thousandths of a minute, so "5.3" gives
                     // decMin 3000 and is shown as 5.3000; more than four digits are rejected.
-                    if (!Int32.TryParse(m.Groups[3].Value.PadRight(4, '0'), out data.decMin))
+                    if (!Int32.TryParse(m.Groups[3].Value.PadRight(4, '0'), out d.decMin))
                         return false;
 
                     char quad = m.Groups[4].Value[0];
                     if (Direction == CoordinateType.LATITUDE)
                     {
                         if (quad == 'N')
-                            data.posDir = true;
+                            d.posDir = true;
                         else if (quad == 'S')
-                            data.posDir = false;
+                            d.posDir = false;
                         else
                             return false;
                     }
                     else
                     {
                         if (quad == 'E')
-                            data.posDir = true;
+                            d.posDir = true;
                         else if (quad == 'W')
-                            data.posDir = false;
+                            d.posDir = false;
                         else
                             return false;
                     }
 
-                    if (!Validate(data))
+                    if (!Validate(d))
                         return false;
+
+                    data = d;
 
                     valid = true;
                     return true;
@@ -299,6 +302,8 @@ namespace GPS
             {
                 converters[currentSystem].Direction = direction;
                 converters[currentSystem].Value=currentValue;
+                // A value the converter rejects is dropped, so Value matches the text shown.
+                currentValue = converters[currentSystem].Value;
                 this.CausesValidation = false;
                 this.Text = converters[currentSystem].ToString();
                 this.CausesValidation = true;
