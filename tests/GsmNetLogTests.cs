@@ -314,5 +314,22 @@ namespace Tests
             Assert.Equal("Records: 0 of 1000", Field<Label>(form, "countLabel").Text);
             Assert.Empty(lib.FetchLog(false, 0, false, DateTime.MinValue, DateTime.MinValue, out cols));
         }
+
+        [Fact]
+        public void NetworkCableChangedWhileTheStateIsPushedReachesTheDevice()
+        {
+            Network.Network net = Track(new Network.Network());
+            net.InitLibrary(0, new Dictionary<string, string>(), manager);
+            StartFirmware();
+            // Holding the worker's lock keeps it between pushing the state and waiting.
+            object linkLock = Field<object>(net, "ethLinkLock");
+            Monitor.Enter(linkLock);
+            manager.OnEmuSetRunning(true);
+            Assert.True(Logged("Ethernet cable connected"));
+            net.SetEthLink(false);
+            Monitor.Exit(linkLock);
+            Assert.True(Logged("Ethernet cable disconnected"));
+            manager.OnEmuSetRunning(false);
+        }
     }
 }

@@ -125,16 +125,21 @@ namespace Network
         {
             while (running)
             {
+                bool connected = ethConnected;
                 Common.MpkEnter();
-                NetCalls.ethDriverLink(ethConnected ? 1 : 0);
+                NetCalls.ethDriverLink(connected ? 1 : 0);
                 Common.MpkExit();
 
                 // Rechecking running under the lock matters: if EmuStopping pulsed before this
                 // thread reached Wait, an unconditional Wait would never wake and Join would hang.
+                // For the same reason a state changed since it was pushed is pushed at once.
                 lock (ethLinkLock)
                 {
                     if (running)
-                        Monitor.Wait(ethLinkLock);
+                    {
+                        if (connected == ethConnected)
+                            Monitor.Wait(ethLinkLock);
+                    }
                     else
                         return;
                 }
