@@ -183,5 +183,22 @@ namespace Tests
                 Assert.Equal(white, bmp.GetPixel(100, 15).ToArgb());
             }
         }
+
+        [Fact]
+        public void ARowTakesItsCountsAlongWhenItsSystemChanges()
+        {
+            SatelliteData.Reset();
+            var sat = new SatelliteData() { Type = SatelliteData.SatelliteType.GPS };
+            sat.Used = true;
+            sat.Type = SatelliteData.SatelliteType.GLONASS;
+            Assert.Equal(0, SatelliteData.SatelliteType.GPS.InView);
+            Assert.Equal(0, SatelliteData.SatelliteType.GPS.InUse);
+            Assert.Equal(1, SatelliteData.SatelliteType.GLONASS.InView);
+            Assert.Equal(1, SatelliteData.SatelliteType.GLONASS.InUse);
+            sat.InView = false;
+            Assert.Equal(0, SatelliteData.SatelliteType.GLONASS.InView);
+            Assert.Equal(0, SatelliteData.SatelliteType.GLONASS.InUse);
+            Assert.Equal(0, sat.TotalInView);
+        }
     }
 }
