@@ -447,5 +447,16 @@ namespace Tests
             Assert.Equal("wake", requests[5]);
             Unload(man);
         }
+
+        [Fact]
+        public void BatteryLevelSetAfterTheLibraryStoppedIsOnlyStored()
+        {
+            var man = Load(123999423, new List<string>());
+            man.run_libraries();
+            object pwr = Lib(man, "pwr", "pwrman");
+            Unload(man);
+            TestEnv.Call(pwr, "SetBatteryLevel", (sbyte)50);
+            Assert.Equal((sbyte)50, pwr.GetType().GetProperty("BatteryLevel").GetValue(pwr));
+        }
     }
 }

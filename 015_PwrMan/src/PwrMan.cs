@@ -300,6 +300,7 @@ namespace PwrMan
         public override void StopLibrary()
         {
             base.StopLibrary();
+            running = false;
             BatCalls.Clear();
         }
 
