@@ -701,10 +701,11 @@ namespace PwrMan
         public void SetRunOnBattery(bool bat)
         {
             if (bat == runOnBattery) return;
+            runOnBattery = bat;
 
-            // The write runs on a background thread, and runOnBattery is updated only after the
-            // native save returns. The unmanaged buffer is freed only after that call has
-            // completed.
+            // The write runs on a background thread; runOnBattery already holds the request, so
+            // a second one made before this save returns is not taken for a repeat. The
+            // unmanaged buffer is freed only after that call has completed.
             Thread t = new Thread(() =>
             {
                 byte[] bytes = new byte[3];
@@ -728,7 +729,6 @@ namespace PwrMan
                 PMCalls.persistentSaveData(1, 26, ptr, 3);
                 Common.MpkExit();
                 Marshal.FreeHGlobal(ptr);
-                runOnBattery = bat;
             });
             t.Start();
         }
