@@ -178,5 +178,32 @@ namespace Tests
             Assert.Null(server.VplAppPath);
             Assert.False(new CommServer().PathIsSet());
         }
+
+        [Fact]
+        public void LibraryMenuShowsTheBusStatusWhenBuiltAndRefreshed()
+        {
+            var bus = new Bus { name = "port0", title = "Serial port 0" };
+            var libs = new Dictionary<string, Library>();
+            foreach (string n in new[] { "real", "term" })
+            {
+                bus.libraries[n] = new LibImpl { name = n, title = n };
+                libs[n] = new Library { bus = bus.name, name = n };
+            }
+            bus.Status = Status.CANNOT_CONNECT;
+            using (var menu = new LibraryMenu(bus, libs))
+            {
+                var warning = TestEnv.Field<ErrorProvider>(menu, "warningProvider");
+                var cfg = TestEnv.Field<Button>(menu, "cfgButton");
+                Assert.Equal("Failed to open port", warning.GetError(cfg));
+                menu.RefreshErrors();
+                Assert.Equal("Failed to open port", warning.GetError(cfg));
+            }
+            bus.libraries.Remove("term");
+            bus.Status = Status.RUNNING;
+            using (var menu = new LibraryMenu(bus, libs))
+            {
+                Assert.NotNull(TestEnv.Field<CheckBox>(menu, "checkBox1").Image);
+            }
+        }
     }
 }

@@ -174,6 +174,8 @@ namespace Simulator
                 {
                     warningProvider.SetError(cfgButton, String.Empty);
                     errorProvider1.SetError(cfgButton, String.Empty);
+                    // A port that failed to open keeps its warning.
+                    if (bus.Status == Simulator.Status.CANNOT_CONNECT) updateStatus();
                 }
                 else
                 {
@@ -271,6 +273,7 @@ namespace Simulator
                     cfgButton.Visible = library.HasConfig;
                     checkBox1.Enabled = library.HasGui;
                     checkBox1.Checked = library.guiVisible;
+                    updateStatus();
                 }
                 else
                 {
