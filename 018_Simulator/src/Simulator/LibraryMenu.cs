@@ -387,6 +387,10 @@ namespace Simulator
             {
                 components.Dispose();
             }
+            if (disposing && (bus != null))
+            {
+                bus.StatusChanged -= LibStatusChanged;
+            }
             base.Dispose(disposing);
         }
 
