@@ -81,10 +81,9 @@ namespace Simulator
 
         protected virtual void OnStatusChanged(EventArgs e)
         {
-            // The field is read twice, so a handler removed on another thread between the check
-            // and the call can still make it null here.
-            if (bc != null)
-                bc(this, e);
+            // The field is read once, so a handler removed on another thread cannot make it null
+            // between the check and the call.
+            bc?.Invoke(this, e);
         }
 
         [XmlIgnore]
