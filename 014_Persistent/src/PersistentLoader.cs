@@ -108,7 +108,7 @@ namespace Persistent
             panel1.MinimumSize = new System.Drawing.Size(0, panel2.Bottom + panel2.Top);
             // Rows whose Contents is null are hidden. Set before the first UpdateGrid so unfetched
             // and erased entries never show.
-            bindingSource.Filter = "[Contents] NOT IS Null";
+            bindingSource.Filter = "[Contents] IS NOT Null";
             UpdateGrid();
         }
 
