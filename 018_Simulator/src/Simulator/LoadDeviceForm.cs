@@ -27,6 +27,11 @@ namespace Simulator
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                boldFont?.Dispose();
+                italicFont?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -421,7 +426,10 @@ namespace Simulator
             }
             else
             {
-                DrawItem(dev, e.Graphics , new SolidBrush(e.ForeColor), e.Bounds);
+                using (Brush brush = new SolidBrush(e.ForeColor))
+                {
+                    DrawItem(dev, e.Graphics, brush, e.Bounds);
+                }
             }
         }
 

@@ -1732,6 +1732,7 @@ namespace Simulator
                 Simulator.data.Device newDev = devForm.SelectedDevice;
                 LoadDevice(newDev.Serial);
             }
+            devForm.Dispose();
         }
 
         private void devForm_CloseCurrentDevice(object sender, CancelEventArgs e)
