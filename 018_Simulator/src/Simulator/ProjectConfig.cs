@@ -89,7 +89,10 @@ namespace Simulator
             {
                 try
                 {
-                    xdoc.Load(new StreamReader(file, Encoding.GetEncoding(1252)));
+                    using (StreamReader reader = new StreamReader(file, Encoding.GetEncoding(1252)))
+                    {
+                        xdoc.Load(reader);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -155,9 +158,9 @@ namespace Simulator
                 }
 
                 var mode = nio.SelectSingleNode("mode");
-                // A missing mode element throws a NullReferenceException here. The same happens
-                // for a missing id, name or type attribute.
-                string netMode = mode.InnerText;
+                // A missing mode element leaves netMode null. A missing id, name or type attribute
+                // throws a NullReferenceException.
+                string netMode = mode?.InnerText;
 
                 var devs = nio.SelectNodes("device");
                 foreach (XmlNode dev in devs)

@@ -29,8 +29,10 @@ namespace Simulator
             // 0x00780064 gives 100 x 120.
             int width = size.ToInt32() & 0xFFFF;
             int height = size.ToInt32() >> 16;
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(taskbarIcon, width, height);
-            dwmHelpers.SetIconicThumbnail(bmp.GetHbitmap());
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(taskbarIcon, width, height))
+            {
+                dwmHelpers.SetIconicThumbnail(bmp.GetHbitmap());
+            }
             updateThumb = false;
             dwmHelpers.SetTabText(targetName + " - " + appName);
         }
