@@ -1014,7 +1014,7 @@ namespace Simulator
                                     // the nonzero reply is passed on as config.
                                     if (loader.IntId > 0)
                                     {
-                                        config = FWCalls.UsesLibrary(loader.IntId);
+                                        config = GetLibraryUsed(loader.IntId);
                                         if (config == 0)
                                         {
                                             Console.WriteLine("Library {0} is not used.",file);
