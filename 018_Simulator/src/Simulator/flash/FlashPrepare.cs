@@ -132,8 +132,9 @@ namespace Simulator.flash
             }
 
             /// <summary>
-            /// Each directory entry is forced to 32 bytes, which is the record size that
-            /// BuildDirectory writes.
+            /// The fields take 36 bytes (the name is padded to 16), more than Size, so an entry
+            /// marshals at 36 bytes, as the image builder lays it out. BuildDirectory writes each
+            /// one as a 32-byte record.
             /// </summary>
             [StructLayout(LayoutKind.Sequential, Size = 32 /*sizeof(pdrv_file_hdr_t)*/), Serializable()]
             public struct table_t
