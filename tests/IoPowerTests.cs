@@ -481,5 +481,16 @@ namespace Tests
             IOCore.Instance.SetIOExt(new List<IODevice>());
             Unload(man);
         }
+
+        [Fact]
+        public void BatteryLevelSetAfterTheLibraryStoppedIsOnlyStored()
+        {
+            var man = Load(123999423, new List<string>());
+            man.run_libraries();
+            object pwr = Lib(man, "pwr", "pwrman");
+            Unload(man);
+            TestEnv.Call(pwr, "SetBatteryLevel", (sbyte)50);
+            Assert.Equal((sbyte)50, pwr.GetType().GetProperty("BatteryLevel").GetValue(pwr));
+        }
     }
 }
