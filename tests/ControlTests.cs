@@ -135,5 +135,17 @@ namespace Tests
                 Paint(lcd);
             }
         }
+
+        [Fact]
+        public void AnLedPaintsItsLampBeforeAnyResize()
+        {
+            using (var led = new ControlLibrary.LED() { Value = 1 })
+            using (var bmp = new Bitmap(led.Width, led.Height))
+            {
+                led.DrawToBitmap(bmp, new Rectangle(0, 0, led.Width, led.Height));
+                Color lamp = bmp.GetPixel(led.Width / 2, led.Height * 3 / 4);
+                Assert.True(lamp.R > 128 && lamp.G < 64, lamp.ToString());
+            }
+        }
     }
 }

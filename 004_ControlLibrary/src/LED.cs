@@ -59,6 +59,9 @@ namespace ControlLibrary
                 ControlStyles.DoubleBuffer, true);
 
             this.TabStop = false;
+            // The state bitmaps are drawn at the starting size too, so a paint before any resize
+            // has them.
+            OnResize(EventArgs.Empty);
         }
 
         /// <summary>
