@@ -74,6 +74,7 @@ namespace ControlLibrary
             darkColors[id] = col;
             darkDarkColors[id] = ControlPaint.DarkDark(col);
 
+            offScreenBmp[id]?.Dispose();
             offScreenBmp[id] = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height);
             Graphics g = Graphics.FromImage(offScreenBmp[id]);
             if (g == null)
@@ -81,6 +82,7 @@ namespace ControlLibrary
 
             g.SmoothingMode = SmoothingMode.HighQuality;
             drawControl(g, id);
+            g.Dispose();
         }
 
         public Color ColorOff {
@@ -133,8 +135,10 @@ namespace ControlLibrary
             Rectangle highlightCircle = new Rectangle(0, 0, diameter, diameter);
             Rectangle innerCircle = new Rectangle(glassRingWidth, glassRingWidth, ((2 * diameter) / 3) - 2 * glassRingWidth, ((2 * diameter) / 3) - 2 * glassRingWidth);
 
-            g.FillEllipse(new SolidBrush(darkDarkColors[color]), highlightCircle);         // fill background
-            g.FillEllipse(new SolidBrush(darkColors[color]), outerCircle);     // this becomes the ring around the colour
+            using (var back = new SolidBrush(darkDarkColors[color]))
+                g.FillEllipse(back, highlightCircle);         // fill background
+            using (var ring = new SolidBrush(darkColors[color]))
+                g.FillEllipse(ring, outerCircle);     // this becomes the ring around the colour
 
             GraphicsPath oPath = new GraphicsPath();                // this creates a path containing the ellipse
             oPath.AddEllipse(outerCircle);
@@ -159,6 +163,11 @@ namespace ControlLibrary
             gloss.CenterColor = Color.FromArgb(180, 255, 255, 255);
             gloss.SurroundColors = new Color[] { Color.FromArgb(0, 255, 255, 255) };
             g.FillEllipse(gloss, innerCircle);
+            gloss.Dispose();
+            gPath.Dispose();
+            clip.Dispose();
+            oBrush.Dispose();
+            oPath.Dispose();
         }
 
         protected override void OnResize(EventArgs e)
@@ -169,6 +178,7 @@ namespace ControlLibrary
             // size.
             for (int i = 0; i < 4; i++)
             {
+                this.offScreenBmp[i]?.Dispose();
                 this.offScreenBmp[i] = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height);
                 Graphics graphic = Graphics.FromImage(this.offScreenBmp[i]);
                 if (graphic == null)
@@ -176,6 +186,7 @@ namespace ControlLibrary
 
                 graphic.SmoothingMode = SmoothingMode.HighQuality;
                 drawControl(graphic, i);
+                graphic.Dispose();
             }
         }
 

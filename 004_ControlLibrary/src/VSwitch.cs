@@ -136,8 +136,10 @@ namespace ControlLibrary
                 Checked ? pen_width + rc.Y : pen_width + rc.Y + rc.Height / 2,
                 rc.Width - pen_width * 2, rc.Height / 2 - pen_width * 2);
 
-            g.FillRectangle(new SolidBrush(Focused ? swActiveBgColor : swBgColor), rc);
-            g.DrawRectangle(new Pen(Color.Black, pen_width), rc);
+            using (var back = new SolidBrush(Focused ? swActiveBgColor : swBgColor))
+                g.FillRectangle(back, rc);
+            using (var border = new Pen(Color.Black, pen_width))
+                g.DrawRectangle(border, rc);
 
             drawButton(g, r, Focused);
         }
@@ -159,7 +161,9 @@ namespace ControlLibrary
                     g.SmoothingMode = SmoothingMode.HighQuality;
                     drawControl(g);
                     e.Graphics.DrawImageUnscaled(bmp, 0, 0);
+                    g.Dispose();
                 }
+                bmp.Dispose();
             }
         }
 
