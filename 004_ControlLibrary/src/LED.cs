@@ -158,7 +158,7 @@ namespace ControlLibrary
             // the gloss effect is dependant upon how the light is hitting the colour fading to transparent (i.e. no light) in various places
             GraphicsPath gPath = new GraphicsPath();
             gPath.AddEllipse(innerCircle);
-            PathGradientBrush gloss = new PathGradientBrush(oPath);
+            PathGradientBrush gloss = new PathGradientBrush(gPath);
             // this gives out most of the light for this shape
             gloss.CenterColor = Color.FromArgb(180, 255, 255, 255);
             gloss.SurroundColors = new Color[] { Color.FromArgb(0, 255, 255, 255) };
