@@ -290,5 +290,22 @@ namespace Tests
             Assert.Equal(0, list.SelectedIndex);
             Assert.Equal(new[] { "a" }, list.GetSelectedData());
         }
+
+        [Fact]
+        public void DebugListWheelsDownToTheLastLine()
+        {
+            var debug = new WrapMiscDLL.WrapMisc();
+            debug.InitLibrary(0, null, manager);
+            libs.Add(debug);
+            var form = Form<Form>(debug);
+            var list = form.Controls.Find("stringList1", true).OfType<WrapMiscDLL.StringList>().First();
+            form.Show();
+            for (int i = 0; i < 50; i++) list.Add("line " + i);
+            list.SelectedIndex = 0;
+            Assert.False(list.IdxVisible(49));
+            var wheel = new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120 * 50);
+            typeof(Control).GetMethod("OnMouseWheel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { wheel });
+            Assert.True(list.IdxVisible(49));
+        }
     }
 }

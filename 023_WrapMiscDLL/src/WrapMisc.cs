@@ -683,7 +683,7 @@ namespace WrapMiscDLL
 				if (listMove != 0)
 				{
 					newIndex = Math.Max(vs.Minimum, vs.Value - listMove);
-					newIndex = Math.Min(vs.Maximum - vs.LargeChange, newIndex);
+					newIndex = Math.Min(items.Count - vs.LargeChange, newIndex);
 					newIndex = Math.Max(0, newIndex);
 					vs.Value = newIndex;
 				}
