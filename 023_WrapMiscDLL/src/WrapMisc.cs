@@ -538,6 +538,8 @@ namespace WrapMiscDLL
 
 		public void RemoveRange(int start, int count)
 		{
+			var removed = new HashSet<StringData>(items.GetRange(start, count));
+			selectedItems.RemoveAll(removed.Contains);
 			items.RemoveRange(start, count);
 			if (autoScroll)
 			{
