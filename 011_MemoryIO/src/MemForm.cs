@@ -115,6 +115,7 @@ namespace MemoryIO
             if (keep == page) keep = tabControl1.TabPages[0];
             tabControl1.SelectedIndex = -1;
             tabControl1.SelectedTab = keep;
+            page.Dispose();
         }
 
         private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
