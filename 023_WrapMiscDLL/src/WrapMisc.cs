@@ -968,7 +968,7 @@ namespace WrapMiscDLL
 			{
 				// Draw the background of the ListBox control for each item.
 				g.FillRectangle(
-					new SolidBrush(SystemColors.Highlight), // Pick brush based on selection
+					SystemBrushes.Highlight, // Pick brush based on selection
 					itemRect);
 				fgBrush = SystemBrushes.HighlightText;
 			}
@@ -1013,9 +1013,8 @@ namespace WrapMiscDLL
 			g.FillRectangle(SystemBrushes.Control, ClientRectangle);
 
 			// prepare for drawing
-			g.FillRectangle(
-				new SolidBrush(this.BackColor),
-				adjustedBounds);
+			using (var back = new SolidBrush(this.BackColor))
+				g.FillRectangle(back, adjustedBounds);
 
 			// maxItemWidth is rebuilt from visible rows only, so the horizontal range follows what
 			// is currently on screen.
