@@ -538,6 +538,8 @@ namespace WrapMiscDLL
 
 		public void RemoveRange(int start, int count)
 		{
+			var removed = new HashSet<StringData>(items.GetRange(start, count));
+			selectedItems.RemoveAll(removed.Contains);
 			items.RemoveRange(start, count);
 			if (autoScroll)
 			{
@@ -683,7 +685,7 @@ namespace WrapMiscDLL
 				if (listMove != 0)
 				{
 					newIndex = Math.Max(vs.Minimum, vs.Value - listMove);
-					newIndex = Math.Min(vs.Maximum - vs.LargeChange, newIndex);
+					newIndex = Math.Min(items.Count - vs.LargeChange, newIndex);
 					newIndex = Math.Max(0, newIndex);
 					vs.Value = newIndex;
 				}
@@ -966,7 +968,7 @@ namespace WrapMiscDLL
 			{
 				// Draw the background of the ListBox control for each item.
 				g.FillRectangle(
-					new SolidBrush(SystemColors.Highlight), // Pick brush based on selection
+					SystemBrushes.Highlight, // Pick brush based on selection
 					itemRect);
 				fgBrush = SystemBrushes.HighlightText;
 			}
@@ -1011,9 +1013,8 @@ namespace WrapMiscDLL
 			g.FillRectangle(SystemBrushes.Control, ClientRectangle);
 
 			// prepare for drawing
-			g.FillRectangle(
-				new SolidBrush(this.BackColor),
-				adjustedBounds);
+			using (var back = new SolidBrush(this.BackColor))
+				g.FillRectangle(back, adjustedBounds);
 
 			// maxItemWidth is rebuilt from visible rows only, so the horizontal range follows what
 			// is currently on screen.
