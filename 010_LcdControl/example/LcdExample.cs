@@ -6,9 +6,8 @@ using LcdControl;
 namespace LcdExample
 {
     /// <summary>
-    /// Example of the LCD control: text at a position (with the codes \H \h for highlight and
-    /// \U \u for underline), a bitmap on the graphics layer, clear, display size, back colour,
-    /// the cursor and standby.
+    /// Example of the LCD control: text at a position, a bitmap on the graphics layer, clear,
+    /// display size, back colour and standby.
     /// </summary>
     class LcdExampleForm : Form
     {
@@ -29,7 +28,6 @@ namespace LcdExample
             lcd.Dock = DockStyle.Top;
             lcd.BackColor = Color.YellowGreen;
             lcd.ForeColor = Color.Black;
-            lcd.UseTextFormat = true;
             // The graphics layer takes a new back colour when it is cleared.
             lcd.Clear();
             lcd.LoadPredefinedChars(' ', Glyphs(' ', '~'));
@@ -44,7 +42,6 @@ namespace LcdExample
                 Button("Size 144x32", () => lcd.LcdSize = new Size(144, 32)),
                 Button("Size 192x64", () => lcd.LcdSize = new Size(192, 64)),
                 Button("Back colour", () => { lcd.BackColor = lcd.BackColor == Color.White ? Color.YellowGreen : Color.White; lcd.Clear(); }),
-                Button("Cursor", () => lcd.ShowCursor = !lcd.ShowCursor),
                 Button("Standby", () => lcd.Standby = !lcd.Standby) });
             Controls.Add(buttons);
             Controls.Add(lcd);
