@@ -192,11 +192,12 @@ namespace realSer
                             byte[] outdata;
 
                             // The array is sized from BytesToRead, but only the count returned by
-                            // Read is forwarded. The exception is ignored because the port can be
-                            // closed between the event and the read.
-                            len = porti.port.BytesToRead;
+                            // Read is forwarded. The sender is read, not the field, which a close
+                            // on another thread nulls. The exception is ignored because the port
+                            // can be closed between the event and the read.
+                            len = ((SerialPort)sender).BytesToRead;
                             outdata = new byte[len];
-                            int count = porti.port.Read(outdata, 0, len);
+                            int count = ((SerialPort)sender).Read(outdata, 0, len);
                             send(porti.id, outdata, count);
                         }
                         catch(InvalidOperationException)
