@@ -52,6 +52,7 @@ namespace realSer
         private void refreshPorts_Click(object sender, EventArgs e)
         {
             updatePortList();
+            realPort.SelectedItem = (portName == null) ? NoPort : portName;
         }
 
         protected override void OnShown(EventArgs e)
