@@ -186,6 +186,11 @@ namespace virtSer
 				Thread.Sleep(100);
 			}
 			SerCalls.Clear();
+			// InitLibrary subscribes these again on the shared instance.
+			sender.DoWork -= send_background;
+			storedManager.LibraryEvent -= LibraryEvent;
+			storedManager.EmuRunning -= manager_EmuRunning;
+			storedManager.EmuStopping -= manager_EmuStopping;
 		}
 
 		private void LibraryEvent(LibraryEvents ev, int arg)
