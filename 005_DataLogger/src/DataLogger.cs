@@ -255,12 +255,13 @@ namespace DataLogger
 
                 while (true)
                 {
-                    // A failed read is only written to the console. The loop still goes on to the
-                    // filters and may add an entry built from this call's tag, linsec and buffer.
+                    // A failed read is written to the console and ends the walk, so no entry is
+                    // built from a tag, linsec and buffer it did not fill. Entries so far are kept.
                     stat = LogCalls.logRead(logid, out tag, out linsec, vals);
                     if (stat != 0)
                     {
                         Console.WriteLine("Log read failed: " + stat);
+                        break;
                     }
                     // Checked after each read, so a CancelFetch from another thread stops the loop
                     // at the next record. Entries collected so far are still returned.
