@@ -492,6 +492,8 @@ namespace realSer
                 System.Threading.Thread.Sleep(100);
             }
             SerCalls.Clear();
+            // InitLibrary subscribes it again on the shared instance.
+            storedManager.LibraryEvent -= new LibraryEventHandler(LibraryEvent);
         }
 
         private void LibraryEvent(LibraryEvents ev, int arg)
