@@ -200,7 +200,6 @@ namespace Tests
             Assert.Equal(0, SatelliteData.SatelliteType.GLONASS.InUse);
             Assert.Equal(0, sat.TotalInView);
         }
-        }
 
         [Fact]
         public void AnLedPaintsItsLampBeforeAnyResize()
