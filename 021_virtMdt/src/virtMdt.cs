@@ -75,6 +75,9 @@ namespace virtMdt
         public void StopLibrary()
         {
             SerCalls.Clear();
+            // InitLibrary subscribes these again on the shared instance.
+            sender.DoWork -= send_background;
+            storedManager.LibraryEvent -= LibraryEvent;
         }
 
         private void LibraryEvent(LibraryEvents ev, int arg)
