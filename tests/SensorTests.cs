@@ -215,8 +215,17 @@ namespace Tests
 
             inputs.SetValue(4, true);
             Assert.True(Logged("Buzzer on", 2));
-            FWCalls.RtcuStop();
+            // The host tells the libraries that emulation stops before it stops the firmware.
+            manager.OnEmuSetRunning(false);
+            Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);
+            inputs.SetValue(4, false);
             Assert.True(Logged("Buzzer off", 2));
+            inputs.SetValue(4, true);
+            Assert.True(Logged("Buzzer on", 3));
+            board.StopLibrary();
+            Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);
+            FWCalls.RtcuStop();
+            Assert.True(Logged("Buzzer off", 3));
             Assert.True(TestEnv.WaitFor(() => !run.IsAlive));
         }
 
@@ -245,29 +254,6 @@ namespace Tests
             Assert.IsType<BoardLib.Intrusion>(loader.GetInstance(0x04, 0));
             Assert.IsType<BoardLib.BoardLib>(loader.GetInstance(0x07, 0));
             Assert.Null(loader.GetInstance(0x07, 1));
-        }
-
-        [Fact]
-        public void BuzzerStopsWhenTheEmulationOrTheLibraryStops()
-        {
-            BoardLib.BoardLib board = Load<BoardLib.BoardLib>(new BoardLib.LibLoader());
-            IOCore.Instance.InitIO(manager);
-            var inputs = Control<virtIO.DIPanel>(Load<virtIO.VirtIO>(new virtIO.VirtIO()), "inputPanel");
-            IOCore.Instance.RunIO();
-            Common.SetBasePath(System.IO.Path.Combine(TestEnv.Bin, "..", "..", "bin"));
-            Start();
-            inputs.SetValue(4, true);
-            Assert.True(Logged("Buzzer on"));
-            // The host tells the libraries that emulation stops before it stops the firmware.
-            manager.OnEmuSetRunning(false);
-            Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);
-
-            inputs.SetValue(4, false);
-            Assert.True(Logged("Buzzer off"));
-            inputs.SetValue(4, true);
-            Assert.True(Logged("Buzzer on", 2));
-            board.StopLibrary();
-            Assert.False(TestEnv.Field<Thread>(board, "buzzTh").IsAlive);
         }
     }
 }

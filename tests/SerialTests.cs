@@ -273,7 +273,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DebugListKeepsItsSelectionOnAClickBelowTheLastLineAndCopiesNothingWhenEmpty()
+        public void DebugListKeepsItsSelectionOnAClickBelowTheLastLineCopiesNothingWhenEmptyAndWheelsToTheLastLine()
         {
             var debug = new WrapMiscDLL.WrapMisc();
             debug.InitLibrary(0, null, manager);
@@ -289,6 +289,13 @@ namespace Tests
             typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { click });
             Assert.Equal(0, list.SelectedIndex);
             Assert.Equal(new[] { "a" }, list.GetSelectedData());
+
+            // The wheel scrolls down to the last line.
+            for (int i = 2; i < 50; i++) list.Add("line " + i);
+            Assert.False(list.IdxVisible(49));
+            var wheel = new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120 * 50);
+            typeof(Control).GetMethod("OnMouseWheel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { wheel });
+            Assert.True(list.IdxVisible(49));
         }
 
         [Fact]
@@ -299,23 +306,6 @@ namespace Tests
             form.MdtPower = false;
             form.MdtPower = true;
             Assert.False(panel.Standby);
-        }
-
-        [Fact]
-        public void DebugListWheelsDownToTheLastLine()
-        {
-            var debug = new WrapMiscDLL.WrapMisc();
-            debug.InitLibrary(0, null, manager);
-            libs.Add(debug);
-            var form = Form<Form>(debug);
-            var list = form.Controls.Find("stringList1", true).OfType<WrapMiscDLL.StringList>().First();
-            form.Show();
-            for (int i = 0; i < 50; i++) list.Add("line " + i);
-            list.SelectedIndex = 0;
-            Assert.False(list.IdxVisible(49));
-            var wheel = new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120 * 50);
-            typeof(Control).GetMethod("OnMouseWheel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { wheel });
-            Assert.True(list.IdxVisible(49));
         }
     }
 }
