@@ -1,5 +1,5 @@
 // Stand-in for WPF's media player (PresentationCore), which does not run under Mono: the members
-// the buzzer of 002_BoardLib uses, handing the sound on to System.Media.SoundPlayer.
+// the buzzer of BoardLib uses, handing the sound on to System.Media.SoundPlayer.
 using System;
 using System.IO;
 using System.Media;
