@@ -348,7 +348,7 @@ namespace Tests
             Assert.Equal(0x10, onboard.LEDVal);
             Assert.False(view.SetIO(IO_TYPES.TYPE_DOUT, onboard.DigOutCount, 1));
 
-            man.OnLibraryEvent(LibraryEvents.SIM_STOP, 0);
+            man.OnLibraryEvent(LibraryEvents.EV_STOP, 0);
             Assert.Equal(0, onboard.LEDVal);
             Assert.False(view.SetIO(IO_TYPES.TYPE_DOUT, 0, 1));
             man.run_libraries();
@@ -364,7 +364,7 @@ namespace Tests
             var man = Load(123999412, requests);
             man.run_libraries();
             var changes = new List<int>();
-            man.PowerEvent += (s, type, a1, a2) => { if (type == PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE) changes.Add(a1); };
+            man.PowerEvent += (s, type, a1, a2) => { if (type == PWR_ISR_TYPES.PM_ISR_PF) changes.Add(a1); };
             object pwr = Lib(man, "pwr", "pwrman");
             Func<bool> fail = () => (int)TestEnv.Call(IOCore.Instance, "ReadIO", (byte)IO_TYPES.TYPE_INT, 4) != 0;
 
@@ -414,35 +414,35 @@ namespace Tests
             Func<int, bool> requested = n => TestEnv.WaitFor(() => { lock (requests) return requests.Count == n; }, 500);
 
             DateTime before = DateTime.Now;
-            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.SW_SUSPEND, 0x03u, 2u);
+            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.PM_SLEEP_POWERDOWN, 0x03u, 2u);
             Assert.True(requested(1));
             DateTime wake = DateTime.Parse(requests[0].Substring(5), null, System.Globalization.DateTimeStyles.RoundtripKind);
             Assert.InRange(wake, before.AddSeconds(2), DateTime.Now.AddSeconds(2));
             Assert.True(TestEnv.Field<LedWithLabel>(window, "wakeTime").LedOn);
             Assert.True(TestEnv.Field<LedWithLabel>(window, "wakePwrA").LedOn);
             Assert.False(TestEnv.Field<LedWithLabel>(window, "wakeIgn").LedOn);
-            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, IOCore.Instance.GetIgn(), 1);
-            man.OnPowerEvent(this, PWR_ISR_TYPES.RTC, 1, 0);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_DIN, IOCore.Instance.GetIgn(), 1);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_TIMEOUT, 1, 0);
             Assert.False(requested(2));
-            man.OnPowerEvent(this, PWR_ISR_TYPES.WAKEUP_TIMER, 0, 0);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_TIMEOUT, 0, 0);
             Assert.True(requested(2));
 
-            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.SW_SUSPEND, 0x10u, 0u);
+            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.PM_SLEEP_POWERDOWN, 0x10u, 0u);
             Assert.True(requested(3));
             Assert.Equal("down " + DateTime.MaxValue.ToString("o"), requests[2]);
             Assert.False(TestEnv.Field<LedWithLabel>(window, "wakeTime").LedOn);
-            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, 0, 1);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_DIN, 0, 1);
             Assert.False(requested(4));
             IOCore.Instance.GetOnboard().DipVal = 0x4;
-            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, 0, 1);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_DIN, 0, 1);
             Assert.True(requested(4));
 
-            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.SW_SUSPEND, 0x04u, 0u);
+            TestEnv.Call(pwr, "pm_eventNotif", (int)pm_pwr_event.PM_SLEEP_POWERDOWN, 0x04u, 0u);
             Assert.True(requested(5));
-            man.OnPowerEvent(this, PWR_ISR_TYPES.IGNITION_SW, IOCore.Instance.GetIgn(), 0);
-            man.OnPowerEvent(this, PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE, 1, 0);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_DIN, IOCore.Instance.GetIgn(), 0);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_PF, 1, 0);
             Assert.False(requested(6));
-            man.OnPowerEvent(this, PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE, 0, 0);
+            man.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_PF, 0, 0);
             Assert.True(requested(6));
             Assert.Equal("wake", requests[5]);
             Unload(man);

@@ -73,7 +73,7 @@ namespace Tests
             TestEnv.Call(form, "CloseTab", next);
             Assert.Same(page, tabs.SelectedTab);
 
-            manager.OnLibraryEvent(LibraryEvents.STOP, 0);
+            manager.OnLibraryEvent(LibraryEvents.EV_STOP, 0);
             Assert.True(page.ReadOnly);
             mem.StopLibrary();
             Common.UnloadSingleLib();
@@ -131,7 +131,7 @@ namespace Tests
                 Assert.True(persistent.WriteMemory(false, type, 3, 1, new[] { Entry(3, PersistentEntryType.TEXT, new byte[] { 0x41 }) }));
                 Assert.True(persistent.EraseMemory(false, type, 3, 1));
             }
-            manager.OnLibraryEvent(LibraryEvents.Breaked, 0);
+            manager.OnLibraryEvent(LibraryEvents.EV_STOP, 0);
             foreach (string file in new[] { "memory_s.bin", "memory_0.bin", "memory_1.bin" })
             {
                 Assert.True(File.Exists(Common.GetProfilePath(file)));

@@ -116,7 +116,7 @@ namespace Tests
             Acc acc = Load<Acc>(new Acc());
             TestEnv.Field<Form>(acc, "form").Show();
             Button setAcc = Control<Button>(acc, "setAcc"), makeVibr = Control<Button>(acc, "makeVibr");
-            Assert.True(manager.AvailableWakeSources.HasFlag(WakeSources.Vibration));
+            Assert.True(manager.AvailableWakeSources.HasFlag(WakeSources.PM_VIBRATION));
 
             Start();
             manager.OnEmuSetRunning(true);
@@ -124,7 +124,7 @@ namespace Tests
             FWCalls.RtcuStop();
             Assert.True(TestEnv.WaitFor(() => !setAcc.Enabled && makeVibr.Enabled));
             makeVibr.PerformClick();
-            Assert.Equal(new[] { PWR_ISR_TYPES.WU_GP2_WUF }, events.ToArray());
+            Assert.Equal(new[] { PWR_ISR_TYPES.PM_ISR_VIBRATION }, events.ToArray());
 
             manager.OnPowerEvent(this, PWR_ISR_TYPES.WU_CLEAR_EN_STAT, 0, 0);
             Assert.True(TestEnv.WaitFor(() => !makeVibr.Enabled));
@@ -235,7 +235,7 @@ namespace Tests
             var loader = new BoardLib.LibLoader();
             Load<BoardLib.BoardLib>(loader);
             BoardLib.Intrusion intrusion = Load<BoardLib.Intrusion>(loader, 1);
-            Assert.True(manager.AvailableWakeSources.HasFlag(WakeSources.IntrusionDetection));
+            Assert.True(manager.AvailableWakeSources.HasFlag(WakeSources.PM_INTRUSION));
             Control<CheckBox>(intrusion, "detected").Checked = true;
             Assert.True(Logged("Intrusion detected"));
             manager.OnEmuSetRunning(true);

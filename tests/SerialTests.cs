@@ -77,7 +77,7 @@ namespace Tests
             FWCalls.RtcuStop();
             Assert.True(TestEnv.WaitFor(() => !firmware.IsAlive));
             firmware = null;
-            manager.OnLibraryEvent(LibraryEvents.SIM_STOP, 0);
+            manager.OnLibraryEvent(LibraryEvents.EV_STOP, 0);
         }
 
         [Fact]

@@ -164,9 +164,9 @@ namespace Acc3D
 
             if (vibrationSupport)
             {
-                // Vibration is offered to the emulator as general-purpose wake source 2.
+                // Vibration is offered to the emulator as a wake source.
                 // SendVibration raises its wake-up event.
-                manager.SetWakeSourceAvailable(WakeSources.WAKE_GP2, true);
+                manager.SetWakeSourceAvailable(WakeSources.PM_VIBRATION, true);
                 manager.PowerEvent += new PowerEventDelegate(manager_PowerEvent);
             }
 
@@ -471,7 +471,7 @@ namespace Acc3D
 
         public void SendVibration()
         {
-            storedManager.OnPowerEvent(this, PWR_ISR_TYPES.WU_GP2_WUF, 0, 0);
+            storedManager.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_VIBRATION, 0, 0);
         }
     }
 }

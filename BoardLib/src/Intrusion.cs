@@ -48,7 +48,7 @@ namespace BoardLib
             AddGUIForm(form);
             IntrusionCalls.Init();
             manager.EmuRunning += manager_EmuRunning;
-            manager.SetWakeSourceAvailable(WakeSources.IntrusionDetection, true);
+            manager.SetWakeSourceAvailable(WakeSources.PM_INTRUSION, true);
 
             return base.InitLibrary(config, settings, manager);
         }

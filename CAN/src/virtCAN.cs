@@ -33,7 +33,7 @@ namespace CAN
             AddGUIForm(form);
 
             CanCalls.Init();
-            manager.SetWakeSourceAvailable(WakeSources.Bus, true);
+            manager.SetWakeSourceAvailable(WakeSources.PM_CAN, true);
             manager.EmuStopping += new Action(manager_EmuStopping);
 
             return base.InitLibrary(config, settings, manager);

@@ -142,11 +142,11 @@ namespace DataLogger
         {
             // Auto power-down standby shows as not running, and resume shows as running again,
             // just as emulator stop and start do.
-            if (state == pm_pwr_event.PM_PWR_EVENT_APD_STANDBY)
+            if (state == pm_pwr_event.PM_SLEEP_POWERDOWN)
             {
                 form.SetRunning(false);
             }
-            if (state == pm_pwr_event.PM_PWR_EVENT_APD_RESUME)
+            if (state == pm_pwr_event.PM_SLEEP_READY)
             {
                 form.SetRunning(true);
             }

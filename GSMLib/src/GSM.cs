@@ -202,7 +202,7 @@ namespace GSMLib
             manager.LibraryEvent += new LibraryEventHandler(this.LibraryEvent);
             manager.EmuStopping += new Action(manager_EmuStopping);
             manager.EmuRunning += new Action(manager_EmuRunning);
-            manager.SetWakeSourceAvailable(WakeSources.WAKE_SIM, true);
+            manager.SetWakeSourceAvailable(WakeSources.PM_GSM, true);
 
             return base.InitLibrary(config, settings, manager);
         }
@@ -249,7 +249,7 @@ namespace GSMLib
 
         private void LibraryEvent(LibraryEvents ev, int arg)
         {
-            if (ev == LibraryEvents.POWERED_OFF)
+            if (ev == LibraryEvents.EV_STOP)
             {
                 powered = false;
                 CallStatus = CallStatusEnum.HANGUP_REJECT;
@@ -576,7 +576,7 @@ namespace GSMLib
 
             // Text messages raise a power event so the simulated device can wake; PDU messages
             // below do not.
-            storedManager.OnPowerEvent(this, PWR_ISR_TYPES.MESSAGE, 0, 0);
+            storedManager.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_GSM, 0, 0);
 
             this.form.BeginInvoke(new Action(UpdatePending));
 

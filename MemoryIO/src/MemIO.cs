@@ -56,8 +56,8 @@ namespace MemoryIO
         {
             switch (ev)
             {
-                // Only STOP is handled. It stops reads, the timer and editing.
-                case LibraryEvents.STOP:
+                // Only EV_STOP is handled. It stops reads, the timer and editing.
+                case LibraryEvents.EV_STOP:
                     running = false;
                     form.SetRunning(false);
                     break;

@@ -177,11 +177,11 @@ namespace Persistent
         {
             switch (ev)
             {
-                case Simulator.LibraryEvents.Breaked:
+                case Simulator.LibraryEvents.EV_STOP:
                     /// Save memory when stop.
                     Save(base_path);
                     break;
-                case Simulator.LibraryEvents.Shutdown:
+                case Simulator.LibraryEvents.EV_SIM_CLOSE:
                     // Memory is saved before the form closes, so the images on disk match the
                     // state at shutdown.
                     Save(base_path);

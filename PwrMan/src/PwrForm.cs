@@ -54,26 +54,26 @@ namespace PwrMan
         /// <param name="sources">Available sources</param>
         void UpdateControls(Simulator.WakeSources sources)
         {
-            wakeIgn.Visible = sources.HasFlag(WakeSources.Ignition);
-            wakeDi1.Visible = sources.HasFlag(WakeSources.DigitalInput0);
-            wakeDi2.Visible = sources.HasFlag(WakeSources.DigitalInput1);
-            wakeDi3.Visible = sources.HasFlag(WakeSources.DigitalInput2);
-            wakeDi4.Visible = sources.HasFlag(WakeSources.DigitalInput3);
-            wakeVibr.Visible = sources.HasFlag(WakeSources.Vibration);
+            wakeIgn.Visible = sources.HasFlag(WakeSources.PM_IGNITION);
+            wakeDi1.Visible = sources.HasFlag(WakeSources.PM_DI1);
+            wakeDi2.Visible = sources.HasFlag(WakeSources.PM_DI2);
+            wakeDi3.Visible = sources.HasFlag(WakeSources.PM_DI3);
+            wakeDi4.Visible = sources.HasFlag(WakeSources.PM_DI4);
+            wakeVibr.Visible = sources.HasFlag(WakeSources.PM_VIBRATION);
             
-            wakePwrF.Visible = sources.HasFlag(WakeSources.PowerFail);
-            wakePwrA.Visible = sources.HasFlag(WakeSources.PowerApply);
-            wakeTime.Visible = sources.HasFlag(WakeSources.Time);
-            wakeGSM.Visible = sources.HasFlag(WakeSources.GSM);
-            wakeCAN.Visible = sources.HasFlag(WakeSources.CAN);
+            wakePwrF.Visible = sources.HasFlag(WakeSources.PM_POWERFAIL);
+            wakePwrA.Visible = sources.HasFlag(WakeSources.PM_POWERAPPLY);
+            wakeTime.Visible = sources.HasFlag(WakeSources.PM_TIME);
+            wakeGSM.Visible = sources.HasFlag(WakeSources.PM_GSM);
+            wakeCAN.Visible = sources.HasFlag(WakeSources.PM_CAN);
 
-            wakeSer0.Visible = sources.HasFlag(WakeSources.Serial);
-            wakeSer1.Visible = sources.HasFlag(WakeSources.Serial1);
-            wakeGps.Visible = sources.HasFlag(WakeSources.GpsFix);
-            wakeIntr.Visible = sources.HasFlag(WakeSources.IntrusionDetection);
-            wakeDisplayKey.Visible = sources.HasFlag(WakeSources.DisplayKey);
+            wakeSer0.Visible = sources.HasFlag(WakeSources.PM_SER0);
+            wakeSer1.Visible = sources.HasFlag(WakeSources.PM_SER1);
+            wakeGps.Visible = sources.HasFlag(WakeSources.PM_GPS);
+            wakeIntr.Visible = sources.HasFlag(WakeSources.PM_INTRUSION);
+            wakeDisplayKey.Visible = sources.HasFlag(WakeSources.PM_DISPLAYKEY);
 
-            wakeRF.Visible = sources.HasFlag(WakeSources.RF);
+            wakeRF.Visible = sources.HasFlag(WakeSources.PM_RF);
 
             int count = 0;
             // Only the LED controls placed in the layout are counted, so the row count follows the
@@ -129,7 +129,7 @@ namespace PwrMan
         void TimeWakeUp()
         {
             // A timer wake-up carries no input ID or value, so both are 0.
-            pwr.PowerEvent(this, PWR_ISR_TYPES.WAKEUP_TIMER,0,0);
+            pwr.PowerEvent(this, PWR_ISR_TYPES.PM_ISR_TIMEOUT,0,0);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace PwrMan
         void diPanel1_ValueChanged(int id, bool value)
         {
             // The manager receives the input level as 1 or 0.
-            pwr.PowerEvent(this, PWR_ISR_TYPES.DIGITAL_INPUT_CHANGED, id, value ? 1 : 0);
+            pwr.PowerEvent(this, PWR_ISR_TYPES.PM_ISR_DIN, id, value ? 1 : 0);
         }
 
         /// <summary>
@@ -175,12 +175,12 @@ namespace PwrMan
         {
             switch (ev)
             {
-                case pm_pwr_event.Running: return "Running";
-                case pm_pwr_event.Shutdown: return "Shutdown";
-                case pm_pwr_event.PowerDown: return "Power down";
-                case pm_pwr_event.Reset: return "Reset";
-                case pm_pwr_event.WaitEvent: return "Wait event";
-                case pm_pwr_event.Stopped: return "Stopped";
+                case pm_pwr_event.PM_SLEEP_READY: return "Running";
+                case pm_pwr_event.PM_SLEEP_SHUTDOWN: return "Shutdown";
+                case pm_pwr_event.PM_SLEEP_POWERDOWN: return "Power down";
+                case pm_pwr_event.PM_SLEEP_RESET: return "Reset";
+                case pm_pwr_event.PM_SLEEP_WAITEVENT: return "Wait event";
+                case pm_pwr_event.PM_SLEEP_STOPPED: return "Stopped";
                 // Any state without a case is shown as "Unknown" rather than throwing.
                 default: return "Unknown";
             }
@@ -244,26 +244,26 @@ namespace PwrMan
         public void SetWakeupSources(WakeSources sources)
         {
             // Update wakeup sources
-            wakeIgn.LedOn = sources.HasFlag(WakeSources.Ignition);
-            wakeDi1.LedOn = sources.HasFlag(WakeSources.DigitalInput0);
-            wakeDi2.LedOn = sources.HasFlag(WakeSources.DigitalInput1);
-            wakeDi3.LedOn = sources.HasFlag(WakeSources.DigitalInput2);
-            wakeDi4.LedOn = sources.HasFlag(WakeSources.DigitalInput3);
-            wakeVibr.LedOn = sources.HasFlag(WakeSources.Vibration);
+            wakeIgn.LedOn = sources.HasFlag(WakeSources.PM_IGNITION);
+            wakeDi1.LedOn = sources.HasFlag(WakeSources.PM_DI1);
+            wakeDi2.LedOn = sources.HasFlag(WakeSources.PM_DI2);
+            wakeDi3.LedOn = sources.HasFlag(WakeSources.PM_DI3);
+            wakeDi4.LedOn = sources.HasFlag(WakeSources.PM_DI4);
+            wakeVibr.LedOn = sources.HasFlag(WakeSources.PM_VIBRATION);
 
-            wakePwrF.LedOn = sources.HasFlag(WakeSources.PowerFail);
-            wakePwrA.LedOn = sources.HasFlag(WakeSources.PowerApply);
-            wakeTime.LedOn = sources.HasFlag(WakeSources.Time);
-            wakeGSM.LedOn = sources.HasFlag(WakeSources.GSM);
-            wakeCAN.LedOn = sources.HasFlag(WakeSources.CAN);
+            wakePwrF.LedOn = sources.HasFlag(WakeSources.PM_POWERFAIL);
+            wakePwrA.LedOn = sources.HasFlag(WakeSources.PM_POWERAPPLY);
+            wakeTime.LedOn = sources.HasFlag(WakeSources.PM_TIME);
+            wakeGSM.LedOn = sources.HasFlag(WakeSources.PM_GSM);
+            wakeCAN.LedOn = sources.HasFlag(WakeSources.PM_CAN);
 
-            wakeSer0.LedOn = sources.HasFlag(WakeSources.Serial);
-            wakeSer1.LedOn = sources.HasFlag(WakeSources.Serial1);
-            wakeGps.LedOn = sources.HasFlag(WakeSources.GpsFix);
-            wakeIntr.LedOn = sources.HasFlag(WakeSources.IntrusionDetection);
-            wakeDisplayKey.LedOn = sources.HasFlag(WakeSources.DisplayKey);
+            wakeSer0.LedOn = sources.HasFlag(WakeSources.PM_SER0);
+            wakeSer1.LedOn = sources.HasFlag(WakeSources.PM_SER1);
+            wakeGps.LedOn = sources.HasFlag(WakeSources.PM_GPS);
+            wakeIntr.LedOn = sources.HasFlag(WakeSources.PM_INTRUSION);
+            wakeDisplayKey.LedOn = sources.HasFlag(WakeSources.PM_DISPLAYKEY);
 
-            wakeRF.LedOn = sources.HasFlag(WakeSources.RF);
+            wakeRF.LedOn = sources.HasFlag(WakeSources.PM_RF);
 
             // The button and label are changed on the UI thread. A caller on another thread
             // continues before they are updated.
@@ -271,16 +271,16 @@ namespace PwrMan
             {
                 BeginInvoke((Action)(() =>
                 {
-                    timeWakeButton.Enabled = sources.HasFlag(WakeSources.Time);
-                    if (!sources.HasFlag(WakeSources.Time))
+                    timeWakeButton.Enabled = sources.HasFlag(WakeSources.PM_TIME);
+                    if (!sources.HasFlag(WakeSources.PM_TIME))
                         timeoutLabel.Text = "Not active";
                 }
                 ));
             }
             else
             {
-                timeWakeButton.Enabled = sources.HasFlag(WakeSources.Time);
-                if (!sources.HasFlag(WakeSources.Time))
+                timeWakeButton.Enabled = sources.HasFlag(WakeSources.PM_TIME);
+                if (!sources.HasFlag(WakeSources.PM_TIME))
                     timeoutLabel.Text = "Not active";
             }
         }

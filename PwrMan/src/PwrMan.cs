@@ -327,10 +327,10 @@ namespace PwrMan
                             storedManager.DoWakePowerDown(true);
                         }
                         break;
-                    case PWR_ISR_TYPES.RESERVED_32:
-                        if ((powerDownWakeSources & WakeSources.WakeupTimer) != 0)
+                    case PWR_ISR_TYPES.PM_ISR_TIMEOUT:
+                        if ((powerDownWakeSources & WakeSources.PM_TIME) != 0)
                         {
-                            powerDownWakeReason = PWR_ISR_TYPES.RESERVED_32;
+                            powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_TIMEOUT;
                             // The timer wakes the device only when arg1 is 0. Other values just
                             // record the reason.
                             if (arg1 == 0)
@@ -339,12 +339,12 @@ namespace PwrMan
                             }
                         }
                         break;
-                    case PWR_ISR_TYPES.IGNITION_SW:
+                    case PWR_ISR_TYPES.PM_ISR_DIN:
                         // The ignition checks run in order, and the first match wakes the device
                         // and stops further checks. The TPA key and ASC key wake only when DIP
                         // bits 0x4 and 0x8 are set, respectively.
                         ushort dipVal = Simulator.IOCore.Instance.GetOnboard().DipVal;
-                        if ((powerDownWakeSources & WakeSources.Ignition) != 0)
+                        if ((powerDownWakeSources & WakeSources.PM_IGNITION) != 0)
                         {
                             if (arg1 == Simulator.IOCore.Instance.GetIgn() && arg2 != 0)
                             {
@@ -372,10 +372,10 @@ namespace PwrMan
                             }
                         }
                         break;
-                    case PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE:
+                    case PWR_ISR_TYPES.PM_ISR_PF:
                         // The device wakes only when the power-change argument is 0, which
                         // UpdatePowerFail sends when power is restored.
-                        if ((powerDownWakeSources & WakeSources.PowerDown) != 0 && arg1 == 0)
+                        if ((powerDownWakeSources & WakeSources.PM_POWERAPPLY) != 0 && arg1 == 0)
                         {
                             powerDownWakeReason = 0;
                             storedManager.DoWakePowerDown(true);
@@ -386,21 +386,21 @@ namespace PwrMan
                         powerDownWakeReason = PWR_ISR_TYPES.HOUSEKEEPING_INT;
                         storedManager.DoWakePowerDown(true);
                         break;
-                    case PWR_ISR_TYPES.PWR_ISR_GROUP2:
-                        form.SetStatus(pm_pwr_event.LOADED);
-                        storedManager.OnPowerStateChanged(pm_pwr_event.LOADED);
+                    case PWR_ISR_TYPES.PM_STOPPED:
+                        form.SetStatus(pm_pwr_event.PM_SLEEP_STOPPED);
+                        storedManager.OnPowerStateChanged(pm_pwr_event.PM_SLEEP_STOPPED);
                         break;
                 }
                 return;
             }
             switch (type)
             {
-                case PWR_ISR_TYPES.IGNITION_SW:
+                case PWR_ISR_TYPES.PM_ISR_DIN:
                     form.SetInput(arg1, arg2!=0);
                     break;
-                case PWR_ISR_TYPES.PWR_ISR_GROUP2:
-                    form.SetStatus(pm_pwr_event.LOADED);
-                    storedManager.OnPowerStateChanged(pm_pwr_event.LOADED);
+                case PWR_ISR_TYPES.PM_STOPPED:
+                    form.SetStatus(pm_pwr_event.PM_SLEEP_STOPPED);
+                    storedManager.OnPowerStateChanged(pm_pwr_event.PM_SLEEP_STOPPED);
                     break;
                 default:
                     PMCalls.pm_set_interrupt((uint)type);
@@ -426,8 +426,8 @@ namespace PwrMan
             switch (pPmEvt)
             {
                 // When parm2 is non-zero the device stays suspended. Otherwise the suspension is
-                // cleared and the event is reported onward as NORMAL_POWER.
-                case pm_pwr_event.ERROR:
+                // cleared and the event is reported onward as PM_SLEEP_READY.
+                case pm_pwr_event.PM_SLEEP_WAITEVENT:
                     powerDownMode = false;
                     if (parm2 != 0)
                     {
@@ -436,14 +436,14 @@ namespace PwrMan
                     else
                     {
                         suspended = false;
-                        form.SetWakeupSources(WakeSources.None);
-                        pPmEvt = pm_pwr_event.NORMAL_POWER;
+                        form.SetWakeupSources(WakeSources.PM_NONE);
+                        pPmEvt = pm_pwr_event.PM_SLEEP_READY;
                     }
                     break;
-                // A warm boot powers down with no wake sources and no wake time, so only events
+                // A shutdown powers down with no wake sources and no wake time, so only events
                 // handled unconditionally, such as housekeeping, can end it.
-                case pm_pwr_event.WARM_BOOT:
-                    powerDownWakeSources = WakeSources.None;
+                case pm_pwr_event.PM_SLEEP_SHUTDOWN:
+                    powerDownWakeSources = WakeSources.PM_NONE;
                     powerDownWakeReason = 0;
                     form.SetWakeupSources(powerDownWakeSources);
                     powerDownMode = true;
@@ -465,10 +465,10 @@ namespace PwrMan
                     }).Start();
                     break;
                 // Wake sources come from the bits of parm1: 4 adds ignition, 8 adds battery low,
-                // 0x10 adds the TPA key and 0x20 adds the ASC key. PowerDown is always included.
-                case pm_pwr_event.SW_SUSPEND:
-                    powerDownWakeSources = WakeSources.PowerDown;
-                    if ((parm1 & 4) != 0) powerDownWakeSources |= WakeSources.Ignition;
+                // 0x10 adds the TPA key and 0x20 adds the ASC key. Power apply is always included.
+                case pm_pwr_event.PM_SLEEP_POWERDOWN:
+                    powerDownWakeSources = WakeSources.PM_POWERAPPLY;
+                    if ((parm1 & 4) != 0) powerDownWakeSources |= WakeSources.PM_IGNITION;
                     if ((parm1 & 8) != 0) powerDownWakeSources |= WakeSources.BatLow;
                     if ((parm1 & 0x10) != 0) powerDownWakeSources |= WakeSources.TpaKey;
                     if ((parm1 & 0x20) != 0) powerDownWakeSources |= WakeSources.AscKey;
@@ -479,12 +479,12 @@ namespace PwrMan
                     if ((parm1 & 1) != 0 && parm2 != 0)
                     {
                         wakeTime = DateTime.Now.AddSeconds(parm2);
-                        powerDownWakeSources |= WakeSources.WakeupTimer;
+                        powerDownWakeSources |= WakeSources.PM_TIME;
                     }
                     else if ((parm1 & 2) != 0 && parm2 != 0)
                     {
                         wakeTime = DateTime.Now.AddMinutes(parm2);
-                        powerDownWakeSources |= WakeSources.WakeupTimer;
+                        powerDownWakeSources |= WakeSources.PM_TIME;
                     }
                     else
                     {
@@ -508,9 +508,9 @@ namespace PwrMan
                         }
                     }).Start();
                     break;
-                case pm_pwr_event.NORMAL_POWER:
+                case pm_pwr_event.PM_SLEEP_READY:
                     powerDownMode = false;
-                    form.SetWakeupSources(WakeSources.None);
+                    form.SetWakeupSources(WakeSources.PM_NONE);
                     {
                         bool lockTaken = false;
                         try
@@ -526,7 +526,7 @@ namespace PwrMan
                         }
                     }
                     break;
-                case pm_pwr_event.HOT_BOOT:
+                case pm_pwr_event.PM_SLEEP_RESET:
                     powerDownMode = false;
                     // The reset is started off the callback thread and serialized with the
                     // power-down and resume paths through thLock.
@@ -761,7 +761,7 @@ namespace PwrMan
             // produce no duplicate interrupts.
             if (oldPowerFail != powFail)
             {
-                PowerEvent(this, PWR_ISR_TYPES.PWR_ISR_POWER_CHANGE, (powFail) ? 1 : 0, 0);
+                PowerEvent(this, PWR_ISR_TYPES.PM_ISR_PF, (powFail) ? 1 : 0, 0);
                 oldPowerFail = powFail;
             }
         }

@@ -65,7 +65,7 @@ namespace RF
 			// When emulation stops, sending and auto-send are switched off, so no packets go out
 			// to stopped firmware.
 			manager.EmuStopping += new Action(manager_EmuStopping);
-			manager.SetWakeSourceAvailable(WakeSources.WAKE_SOURCE_RF, true);
+			manager.SetWakeSourceAvailable(WakeSources.PM_RF, true);
 
 			return base.InitLibrary(config, settings, manager);
 		}

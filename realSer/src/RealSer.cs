@@ -500,7 +500,7 @@ namespace realSer
         {
             switch(ev)
             {
-                case LibraryEvents.SimulationStopping:
+                case LibraryEvents.EV_STOP:
                     // All workers are cancelled and all ports closed first, so the workers wind
                     // down in parallel before the waits below.
                     foreach(SerData data in confForms.Values)
@@ -667,9 +667,9 @@ namespace realSer
                     port.InitLibrary(portMask, settings, manager);
                 }
                 AddConfigForm(port.CreateConf(portNo));
-                // Bit 0 of portMask enables Usart0 as a wake source and bit 1 enables Usart1.
-                if((portMask & 1) != 0) manager.SetWakeSourceAvailable(WakeSources.Usart0, true);
-                if((portMask & 2) != 0) manager.SetWakeSourceAvailable(WakeSources.Usart1, true);
+                // Bit 0 of portMask enables serial port 0 as a wake source and bit 1 enables port 1.
+                if((portMask & 1) != 0) manager.SetWakeSourceAvailable(WakeSources.PM_SER0, true);
+                if((portMask & 2) != 0) manager.SetWakeSourceAvailable(WakeSources.PM_SER1, true);
 
                 // Stop duplicate sends when stopping
                 manager.EmuStopping += manager_EmuStopping;

@@ -88,14 +88,14 @@ namespace virtIO
 
         private void lib_LibraryEvent(LibraryEvents ev, int arg)
         {
-            // Terminate clears the outputs but leaves the update thread running. Exit stops the
+            // EV_STOP clears the outputs but leaves the update thread running. EV_SIM_CLOSE stops the
             // thread.
-            if (ev == LibraryEvents.Terminate)
+            if (ev == LibraryEvents.EV_STOP)
             {
                 output_running = false;
                 ClearOutput();
             }
-            if (ev == LibraryEvents.Exit)
+            if (ev == LibraryEvents.EV_SIM_CLOSE)
             {
                 output_running = false;
                 StopUpdateTh();
@@ -179,7 +179,7 @@ namespace virtIO
             if (dev.netid == 100)
                 return false; // remote device
                 
-            // After a Terminate library event, digital outputs and LEDs are ignored until
+            // After an EV_STOP library event, digital outputs and LEDs are ignored until
             // EnableOutput is called.
             if (!output_running)
                 return false;
@@ -188,7 +188,7 @@ namespace virtIO
             int lid = dev.GetLocalId(type, id);
             switch (type)
             {
-                case IO_TYPES.IO_TYPE_DIGITAL_OUT:
+                case IO_TYPES.TYPE_DOUT:
                     old = dev.OutputVal;
                     if (value != 0)
                     {
@@ -205,7 +205,7 @@ namespace virtIO
                     }
                     return true;
 
-                case IO_TYPES.IO_TYPE_LED:
+                case IO_TYPES.TYPE_LED:
                     old = dev.LEDVal;
                     if (value != 0)
                     {
@@ -243,13 +243,13 @@ namespace virtIO
             int lid = dev.GetLocalId(type, id);
             switch (type)
             {
-                case IO_TYPES.IO_TYPE_DIGITAL_IN:
+                case IO_TYPES.TYPE_DIN:
                     return ((dev.InputVal & (1 << lid)) != 0);
-                case IO_TYPES.IO_TYPE_DIPSW:
+                case IO_TYPES.TYPE_DIP:
                     return ((dev.DipVal & (1 << lid)) != 0);
-                case IO_TYPES.IO_TYPE_DIGITAL_OUT:
+                case IO_TYPES.TYPE_DOUT:
                     return ((dev.OutputVal & (1 << lid)) != 0);
-                case IO_TYPES.IO_TYPE_LED:
+                case IO_TYPES.TYPE_LED:
                     return ((dev.LEDVal & (1 << lid)) != 0);
             }
             return false;
@@ -273,14 +273,14 @@ namespace virtIO
                 return 0; // remote device
 
             int lid = dev.GetLocalId(type, id);
-            if (type == IO_TYPES.IO_TYPE_ANALOG_IN)
+            if (type == IO_TYPES.TYPE_AIN)
             {
                 // Analog values are stored left-aligned in 16 bits, so shifting right by (16 -
                 // resolution) gives the raw count. At 10 bit resolution a stored 0xFFC0 shifted by
                 // 6 gives 1023.
                 return ((uint)dev.AInVal[lid] >> (16 - dev.AInRes));
             }
-            else if (type == IO_TYPES.IO_TYPE_ANALOG_OUT)
+            else if (type == IO_TYPES.TYPE_AOUT)
             {
                 return ((uint)dev.AOutVal[lid] >> (16 - dev.AOutRes));
             } else
@@ -304,7 +304,7 @@ namespace virtIO
                 return; // remote device
 
             int lid = dev.GetLocalId(type, id);
-            if (type == IO_TYPES.IO_TYPE_ANALOG_OUT)
+            if (type == IO_TYPES.TYPE_AOUT)
             {
                 // This is the reverse of GetAnalog: the raw count is left-aligned to 16 bits. At
                 // 10 bit resolution, 1023 << 6 = 65472. Values wider than the resolution are not
@@ -542,13 +542,13 @@ namespace virtIO
             int i;
             for (i = 0; i < insCount; i++)
             {
-                List<IODevice.IOName> inName = dev.GetName(IO_TYPES.IO_TYPE_DIGITAL_IN, i);
+                List<IODevice.IOName> inName = dev.GetName(IO_TYPES.TYPE_DIN, i);
 
                 // The ignition input gets the names returned for id 9999 placed before its own
                 // names. If there are none, its own names are kept.
                 if (i == inputPanel.Ignition)
                 {
-                    List<IODevice.IOName> igName = dev.GetName(IO_TYPES.IO_TYPE_DIGITAL_IN, 9999);
+                    List<IODevice.IOName> igName = dev.GetName(IO_TYPES.TYPE_DIN, 9999);
                     if (igName != null)
                     {
                         var n = new List<IODevice.IOName>();
@@ -573,7 +573,7 @@ namespace virtIO
 
             for (i = 0; i < outsCount; i++)
             {
-                outputPanel.SetName(i, dev.GetName(IO_TYPES.IO_TYPE_DIGITAL_OUT, i));
+                outputPanel.SetName(i, dev.GetName(IO_TYPES.TYPE_DOUT, i));
             }
             for (i = outsCount; i < outputPanel.MaxCount; i++)
             {
@@ -583,7 +583,7 @@ namespace virtIO
 
             for (i = 0; i < swsCount; i++)
             {
-                swPanel.SetName(i, dev.GetName(IO_TYPES.IO_TYPE_DIPSW, i));
+                swPanel.SetName(i, dev.GetName(IO_TYPES.TYPE_DIP, i));
             }
             for (i = swsCount; i < swPanel.MaxCount; i++)
             {
@@ -593,7 +593,7 @@ namespace virtIO
 
             for (i = 0; i < ledsCount; i++)
             {
-                ledPanel.SetName(i, dev.GetName(IO_TYPES.IO_TYPE_LED, i));
+                ledPanel.SetName(i, dev.GetName(IO_TYPES.TYPE_LED, i));
             }
             for (i = ledsCount; i < ledPanel.MaxCount; i++)
             {
@@ -603,7 +603,7 @@ namespace virtIO
 
             for (i = 0; i < ainsCount; i++)
             {
-                aInputPanel.SetName(i, dev.GetName(IO_TYPES.IO_TYPE_ANALOG_IN, i));
+                aInputPanel.SetName(i, dev.GetName(IO_TYPES.TYPE_AIN, i));
             }
             for (i = ainsCount; i < aInputPanel.MaxCount; i++)
             {
@@ -613,7 +613,7 @@ namespace virtIO
 
             for (i = 0; i < aoutsCount; i++)
             {
-                aOutputPanel.SetName(i, dev.GetName(IO_TYPES.IO_TYPE_ANALOG_OUT, i));
+                aOutputPanel.SetName(i, dev.GetName(IO_TYPES.TYPE_AOUT, i));
             }
             for (i = aoutsCount; i < aOutputPanel.MaxCount; i++)
             {
@@ -868,7 +868,7 @@ namespace virtIO
         {
             switch (type)
             {
-                case PWR_ISR_TYPES.POWER_BUTTON_EVENT:
+                case PWR_ISR_TYPES.PM_ISR_DIN:
                     // Events raised by this form itself are ignored, so a user toggle is not
                     // echoed back onto the input panel.
                     if (sender != this) 
@@ -912,7 +912,7 @@ namespace virtIO
                 // also forwarded as power button events. All inputs still update InputVal below.
                 if (id < PWR_WAKE_INPUT_COUNT)
                 {
-                    lib.OnPowerEvent(this, PWR_ISR_TYPES.POWER_BUTTON_EVENT,
+                    lib.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_DIN,
                         id, value ? 1 : 0);
                 }
             }
@@ -1348,7 +1348,7 @@ namespace virtIO
         private int onboardAOutRes=10;//10 bit resolution as default
         private int ign = -1;
         /// <summary>
-        /// Outputs are accepted from the start. A Terminate library event clears this flag, and
+        /// Outputs are accepted from the start. An EV_STOP library event clears this flag, and
         /// EnableOutput sets it again.
         /// </summary>
         private bool output_running= true;

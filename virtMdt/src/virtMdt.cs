@@ -56,9 +56,9 @@ namespace virtMdt
             // Config bit 0 enables port 0 as a wake source and bit 1 enables port 1, matching the
             // port bits checked in LibLoader.
             if ((config & 1) != 0)
-                manager.SetWakeSourceAvailable(WakeSources.Serial0, true);
+                manager.SetWakeSourceAvailable(WakeSources.PM_SER0, true);
             if ((config & 2) != 0)
-                manager.SetWakeSourceAvailable(WakeSources.Serial1, true);
+                manager.SetWakeSourceAvailable(WakeSources.PM_SER1, true);
             manager.LibraryEvent += new LibraryEventHandler(LibraryEvent);
             return 0;
         }
@@ -82,7 +82,7 @@ namespace virtMdt
 
         private void LibraryEvent(LibraryEvents ev, int arg)
         {
-            if (ev == LibraryEvents.Stop)
+            if (ev == LibraryEvents.EV_STOP)
             {
                 // Cancel first so the worker leaves its wait loop; the sleep loop below blocks
                 // until it has stopped.

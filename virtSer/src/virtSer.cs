@@ -118,8 +118,8 @@ namespace virtSer
 			manager.EmuRunning += new Action(manager_EmuRunning);
 			manager.EmuStopping += new Action(manager_EmuStopping);
 
-			if ((config & 0x1) != 0) manager.SetWakeSourceAvailable(Simulator.WakeSources.Button, true);
-			if ((config & 0x2) != 0) manager.SetWakeSourceAvailable(Simulator.WakeSources.Cable, true);
+			if ((config & 0x1) != 0) manager.SetWakeSourceAvailable(Simulator.WakeSources.PM_SER0, true);
+			if ((config & 0x2) != 0) manager.SetWakeSourceAvailable(Simulator.WakeSources.PM_SER1, true);
 
 			return 0;
 		}
@@ -195,7 +195,7 @@ namespace virtSer
 
 		private void LibraryEvent(LibraryEvents ev, int arg)
 		{
-			if (ev == LibraryEvents.Disconnect)
+			if (ev == LibraryEvents.EV_STOP)
 			{
 				sender.CancelAsync();
 				foreach (SerForm form in forms.Values)

@@ -558,7 +558,7 @@ namespace Simulator
                         // Check config for warning
                         this.CheckLibConfig();
                         // send lib event
-                        this.OnLibraryEvent(LibraryEvents.Configuration, 0);
+                        this.OnLibraryEvent(LibraryEvents.EV_CONFIG_CLOSE, 0);
                         return true;
                     }
                 }
@@ -594,7 +594,7 @@ namespace Simulator
                     // Check config for warning
                     this.CheckLibConfig();
                     // send lib event
-                    this.OnLibraryEvent(LibraryEvents.Configuration, 0);
+                    this.OnLibraryEvent(LibraryEvents.EV_CONFIG_CLOSE, 0);
                     return true;
                 }
             }
@@ -1295,7 +1295,7 @@ namespace Simulator
         private void ClearAvailableWakeSources()
         {
             // The start state is pin, RTC and USB available, not an empty set.
-            availableWakeSources = WakeSources.WAKE_PIN | WakeSources.WAKE_RTC | WakeSources.WAKE_USB;
+            availableWakeSources = WakeSources.PM_IGNITION | WakeSources.PM_TIME | WakeSources.WAKE_USB;
         }
 
         public void ResetLayout(Point point)

@@ -137,7 +137,7 @@ namespace Simulator
         {
             switch (ev)
             {
-                case LibraryEvents.CONFIGURATION_CHANGED:
+                case LibraryEvents.EV_CONFIG_CLOSE:
                     RefreshLibMenu();
                     break;
             }
@@ -688,7 +688,7 @@ namespace Simulator
 
                 System.Console.WriteLine("rtcu_main exited!");
                 // A normal return from RtcuStart, without an exit request, is treated as a crash:
-                // the session is marked stopped, torn down and reported as SWITCH_SLEEP, except
+                // the session is marked stopped, torn down and reported as PM_STOPPED, except
                 // for a power-down, whose state stays until the device wakes or is stopped.
                 if (mainThreadExit)
                 {
@@ -698,7 +698,7 @@ namespace Simulator
                 // device crashed
                 mainThreadStopped.Set();
                 StopRtcuThread();
-                if (!poweredDown) libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                if (!poweredDown) libMan.OnPowerEvent(this, PWR_ISR_TYPES.PM_STOPPED, 0, 0);
             }
             mainThreadRunning = false;
             FWCalls.mpkUnInstall();
@@ -795,7 +795,7 @@ namespace Simulator
                 {
                     if (stopComplete == null) stopComplete = () =>
                     {
-                        libMan.OnLibraryEvent(LibraryEvents.SIM_STOP, 0);
+                        libMan.OnLibraryEvent(LibraryEvents.EV_STOP, 0);
                         physLEDs.SetValue(4, false);
                         physLEDs.SetValue(5, false);
                         physLEDs.SetValue(6, false);
@@ -841,7 +841,7 @@ namespace Simulator
         }
 
         /// <summary>
-        /// Switches to the UI thread; SWITCH_SLEEP shows "Start" and is enabled only if a device
+        /// Switches to the UI thread; PM_SLEEP_STOPPED shows "Start" and is enabled only if a device
         /// can run, INITIAL leaves the controls unchanged.
         /// </summary>
         private void UpdatePowerState(pm_pwr_event state)
@@ -854,7 +854,7 @@ namespace Simulator
             powerState = state;
             switch (state)
             {
-                case pm_pwr_event.MODE_NORMAL:
+                case pm_pwr_event.PM_SLEEP_READY:
                     stopButton.Enabled = true;
                     stopButton.Text = "Stop";
                     stopExecutionToolStripMenuItem.Enabled = true;
@@ -879,7 +879,7 @@ namespace Simulator
                 case pm_pwr_event.INITIAL:
                     // ignore
                     break;
-                case pm_pwr_event.SWITCH_SLEEP:
+                case pm_pwr_event.PM_SLEEP_STOPPED:
                     haltButton.Enabled = false;
                     stopButton.Enabled = canRun;
                     stopButton.Text = "Start";
@@ -937,7 +937,7 @@ namespace Simulator
 
         /// <summary>
         /// The halt handlers run on a separate thread between MpkEnter and MpkExit while the UI
-        /// keeps pumping; nothing is done in MODE_NORMAL, where the halt button is disabled.
+        /// keeps pumping; nothing is done in PM_SLEEP_READY, where the halt button is disabled.
         /// </summary>
         private bool halt_sim()
         {
@@ -947,7 +947,7 @@ namespace Simulator
                 stopButton.Enabled = false;
                 Thread haltThread = new Thread(() =>
                 {
-                    if (powerState == pm_pwr_event.MODE_NORMAL)
+                    if (powerState == pm_pwr_event.PM_SLEEP_READY)
                     {
                         return;
                     }
@@ -1064,12 +1064,12 @@ namespace Simulator
                             sleepInterrupted = true;
                         }
                         // A stop request ends the sleep without restarting and reports
-                        // SWITCH_SLEEP so the buttons show "Start" again.
+                        // PM_STOPPED so the buttons show "Start" again.
                         if (pdStopOnWake)
                         {
                             poweredDown = false;
                             restartThread = null;
-                            libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                            libMan.OnPowerEvent(this, PWR_ISR_TYPES.PM_STOPPED, 0, 0);
                             return;
                         }
                         curTime = DateTime.Now;
@@ -1078,14 +1078,14 @@ namespace Simulator
                     if (pdStopOnWake)
                     {
                         restartThread = null;
-                        libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                        libMan.OnPowerEvent(this, PWR_ISR_TYPES.PM_STOPPED, 0, 0);
                         return;
                     }
                     // The RTC wake event is raised only when the wake time actually passed; a
                     // manual resume skips it and only applies the pending interrupts.
                     if (wakeTime <= curTime)
                     {
-                        libMan.OnPowerEvent(this, (PWR_ISR_TYPES)(PWR_ISR_TYPES.RTC | 0), 1, 0);
+                        libMan.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_TIMEOUT, 1, 0);
                     }
                     libMan.ApplyInterrupts();
                 }
@@ -1155,7 +1155,7 @@ namespace Simulator
             return true;
         }
 
-        private pm_pwr_event powerState = pm_pwr_event.SWITCH_SLEEP;
+        private pm_pwr_event powerState = pm_pwr_event.PM_SLEEP_STOPPED;
         private object WakeLock = new object();
         private bool pdStopOnWake = false;
         private bool poweredDown = false;
@@ -1226,7 +1226,7 @@ namespace Simulator
                     return true;
                 }
                 // The load failed: the buttons come back as they were before the attempt.
-                UpdatePowerState(pm_pwr_event.SWITCH_SLEEP);
+                UpdatePowerState(pm_pwr_event.PM_SLEEP_STOPPED);
             }
             return false;
         }
@@ -1250,7 +1250,7 @@ namespace Simulator
                 bool success = stop_sim();
                 if (success)
                 {
-                    libMan.OnPowerEvent(this, PWR_ISR_TYPES.SWITCH_SLEEP, 0, 0);
+                    libMan.OnPowerEvent(this, PWR_ISR_TYPES.PM_STOPPED, 0, 0);
                 }
                 return true;
             }
@@ -1393,7 +1393,7 @@ namespace Simulator
                 ExitSim();
                 SaveLayout();
                 System.Console.WriteLine("Send SIM_CLOSE event");
-                libMan.OnLibraryEvent(LibraryEvents.SIM_CLOSE, 0);
+                libMan.OnLibraryEvent(LibraryEvents.EV_SIM_CLOSE, 0);
                 libMan.CloseDevice();
                 if (moncHaltDesc != IntPtr.Zero)
                 {
@@ -1508,7 +1508,7 @@ namespace Simulator
                 SetRunnable(true);
                 return LibraryManager.LoadError.RUNNING;
             }
-            libMan.OnLibraryEvent(LibraryEvents.SIM_CLOSE, 0);
+            libMan.OnLibraryEvent(LibraryEvents.EV_SIM_CLOSE, 0);
             // ClearEvents drops all library event subscribers, so the form's own LibraryEvent
             // handler is added again right after.
             libMan.ClearEvents();
@@ -1625,7 +1625,7 @@ namespace Simulator
             IOCore.Instance.SetInternalSignal(3, true);
             if (canReset)
             {
-                libMan.OnPowerEvent(this, PWR_ISR_TYPES.RESET | PWR_ISR_TYPES.SWITCH_UP, 0, 0);
+                libMan.OnPowerEvent(this, PWR_ISR_TYPES.PM_ISR_RESET | PWR_ISR_TYPES.SWITCH_UP, 0, 0);
             }
         }
 

@@ -23,27 +23,14 @@ namespace Simulator
 		/// TYPE_INT is 0x44, so both masks give a nonzero result for it, and it counts as neither a
 		/// pure input nor a pure output.
 		/// </summary>
-		TYPE_INT	= 0x44,
-
-		IO_TYPE_DIGITAL_IN = TYPE_DIN,
-		IO_TYPE_ANALOG_IN = TYPE_AIN,
-		IO_TYPE_DIPSW = TYPE_DIP,
-		IO_TYPE_DIGITAL_OUT = TYPE_DOUT,
-		IO_TYPE_ANALOG_OUT = TYPE_AOUT,
-		IO_TYPE_LED = TYPE_LED
+		TYPE_INT	= 0x44
 	}
 
 	public enum LibraryEvents
 	{
 		EV_STOP = 0,
 		EV_CONFIG_CLOSE = 1,
-		EV_SIM_CLOSE = 2,
-
-		// The names the host and the libraries use for the same three events.
-		SIM_STOP = EV_STOP, STOP = EV_STOP, Stop = EV_STOP, Terminate = EV_STOP,
-		SimulationStopping = EV_STOP, Disconnect = EV_STOP, Breaked = EV_STOP, POWERED_OFF = EV_STOP,
-		Configuration = EV_CONFIG_CLOSE, CONFIGURATION_CHANGED = EV_CONFIG_CLOSE,
-		SIM_CLOSE = EV_SIM_CLOSE, Exit = EV_SIM_CLOSE, Shutdown = EV_SIM_CLOSE
+		EV_SIM_CLOSE = 2
 	}
 
 	public delegate void LibraryEventHandler(LibraryEvents ev, int arg);
@@ -122,24 +109,7 @@ namespace Simulator
 		TpaKey						= 0x00040000,
 		AscKey						= 0x00080000,
 		Temperature					= 0x00100000,
-		WAKE_USB					= 0x00200000,
-
-		// The names the libraries and the power window use for the same sources.
-		None = PM_NONE,
-		Ignition = PM_IGNITION, WAKE_PIN = PM_IGNITION,
-		DigitalInput0 = PM_DI1, DigitalInput1 = PM_DI2, DigitalInput2 = PM_DI3, DigitalInput3 = PM_DI4,
-		Vibration = PM_VIBRATION, WAKE_GP2 = PM_VIBRATION,
-		PowerFail = PM_POWERFAIL,
-		PowerApply = PM_POWERAPPLY, PowerDown = PM_POWERAPPLY,
-		Time = PM_TIME, WakeupTimer = PM_TIME, WAKE_RTC = PM_TIME,
-		GSM = PM_GSM, WAKE_SIM = PM_GSM,
-		CAN = PM_CAN, Bus = PM_CAN,
-		Serial = PM_SER0, Serial0 = PM_SER0, Usart0 = PM_SER0, Button = PM_SER0,
-		Serial1 = PM_SER1, Usart1 = PM_SER1, Cable = PM_SER1,
-		GpsFix = PM_GPS,
-		IntrusionDetection = PM_INTRUSION,
-		DisplayKey = PM_DISPLAYKEY,
-		RF = PM_RF, WAKE_SOURCE_RF = PM_RF,
+		WAKE_USB					= 0x00200000
 	}
 
 	//wakeup codes (do not change)
@@ -160,16 +130,7 @@ namespace Simulator
 		PWR_ISR_BAT_LOW = 0x00000040,
 		HOUSEKEEPING_INT = 0x00000080,
 		WU_CLEAR_EN_STAT = 0x00000100,
-		SWITCH_UP = 0x40000000,
-
-		// The names the host and the libraries use for the same codes.
-		SWITCH_SLEEP = PM_STOPPED, PWR_ISR_GROUP2 = PM_STOPPED,
-		RESET = PM_ISR_RESET,
-		RTC = PM_ISR_TIMEOUT, RESERVED_32 = PM_ISR_TIMEOUT, WAKEUP_TIMER = PM_ISR_TIMEOUT,
-		POWER_BUTTON_EVENT = PM_ISR_DIN, DIGITAL_INPUT_CHANGED = PM_ISR_DIN, IGNITION_SW = PM_ISR_DIN,
-		PWR_ISR_POWER_CHANGE = PM_ISR_PF,
-		MESSAGE = PM_ISR_GSM,
-		WU_GP2_WUF = PM_ISR_VIBRATION,
+		SWITCH_UP = 0x40000000
 	}
 
 	public enum pm_pwr_event
@@ -183,15 +144,7 @@ namespace Simulator
 		ENERGY_MEAS = 6,
 		MODE5 = 7,
 		MODE_LP = 8,
-		INITIAL = 9,
-
-		// The names the host and the libraries use for the same states.
-		Shutdown = PM_SLEEP_SHUTDOWN, WARM_BOOT = PM_SLEEP_SHUTDOWN,
-		Reset = PM_SLEEP_RESET, HOT_BOOT = PM_SLEEP_RESET,
-		PowerDown = PM_SLEEP_POWERDOWN, SW_SUSPEND = PM_SLEEP_POWERDOWN, PM_PWR_EVENT_APD_STANDBY = PM_SLEEP_POWERDOWN,
-		WaitEvent = PM_SLEEP_WAITEVENT, ERROR = PM_SLEEP_WAITEVENT,
-		Running = PM_SLEEP_READY, NORMAL_POWER = PM_SLEEP_READY, MODE_NORMAL = PM_SLEEP_READY, PM_PWR_EVENT_APD_RESUME = PM_SLEEP_READY,
-		Stopped = PM_SLEEP_STOPPED, LOADED = PM_SLEEP_STOPPED, SWITCH_SLEEP = PM_SLEEP_STOPPED
+		INITIAL = 9
 	}
 
 	public delegate void PowerEventDelegate(object sender, PWR_ISR_TYPES type, int arg1, int arg2);
