@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Simulator;
 using Unclassified.Util;
 using VComCommon;
-using BusStatus = Simulator.Status;
 
 namespace realSer
 {
@@ -118,7 +117,7 @@ namespace realSer
                 Console.WriteLine("OpenPort failed: {0}", e);
                 // Clearing port keeps PortIsValid false and lets a later openPort try again.
                 confForms[id].port = null;
-                storedManager.SetBusStatus(RSer.GetBusName(id), BusStatus.Error);
+                storedManager.SetBusStatus(RSer.GetBusName(id), Status.CANNOT_CONNECT);
                 return (int)SysCall.CFG_ERR_BUSY;
             }
             // The worker may still be running from an earlier open, and starting a busy
@@ -131,11 +130,11 @@ namespace realSer
             // Active or Off.
             if(sys_open == 1)
             {
-                storedManager.SetBusStatus(RSer.GetBusName(id), BusStatus.Active);
+                storedManager.SetBusStatus(RSer.GetBusName(id), Status.RUNNING);
             }
             else
             {
-                storedManager.SetBusStatus(RSer.GetBusName(id), BusStatus.Off);
+                storedManager.SetBusStatus(RSer.GetBusName(id), Status.Off);
             }
             return (int)SysCall.CFG_ERR_NONE;
         }
@@ -171,7 +170,7 @@ namespace realSer
             {
                 System.Threading.Thread.Sleep(100);
             }
-            storedManager.SetBusStatus(RSer.GetBusName(id), BusStatus.Off);
+            storedManager.SetBusStatus(RSer.GetBusName(id), Status.Off);
         }
 
         /// <summary>

@@ -118,9 +118,9 @@ namespace virtMdt
                 sender.RunWorkerAsync();
             forms[id].open = true;
             if (sys_open == 1)
-                storedManager.SetBusStatus("port" + id, 1);
+                storedManager.SetBusStatus("port" + id, Status.RUNNING);
             else
-                storedManager.SetBusStatus("port" + id, 0);
+                storedManager.SetBusStatus("port" + id, Status.Off);
             return 0;
         }
 
@@ -135,7 +135,7 @@ namespace virtMdt
                 forms[id].open = false;
                 if (id != 0)
                     forms[id].MDT.MdtPower = false;
-                storedManager.SetBusStatus("port" + id, 0);
+                storedManager.SetBusStatus("port" + id, Status.Off);
             }
         }
 

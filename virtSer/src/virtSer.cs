@@ -227,11 +227,11 @@ namespace virtSer
 			}
 			if (sys_open == 1)
 			{
-				storedManager.SetBusStatus("port" + id, 1);
+				storedManager.SetBusStatus("port" + id, Status.RUNNING);
 			}
 			else
 			{
-				storedManager.SetBusStatus("port" + id, 0);
+				storedManager.SetBusStatus("port" + id, Status.Off);
 			}
 			return 0;
 		}
@@ -245,7 +245,7 @@ namespace virtSer
 			if (PortIsValid(id))
 			{
 				forms[id].ClosePort();
-				storedManager.SetBusStatus("port" + id, 0);
+				storedManager.SetBusStatus("port" + id, Status.Off);
 			}
 		}
 

@@ -8,7 +8,5 @@ namespace Simulator
         public const int Off = 0;
         public const int RUNNING = 1;
         public const int CANNOT_CONNECT = 2;
-        // The names realSer uses (BusStatus).
-        public const int Active = RUNNING, Error = CANNOT_CONNECT;
     }
 }
