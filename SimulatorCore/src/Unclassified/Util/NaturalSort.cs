@@ -26,50 +26,50 @@ namespace Unclassified.Util
 
             int a1 = 0, a2 = 0;
             char c, d;
-            int li = s1.Length, lo = s2.Length;
+            int len1 = s1.Length, len2 = s2.Length;
 
-            if ((li == 0) && (lo == 0))
+            if ((len1 == 0) && (len2 == 0))
                 return 0;
             // An empty string sorts before any non-empty one.
-            if (li == 0)
+            if (len1 == 0)
                 return -1;
-            if (lo == 0)
+            if (len2 == 0)
                 return 1;
 
             // A string counts as negative only when index 0 is a minus directly followed by a
             // digit, so "-5" counts but "-a" and "- 5" do not.
-            bool isnegative1 = ((li > 1) && (s1[0] == '-') && (Char.IsDigit(s1[1])));
-            bool isnegative2 = ((lo > 1) && (s2[0] == '-') && (Char.IsDigit(s2[1])));
+            bool isnegative1 = ((len1 > 1) && (s1[0] == '-') && (Char.IsDigit(s1[1])));
+            bool isnegative2 = ((len2 > 1) && (s2[0] == '-') && (Char.IsDigit(s2[1])));
 
-            int temp = 0;
+            int tieBreak = 0;
             do
             {
                 #region Handle leading/trailing whitespace
                 int d1 = 0, d2 = 0;
                 // Skips spaces and quotes but always stops on the last character, so the index
                 // read below stays in range.
-                while (" '\"".IndexOf(s1[a1 + d1]) != -1 && (a1 + d1 < li - 1))
+                while (" '\"".IndexOf(s1[a1 + d1]) != -1 && (a1 + d1 < len1 - 1))
                 {
                     d1++;
                 }
-                while (" '\"".IndexOf(s2[a2 + d2]) != -1 && (a2 + d2 < lo - 1))
+                while (" '\"".IndexOf(s2[a2 + d2]) != -1 && (a2 + d2 < len2 - 1))
                 {
                     d2++;
                 }
 
                 // Only the first difference in skipped counts is kept; it decides only when
                 // everything else is equal.
-                if (temp == 0)
-                    temp = d1 - d2;
+                if (tieBreak == 0)
+                    tieBreak = d1 - d2;
 
-                if ((temp == 0) && (d1 == d2))
+                if ((tieBreak == 0) && (d1 == d2))
                 {
                     for(int i = 0; i < d1; i++)
                     {
-                        int oo = (s1[a1 + i].CompareTo(s2[a2 + i]));
-                        if (oo != 0)
+                        int skipDiff = (s1[a1 + i].CompareTo(s2[a2 + i]));
+                        if (skipDiff != 0)
                         {
-                            temp = oo;
+                            tieBreak = skipDiff;
                             break;
                         }
                     }
@@ -83,10 +83,10 @@ namespace Unclassified.Util
                 d = s2[a2];
 
                 // A leading minus at index 0 counts as the start of a number.
-                bool ch1 = Char.IsDigit(c) || (a1 == 0 && isnegative1);
-                bool ch2 = Char.IsDigit(d) || (a2 == 0 && isnegative2);
+                bool atNum1 = Char.IsDigit(c) || (a1 == 0 && isnegative1);
+                bool atNum2 = Char.IsDigit(d) || (a2 == 0 && isnegative2);
 
-                if (!ch1 || !ch2)
+                if (!atNum1 || !atNum2)
                 {
                     #region Normal handling of characters when not at a number start
                     // no number found, do case insensitive compare of the characters
@@ -95,9 +95,9 @@ namespace Unclassified.Util
                     if (a2 == 0 && isnegative2)
                         d = '0';
 
-                    int ie = Char.ToLower(c).CompareTo(Char.ToLower(d));
-                    if (ie != 0)
-                        return ie;
+                    int charDiff = Char.ToLower(c).CompareTo(Char.ToLower(d));
+                    if (charDiff != 0)
+                        return charDiff;
 
                     #endregion
                 }
@@ -106,17 +106,17 @@ namespace Unclassified.Util
                     #region Number range detection and comparison
                     // Each end index lands on the last digit of the run.
                     int numEnd1 = a1 + 1;
-                    while ((numEnd1 < li) && (Char.IsDigit(s1[numEnd1]))) numEnd1++;
+                    while ((numEnd1 < len1) && (Char.IsDigit(s1[numEnd1]))) numEnd1++;
                     numEnd1--;
 
                     int numEnd2 = a2 + 1;
-                    while ((numEnd2 < lo) && (Char.IsDigit(s2[numEnd2]))) numEnd2++;
+                    while ((numEnd2 < len2) && (Char.IsDigit(s2[numEnd2]))) numEnd2++;
                     numEnd2--;
 
                     int ia = numEnd1, ib = numEnd2;
-                    int cToZeroLeading = 0;
-                    int cToZeroTrailing = 0;
-                    int numLength = 0;
+                    int zeros1 = 0;
+                    int zeros2 = 0;
+                    int numDiff = 0;
                     // Digit differences are reversed only for a number at the start of s1 when
                     // either side is negative.
                     int numOrder = (a1 == 0 && (isnegative1 || isnegative2)) ? -1 : 1;
@@ -139,22 +139,22 @@ namespace Unclassified.Util
                             d = '0';
                         }
 
-                        int t1 = c.CompareTo(d);
-                        if (t1 != 0)
+                        int digitDiff = c.CompareTo(d);
+                        if (digitDiff != 0)
                         {
-                            numLength = t1;
-                            numLength *= numOrder;
+                            numDiff = digitDiff;
+                            numDiff *= numOrder;
                         }
                         // These count runs of '0' ending at the most significant position and only
                         // break a tie when the digits are equal.
                         if (c == '0')
-                            cToZeroLeading++;
+                            zeros1++;
                         else
-                            cToZeroLeading = 0;
+                            zeros1 = 0;
                         if (d == '0')
-                            cToZeroTrailing++;
+                            zeros2++;
                         else
-                            cToZeroTrailing = 0;
+                            zeros2 = 0;
 
                         ia--; ib--;
                     } while (ia >= a1 || ib >= a2);
@@ -171,29 +171,29 @@ namespace Unclassified.Util
                         }
                     }
 
-                    if (numLength != 0)
-                        return numLength;
+                    if (numDiff != 0)
+                        return numDiff;
 
-                    if (temp == 0 && cToZeroLeading > cToZeroTrailing)
-                        temp = -1;
-                    if (temp == 0 && cToZeroLeading < cToZeroTrailing)
-                        temp = 1;
+                    if (tieBreak == 0 && zeros1 > zeros2)
+                        tieBreak = -1;
+                    if (tieBreak == 0 && zeros1 < zeros2)
+                        tieBreak = 1;
 
                     // Resumes after the number; the increment below moves past its last digit.
                     a1 = numEnd1; a2 = numEnd2;
                     #endregion
                 }
                 a1++; a2++;
-            } while ((a1 < li) && (a2 < lo));
+            } while ((a1 < len1) && (a2 < len2));
 
             // When one string runs out first, the longer one sorts after.
-            if (a1 < li)
+            if (a1 < len1)
                 return 1;
 
-            if (a2 < lo)
+            if (a2 < len2)
                 return -1;
 
-            return temp;
+            return tieBreak;
         }
     }
 }
