@@ -79,7 +79,7 @@ namespace Simulator
 
 		void OnEmuSetRunning(bool running);
 
-		void SetLeds(ushort p);
+		void SetLeds(ushort leds);
 		void SetBusStatus(string bus_name, int status);
 	}
 
