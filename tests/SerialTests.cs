@@ -264,11 +264,11 @@ namespace Tests
             Assert.True(DateTime.TryParse(first.Substring(0, first.IndexOf(" -> ")), out DateTime time));
             Assert.True(Math.Abs((DateTime.Now - time).TotalMinutes) < 1);
 
-            TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.A));
-            TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.C));
+            TestEnv.Call(form, "stringList1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.A));
+            TestEnv.Call(form, "stringList1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.C));
             Assert.Equal(string.Join("\r\n", list.GetAllData()), Clipboard.GetText());
             Clipboard.SetText("kept");
-            TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.C));
+            TestEnv.Call(form, "stringList1_KeyUp", list, new KeyEventArgs(Keys.C));
             Assert.Equal("kept", Clipboard.GetText());
         }
 
@@ -281,7 +281,7 @@ namespace Tests
             var form = Form<Form>(debug);
             var list = form.Controls.Find("stringList1", true).OfType<WrapMiscDLL.StringList>().First();
             form.Show();
-            TestEnv.Call(form, "listBox1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.C));
+            TestEnv.Call(form, "stringList1_KeyUp", list, new KeyEventArgs(Keys.Control | Keys.C));
             list.Add("a");
             list.Add("b");
             list.SelectedIndex = 0;

@@ -141,7 +141,7 @@ namespace WrapMiscDLL
 
 
 
-		private void listBox1_KeyUp(object sender, KeyEventArgs e)
+		private void stringList1_KeyUp(object sender, KeyEventArgs e)
 		{
 			if (e.Modifiers == Keys.Control)
 			{
@@ -302,7 +302,7 @@ namespace WrapMiscDLL
 			this.stringList1.Size = new System.Drawing.Size(305, 241);
 			this.stringList1.TabIndex = 2;
 			this.stringList1.Text = "stringList1";
-			this.stringList1.KeyUp += new System.Windows.Forms.KeyEventHandler(this.listBox1_KeyUp);
+			this.stringList1.KeyUp += new System.Windows.Forms.KeyEventHandler(this.stringList1_KeyUp);
 			// 
 			// panel1
 			// 
@@ -628,11 +628,11 @@ namespace WrapMiscDLL
 					{
 						// The range is extended from the current selectedIndex, which only a plain
 						// click or keyboard move sets.
-						var anchort = selectedIndex;
-						if (anchort >= 0 && anchort < items.Count)
+						var anchor = selectedIndex;
+						if (anchor >= 0 && anchor < items.Count)
 						{
-							var dir = anchort > idx ? -1 : 1;
-							for (var i = anchort; i != idx; i += dir)
+							var dir = anchor > idx ? -1 : 1;
+							for (var i = anchor; i != idx; i += dir)
 							{
 								setSelected(i, true);
 							}
@@ -1072,7 +1072,7 @@ namespace WrapMiscDLL
 				int hScrollHeight = hs.Visible ? hs.Height : 0;
 				int currentHeight = ClientSize.Height;
 				int currentWidth = ClientSize.Width;
-				bool bValid = false;
+				bool bitmapReplaced = false;
 				dirtyItems = false;
 				// Whole rows that fit above the horizontal bar; a partial row at the bottom is not
 				// counted.
@@ -1105,9 +1105,9 @@ namespace WrapMiscDLL
 								offScreen.Dispose();
 							}
 							offScreen = new Bitmap(currentWidth, currentHeight);
-							// Only the scrolling branch sets bValid, so only there does a new
+							// Only the scrolling branch sets bitmapReplaced, so only there does a new
 							// bitmap force an extra Invalidate.
-							bValid = true;
+							bitmapReplaced = true;
 						}
 					}
 				}
@@ -1129,7 +1129,7 @@ namespace WrapMiscDLL
 						}
 					}
 				}
-				if (bValid)
+				if (bitmapReplaced)
 				{
 					Invalidate();
 				}
