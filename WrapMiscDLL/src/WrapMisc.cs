@@ -398,7 +398,7 @@ namespace WrapMiscDLL
 				// First guess scales the character count by the ratio of allowed to measured
 				// width. Example: 100 chars measuring 400px with width 200 start at 50 chars, then
 				// shrink one at a time until the text plus "..." fits.
-				int sub_len = (int)((double)s.Length * (double)(width / g.MeasureString(s, font).Width));
+				int sub_len = (int)(s.Length * (double)(width / g.MeasureString(s, font).Width));
 				while (g.MeasureString(s.Substring(0, sub_len) + "...", font).Width > (double)width)
 				{
 					--sub_len;
@@ -764,14 +764,12 @@ namespace WrapMiscDLL
 		}
 
 		public string[] GetSelectedData(){
-			var lst = selectedItems.Select(item => item.ToString()).ToArray();
-			return lst;
+			return selectedItems.Select(item => item.ToString()).ToArray();
 		}
 
 		public string[] GetAllData()
 		{
-			var lst = items.Select(item => item.ToString()).ToArray();
-			return lst;
+			return items.Select(item => item.ToString()).ToArray();
 		}
 
 		public int SelectedIndex
@@ -985,13 +983,13 @@ namespace WrapMiscDLL
 			var width = item.width;
 			if (width > maxItemWidth)
 			{
-				maxItemWidth = (int)width;
+				maxItemWidth = width;
 			}
 			g.DrawString(item.trimmed_str,               // String to draw.
 				this.Font,       // Font
 				 fgBrush, // Pick brush based on selection // Brush to use for drawing.
 				(float)DRAW_OFFSET - (float)offsetX, // X position to draw at minus HOffset
-				(float)itemRect.Top);         // Y position to draw at
+				itemRect.Top);         // Y position to draw at
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
