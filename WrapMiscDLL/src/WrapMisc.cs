@@ -141,7 +141,7 @@ namespace WrapMiscDLL
 
 
 
-		private void listBox1_KeyUp(object sender, KeyEventArgs e)
+		private void stringList1_KeyUp(object sender, KeyEventArgs e)
 		{
 			if (e.Modifiers == Keys.Control)
 			{
@@ -302,7 +302,7 @@ namespace WrapMiscDLL
 			this.stringList1.Size = new System.Drawing.Size(305, 241);
 			this.stringList1.TabIndex = 2;
 			this.stringList1.Text = "stringList1";
-			this.stringList1.KeyUp += new System.Windows.Forms.KeyEventHandler(this.listBox1_KeyUp);
+			this.stringList1.KeyUp += new System.Windows.Forms.KeyEventHandler(this.stringList1_KeyUp);
 			// 
 			// panel1
 			// 
@@ -398,7 +398,7 @@ namespace WrapMiscDLL
 				// First guess scales the character count by the ratio of allowed to measured
 				// width. Example: 100 chars measuring 400px with width 200 start at 50 chars, then
 				// shrink one at a time until the text plus "..." fits.
-				int sub_len = (int)((double)s.Length * (double)(width / g.MeasureString(s, font).Width));
+				int sub_len = (int)(s.Length * (double)(width / g.MeasureString(s, font).Width));
 				while (g.MeasureString(s.Substring(0, sub_len) + "...", font).Width > (double)width)
 				{
 					--sub_len;
@@ -628,11 +628,11 @@ namespace WrapMiscDLL
 					{
 						// The range is extended from the current selectedIndex, which only a plain
 						// click or keyboard move sets.
-						var anchort = selectedIndex;
-						if (anchort >= 0 && anchort < items.Count)
+						var anchor = selectedIndex;
+						if (anchor >= 0 && anchor < items.Count)
 						{
-							var dir = anchort > idx ? -1 : 1;
-							for (var i = anchort; i != idx; i += dir)
+							var dir = anchor > idx ? -1 : 1;
+							for (var i = anchor; i != idx; i += dir)
 							{
 								setSelected(i, true);
 							}
@@ -764,14 +764,12 @@ namespace WrapMiscDLL
 		}
 
 		public string[] GetSelectedData(){
-			var lst = selectedItems.Select(item => item.ToString()).ToArray();
-			return lst;
+			return selectedItems.Select(item => item.ToString()).ToArray();
 		}
 
 		public string[] GetAllData()
 		{
-			var lst = items.Select(item => item.ToString()).ToArray();
-			return lst;
+			return items.Select(item => item.ToString()).ToArray();
 		}
 
 		public int SelectedIndex
@@ -985,13 +983,13 @@ namespace WrapMiscDLL
 			var width = item.width;
 			if (width > maxItemWidth)
 			{
-				maxItemWidth = (int)width;
+				maxItemWidth = width;
 			}
 			g.DrawString(item.trimmed_str,               // String to draw.
 				this.Font,       // Font
 				 fgBrush, // Pick brush based on selection // Brush to use for drawing.
 				(float)DRAW_OFFSET - (float)offsetX, // X position to draw at minus HOffset
-				(float)itemRect.Top);         // Y position to draw at
+				itemRect.Top);         // Y position to draw at
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -1072,7 +1070,7 @@ namespace WrapMiscDLL
 				int hScrollHeight = hs.Visible ? hs.Height : 0;
 				int currentHeight = ClientSize.Height;
 				int currentWidth = ClientSize.Width;
-				bool bValid = false;
+				bool bitmapReplaced = false;
 				dirtyItems = false;
 				// Whole rows that fit above the horizontal bar; a partial row at the bottom is not
 				// counted.
@@ -1105,9 +1103,9 @@ namespace WrapMiscDLL
 								offScreen.Dispose();
 							}
 							offScreen = new Bitmap(currentWidth, currentHeight);
-							// Only the scrolling branch sets bValid, so only there does a new
+							// Only the scrolling branch sets bitmapReplaced, so only there does a new
 							// bitmap force an extra Invalidate.
-							bValid = true;
+							bitmapReplaced = true;
 						}
 					}
 				}
@@ -1129,7 +1127,7 @@ namespace WrapMiscDLL
 						}
 					}
 				}
-				if (bValid)
+				if (bitmapReplaced)
 				{
 					Invalidate();
 				}
