@@ -529,7 +529,7 @@ namespace FS
                 handler(res, 0, file, null, 0);
                 return null;
             }
-            res = FSCalls.fsFileGetInfo(file.FullName, out short f_date, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
+            res = FSCalls.fsFileGetInfo(file.FullName, out short year, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
             byte [] buffer = null;
             short rcount = 0;
             if (res == FS_ERR.F_NO_ERROR)
@@ -584,7 +584,7 @@ namespace FS
                 handler(res, 0, file, null, 0);
                 return res;
             }
-            res = FSCalls.fsFileGetInfo(file.FullName, out short f_date, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
+            res = FSCalls.fsFileGetInfo(file.FullName, out short year, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
             if (res == FS_ERR.F_NO_ERROR)
             {
                 res = FSCalls.OpenFile(file.FullName, out FSCalls.FileDescr fd);
