@@ -231,22 +231,22 @@ namespace FS
 
             if (sdCardEnabled)
             {
-                string ss = lib.GetSetting("SelectedSD");
-                int sels;
-                if (ss != null)
+                string selectedSetting = lib.GetSetting("SelectedSD");
+                int selected;
+                if (selectedSetting != null)
                 {
-                    if (int.TryParse(ss, out sels))
+                    if (int.TryParse(selectedSetting, out selected))
                     {
-                        if (sels == 0)
+                        if (selected == 0)
                         {
                             noSD.Checked = true;
                         }
-                        else if (sels > 0 && sels <= sdCardRadio.Length)
+                        else if (selected > 0 && selected <= sdCardRadio.Length)
                         {
-                            sdCardRadio[sels - 1].Checked = true;
+                            sdCardRadio[selected - 1].Checked = true;
                             // isRunning is still false during construction, so the selected card's
                             // button stays enabled here.
-                            sdCardChangeButton[sels - 1].Enabled = !isRunning;
+                            sdCardChangeButton[selected - 1].Enabled = !isRunning;
                         }
                     }
                 }
@@ -495,13 +495,13 @@ namespace FS
                     fileList.Enabled = false;
                 }
 
-                List<FileVisualizer> n = new List<FileVisualizer>(); 
+                List<FileVisualizer> fileItems = new List<FileVisualizer>(); 
                 foreach (var file in dir.Files)
                 {
-                    n.Add(new FileVisualizer(file));
+                    fileItems.Add(new FileVisualizer(file));
                 }
 
-                ApplyFilter(n, filter.Text);
+                ApplyFilter(fileItems, filter.Text);
                 fileList.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.DisplayedCells);
 
                 fileList.Enabled = true;
@@ -890,22 +890,22 @@ namespace FS
         /// </summary>
         void fileNameValidator(object sender, CancelEventArgs e)
         {
-            string n = ((InputDialog)sender).Value;
-            int i = n.IndexOf('.');
-            if (i < 1)
+            string name = ((InputDialog)sender).Value;
+            int dot = name.IndexOf('.');
+            if (dot < 1)
             {
                 e.Cancel = true;
-            } else if (i > 8) {
+            } else if (dot > 8) {
                 e.Cancel = true;
             } else
             {
                 // Counts everything after the first dot, e.g. "A.BC" gives 2.
-                int j = n.Length - i - 1;
-                if (j < 1)
+                int extLength = name.Length - dot - 1;
+                if (extLength < 1)
                 {
                     e.Cancel = true;
                 }
-                else if (j > 3)
+                else if (extLength > 3)
                 {
                     e.Cancel = true;
                 }
@@ -916,12 +916,12 @@ namespace FS
         /// </summary>
         void dirNameValidator(object sender, CancelEventArgs e)
         {
-            string n = ((InputDialog)sender).Value;
-            if (n.Length < 1 || n[0] == '.')
+            string name = ((InputDialog)sender).Value;
+            if (name.Length < 1 || name[0] == '.')
             {
                 e.Cancel = true;
             }
-            else if (n.Length > 8)
+            else if (name.Length > 8)
             {
                 e.Cancel = true;
             }
@@ -975,13 +975,13 @@ namespace FS
 
         private void renameFileToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            InputDialog id = new InputDialog();
-            id.Title = "Rename file: " + activeFile.Name;
-            id.Message = "The new file name:";
-            id.Value = null;
-            id.Icon = MessageBoxIcon.Question;
-            id.Validating += fileNameValidator;
-            if (id.Show(this) == DialogResult.OK)
+            InputDialog inputDlg = new InputDialog();
+            inputDlg.Title = "Rename file: " + activeFile.Name;
+            inputDlg.Message = "The new file name:";
+            inputDlg.Value = null;
+            inputDlg.Icon = MessageBoxIcon.Question;
+            inputDlg.Validating += fileNameValidator;
+            if (inputDlg.Show(this) == DialogResult.OK)
             {
                 Thread t = new Thread(() =>
                 {
@@ -989,14 +989,14 @@ namespace FS
                     // another rename, create or delete.
                     if (Monitor.TryEnter(fsLock))
                     {
-                        FS_ERR e1 = lib.RenameFile(activeFile.GetFile(), id.Value);
-                        if (e1 == FS_ERR.F_NO_ERROR)
+                        FS_ERR err = lib.RenameFile(activeFile.GetFile(), inputDlg.Value);
+                        if (err == FS_ERR.F_NO_ERROR)
                         {
                             UpdateCurrentMedia();
                         }
                         else
                         {
-                            ShowError("Rename failed", "Rename failed", e1);
+                            ShowError("Rename failed", "Rename failed", err);
                         }
                         Monitor.Exit(fsLock);
                     }
@@ -1050,16 +1050,16 @@ namespace FS
 
         private void createDirectoryToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            InputDialog id = new InputDialog();
-            id.Title = "New directory";
-            id.Message = "Directory name:";
-            id.Value = null;
-            id.Icon = MessageBoxIcon.Question;
-            id.Validating += dirNameValidator;
-            if (id.Show(this) == DialogResult.OK) {
+            InputDialog inputDlg = new InputDialog();
+            inputDlg.Title = "New directory";
+            inputDlg.Message = "Directory name:";
+            inputDlg.Value = null;
+            inputDlg.Icon = MessageBoxIcon.Question;
+            inputDlg.Validating += dirNameValidator;
+            if (inputDlg.Show(this) == DialogResult.OK) {
                 // Taken before the thread starts: activeDir is reset by every mouse press on the
                 // tree.
-                string newDir = activeDir.FullName.TrimEnd('\\') + "\\" + id.Value;
+                string newDir = activeDir.FullName.TrimEnd('\\') + "\\" + inputDlg.Value;
                 Thread t = new Thread(() =>
                 {
                     if (Monitor.TryEnter(fsLock))
