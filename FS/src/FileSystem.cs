@@ -1175,7 +1175,7 @@ namespace FS
                 {
                     // Files under 32000 bytes are read in one call. Larger files are assembled
                     // into largeFile chunk by chunk.
-                    if (file.GetFile().Size < 32000)
+                    if (file.GetFile().Size < FsLib.readBufferSize)
                     {
                         lib.Read32kFromFile(file.GetFile(), SmallFileHandler);
                     }
@@ -1235,7 +1235,7 @@ namespace FS
                 // A chunk shorter than 32000 bytes is taken as the last one, and so is the final
                 // call without data after a full last chunk. The dialog then shows the whole
                 // buffer and clears largeFile.
-                if (data == null || size < 32000)
+                if (data == null || size < FsLib.readBufferSize)
                 {
                     // End of file.
                     if (data != null) Array.Copy(data, 0, largeFile, pos, size);

@@ -27,7 +27,7 @@ namespace FS
         /// <summary>
         /// Three slots, one per media index 0..2, matching rootDirs and mediaNames.
         /// </summary>
-        private FSCalls.MediaInfo[] medias = new FSCalls.MediaInfo[3];
+        private FSCalls.MediaInfo[] medias = new FSCalls.MediaInfo[FSCalls.MAX_DRIVES];
 
         /// <summary>
         /// Index in this array is the media number. Index 0 is the removable card, which is the one
@@ -285,7 +285,7 @@ namespace FS
             FSCalls.FFS_ENTER();
             // The current directory is saved here and restored at the end, because refreshing
             // changes it. 60 characters is assumed to be enough to hold the path.
-            StringBuilder curbuf = new StringBuilder(60);
+            StringBuilder curbuf = new StringBuilder(FSCalls.F_MAXPATH);
             FSCalls.fsDirCurrent(curbuf);
             string[] parts = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             FsDirectory dir = rootDirs[media];
@@ -332,7 +332,7 @@ namespace FS
             if (parent == null) return false;
             bool res = false;
             FSCalls.FFS_ENTER();
-            StringBuilder curbuf = new StringBuilder(60);
+            StringBuilder curbuf = new StringBuilder(FSCalls.F_MAXPATH);
             FSCalls.fsDirCurrent(curbuf);
             res = RefreshDirectory(parent, recursive);
             FSCalls.fsDirChange(curbuf.ToString());
@@ -370,7 +370,7 @@ namespace FS
                 {
                     // A missing media 0 reads as "No Card", the other media as "Not Present". The
                     // status is set on the root, whichever node is being refreshed.
-                    rootDirs[media].error = media == 0 ? FS_ERR.F_ERR_CARDREMOVED : FS_ERR.F_ERR_NOTAVAILABLE;
+                    rootDirs[media].error = media == (int) SelectMedia.SDCARD ? FS_ERR.F_ERR_CARDREMOVED : FS_ERR.F_ERR_NOTAVAILABLE;
                     return false;
                 }
                 // Write protection is read at this node and copied down to the children that
@@ -414,7 +414,7 @@ namespace FS
                     return 1;
                 }
 
-                StringBuilder filename = new StringBuilder(60);
+                StringBuilder filename = new StringBuilder(FSCalls.F_MAXPATH);
                 int idx = 0;
                 // Entries are fetched by index from 0 upward until a non-zero code comes back. The
                 // out fields always describe the entry with that index.
@@ -851,7 +851,7 @@ namespace FS
             FSCalls.FFS_ENTER();
             // Marks the cached card tree as stale before the new image is inserted, so it gets
             // reloaded.
-            MarkDirty(rootDirs[0]);
+            MarkDirty(rootDirs[(int) SelectMedia.SDCARD]);
             FS_ERR res = FSCalls.ffs_media_insert(image);
             FSCalls.FFS_EXIT();
             Debug.WriteLine("Mount {0}: {1}", image, res);
@@ -868,7 +868,7 @@ namespace FS
             if (res == FS_ERR.F_NO_ERROR)
             {
                 // The cached tree is only dropped when removal succeeds.
-                ClearDirectory(rootDirs[0]);
+                ClearDirectory(rootDirs[(int) SelectMedia.SDCARD]);
             }
             return res;
         }
