@@ -306,7 +306,7 @@ namespace FS
 
         public static void InitFS()
         {
-                FSCalls fs = new FSCalls();
+                new FSCalls();
         }
 
         public static Boolean QuickFormat(int media)
@@ -337,8 +337,7 @@ namespace FS
         {
             // The native call reports a present medium with 0, so any nonzero value means not
             // inserted. This call is made without FFS_ENTER or MpkEnter.
-            int inserted = ffs_mediainserted(drive);
-            return (inserted == 0);
+            return (ffs_mediainserted(drive) == 0);
         }
 
         public static Boolean FFS_ENTER()

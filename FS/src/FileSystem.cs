@@ -525,7 +525,6 @@ namespace FS
             {
                 current.Expand();
                 TreeNode newNode = null;
-                FsLib.FsDirectory fd = (FsLib.FsDirectory)current.Tag;
                 foreach (TreeNode n in current.Nodes)
                 {
                     FsLib.FsDirectory f = (FsLib.FsDirectory) n.Tag;
@@ -944,8 +943,7 @@ namespace FS
                     foreach (DataGridViewRow row in fileList.SelectedRows)
                     {
                         var file = (FileVisualizer)row.DataBoundItem;
-                        var f = file.GetFile();
-                        files.Add(f);
+                        files.Add(file.GetFile());
                     }
                     deleteFiles(curDir, files);
                 }
@@ -964,8 +962,7 @@ namespace FS
                     foreach (DataGridViewRow item in fileList.SelectedRows)
                     {
                         var file = (FileVisualizer) item.DataBoundItem;
-                        var f = file.GetFile();
-                        files.Add(f);
+                        files.Add(file.GetFile());
                     }
 
                     exportFiles(files, folder);

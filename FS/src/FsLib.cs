@@ -639,8 +639,7 @@ namespace FS
         internal FS_ERR CreateFile(int media, string file, out FSCalls.FileDescr fd)
         {
             FSCalls.fsDirChange(FSCalls.media_name[media]);
-            FS_ERR res = FSCalls.CreateFile(file, out fd);
-            return res;
+            return FSCalls.CreateFile(file, out fd);
         }
 
         //= File Write ========================================================
@@ -648,8 +647,7 @@ namespace FS
         internal FS_ERR WriteToFile(FSCalls.FileDescr fd,byte[] data,short size)
         {
             short wcount = 0;
-            FS_ERR res = FSCalls.fsFileWrite(fd.fd, size, data, out wcount);
-            return res;
+            return FSCalls.fsFileWrite(fd.fd, size, data, out wcount);
         }
 
         //---------------------------------------------------------------------
