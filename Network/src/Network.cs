@@ -83,19 +83,19 @@ namespace Network
         public bool GetGWParams(out bool enabled, out UInt16 port, out UInt16 max_conn_attempt, out UInt16 max_send_req, out UInt16 timeout, out UInt16 alive, out string addr, out string key, out byte[] cryptKey)
         {
             Common.MpkEnter();
-            SByte en;
+            SByte gwEnabled;
             // The buffers are sized for the native side to fill: 256 characters for address and
             // key, 16 bytes for the crypt key. Results longer than these do not fit.
-            StringBuilder ad = new StringBuilder(256);
-            StringBuilder k = new StringBuilder(256);
-            byte[] ck = new byte[16];
-            var result = NetCalls.gwGetParam(out en, out port, out max_conn_attempt, out max_send_req, out timeout, out alive, ad, k, ck);
+            StringBuilder addrBuffer = new StringBuilder(256);
+            StringBuilder keyBuffer = new StringBuilder(256);
+            byte[] cryptKeyBuffer = new byte[16];
+            var result = NetCalls.gwGetParam(out gwEnabled, out port, out max_conn_attempt, out max_send_req, out timeout, out alive, addrBuffer, keyBuffer, cryptKeyBuffer);
             Common.MpkExit();
 
-            enabled = en != 0;
-            addr = ad.ToString();
-            key = k.ToString();
-            cryptKey = ck;
+            enabled = gwEnabled != 0;
+            addr = addrBuffer.ToString();
+            key = keyBuffer.ToString();
+            cryptKey = cryptKeyBuffer;
 
             return result == 0; 
         }
