@@ -118,12 +118,12 @@ namespace RF
 			// The first three bytes are a header, so size is expected to be at least 3.
 			byte[] data = new byte[size];
 			Marshal.Copy(message, data, 0, size);
-			byte to = data[0];
-			byte from = data[1];
-			byte len = data[2];
+			byte len = data[0];
+			byte to = data[1];
+			byte from = data[2];
 			byte[] res = new byte[size-3];
 			Array.Copy(data, 3, res, 0, size-3);
-			form.PacketReceived(res, to-2, len, from);
+			form.PacketReceived(res, len-2, from, to);
 
 			return 0;
 		}
