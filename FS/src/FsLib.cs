@@ -27,7 +27,7 @@ namespace FS
         /// <summary>
         /// Three slots, one per media index 0..2, matching rootDirs and mediaNames.
         /// </summary>
-        private FSCalls.MediaInfo[] medias = new FSCalls.MediaInfo[3];
+        private FSCalls.MediaInfo[] medias = new FSCalls.MediaInfo[FSCalls.MAX_DRIVES];
 
         /// <summary>
         /// Index in this array is the media number. Index 0 is the removable card, which is the one
@@ -285,7 +285,7 @@ namespace FS
             FSCalls.FFS_ENTER();
             // The current directory is saved here and restored at the end, because refreshing
             // changes it. 60 characters is assumed to be enough to hold the path.
-            StringBuilder curbuf = new StringBuilder(60);
+            StringBuilder curbuf = new StringBuilder(FSCalls.F_MAXPATH);
             FSCalls.fsDirCurrent(curbuf);
             string[] parts = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             FsDirectory dir = rootDirs[media];
@@ -332,7 +332,7 @@ namespace FS
             if (parent == null) return false;
             bool res = false;
             FSCalls.FFS_ENTER();
-            StringBuilder curbuf = new StringBuilder(60);
+            StringBuilder curbuf = new StringBuilder(FSCalls.F_MAXPATH);
             FSCalls.fsDirCurrent(curbuf);
             res = RefreshDirectory(parent, recursive);
             FSCalls.fsDirChange(curbuf.ToString());
@@ -370,7 +370,7 @@ namespace FS
                 {
                     // A missing media 0 reads as "No Card", the other media as "Not Present". The
                     // status is set on the root, whichever node is being refreshed.
-                    rootDirs[media].error = media == 0 ? FS_ERR.F_ERR_CARDREMOVED : FS_ERR.F_ERR_NOTAVAILABLE;
+                    rootDirs[media].error = media == (int) SelectMedia.SDCARD ? FS_ERR.F_ERR_CARDREMOVED : FS_ERR.F_ERR_NOTAVAILABLE;
                     return false;
                 }
                 // Write protection is read at this node and copied down to the children that
@@ -414,7 +414,7 @@ namespace FS
                     return 1;
                 }
 
-                StringBuilder filename = new StringBuilder(60);
+                StringBuilder filename = new StringBuilder(FSCalls.F_MAXPATH);
                 int idx = 0;
                 // Entries are fetched by index from 0 upward until a non-zero code comes back. The
                 // out fields always describe the entry with that index.
@@ -529,7 +529,7 @@ namespace FS
                 handler(res, 0, file, null, 0);
                 return null;
             }
-            res = FSCalls.fsFileGetInfo(file.FullName, out short f_date, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
+            res = FSCalls.fsFileGetInfo(file.FullName, out short year, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
             byte [] buffer = null;
             short rcount = 0;
             if (res == FS_ERR.F_NO_ERROR)
@@ -584,7 +584,7 @@ namespace FS
                 handler(res, 0, file, null, 0);
                 return res;
             }
-            res = FSCalls.fsFileGetInfo(file.FullName, out short f_date, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
+            res = FSCalls.fsFileGetInfo(file.FullName, out short year, out byte month, out byte day, out byte hour, out byte minute, out byte second, out int size);
             if (res == FS_ERR.F_NO_ERROR)
             {
                 res = FSCalls.OpenFile(file.FullName, out FSCalls.FileDescr fd);
@@ -639,8 +639,7 @@ namespace FS
         internal FS_ERR CreateFile(int media, string file, out FSCalls.FileDescr fd)
         {
             FSCalls.fsDirChange(FSCalls.media_name[media]);
-            FS_ERR res = FSCalls.CreateFile(file, out fd);
-            return res;
+            return FSCalls.CreateFile(file, out fd);
         }
 
         //= File Write ========================================================
@@ -648,8 +647,7 @@ namespace FS
         internal FS_ERR WriteToFile(FSCalls.FileDescr fd,byte[] data,short size)
         {
             short wcount = 0;
-            FS_ERR res = FSCalls.fsFileWrite(fd.fd, size, data, out wcount);
-            return res;
+            return FSCalls.fsFileWrite(fd.fd, size, data, out wcount);
         }
 
         //---------------------------------------------------------------------
@@ -851,7 +849,7 @@ namespace FS
             FSCalls.FFS_ENTER();
             // Marks the cached card tree as stale before the new image is inserted, so it gets
             // reloaded.
-            MarkDirty(rootDirs[0]);
+            MarkDirty(rootDirs[(int) SelectMedia.SDCARD]);
             FS_ERR res = FSCalls.ffs_media_insert(image);
             FSCalls.FFS_EXIT();
             Debug.WriteLine("Mount {0}: {1}", image, res);
@@ -868,7 +866,7 @@ namespace FS
             if (res == FS_ERR.F_NO_ERROR)
             {
                 // The cached tree is only dropped when removal succeeds.
-                ClearDirectory(rootDirs[0]);
+                ClearDirectory(rootDirs[(int) SelectMedia.SDCARD]);
             }
             return res;
         }
