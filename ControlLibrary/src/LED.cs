@@ -124,7 +124,7 @@ namespace ControlLibrary
         }
         
 
-        private void drawControl(Graphics g, int color)
+        private void drawControl(Graphics g, int state)
         {
             // For a 13x13 control: diameter 12 and ring width 12/100+1 = 1. The outer circle is
             // then (1,1,10,10) and the inner gloss circle is (1,1,6,6), where 2*12/3 = 8 and 8 - 2
@@ -135,19 +135,19 @@ namespace ControlLibrary
             Rectangle highlightCircle = new Rectangle(0, 0, diameter, diameter);
             Rectangle innerCircle = new Rectangle(glassRingWidth, glassRingWidth, ((2 * diameter) / 3) - 2 * glassRingWidth, ((2 * diameter) / 3) - 2 * glassRingWidth);
 
-            using (var back = new SolidBrush(darkDarkColors[color]))
+            using (var back = new SolidBrush(darkDarkColors[state]))
                 g.FillEllipse(back, highlightCircle);         // fill background
-            using (var ring = new SolidBrush(darkColors[color]))
+            using (var ring = new SolidBrush(darkColors[state]))
                 g.FillEllipse(ring, outerCircle);     // this becomes the ring around the colour
 
             GraphicsPath oPath = new GraphicsPath();                // this creates a path containing the ellipse
             oPath.AddEllipse(outerCircle);
 
             PathGradientBrush oBrush = new PathGradientBrush(oPath); // this creates a brush that is used to make the colour
-            oBrush.CenterColor = lightColors[color];            // this is the pure colour in the middle
+            oBrush.CenterColor = lightColors[state];            // this is the pure colour in the middle
             // The gradient fades the light colour to fully transparent at the rim, so the darker
             // ring shows through at the edge.
-            oBrush.SurroundColors = new Color[] { Color.FromArgb(0, lightColors[color]) };  // this is the edge of the colour
+            oBrush.SurroundColors = new Color[] { Color.FromArgb(0, lightColors[state]) };  // this is the edge of the colour
             g.FillEllipse(oBrush, outerCircle);     // this paints it
 
             GraphicsPath clip = new GraphicsPath();  // this is the cut out for the images that shouldn't go past the ring
