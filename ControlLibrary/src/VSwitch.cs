@@ -29,22 +29,22 @@ namespace ControlLibrary
             Click += new EventHandler(ClickHandler);
             SetStyle(ControlStyles.UserMouse, true);
             // The background colour depends on Focused, so a focus change must trigger a repaint.
-            GotFocus += new EventHandler(Switch_GotFocus);
-            LostFocus += new EventHandler(Switch_LostFocus);
+            GotFocus += new EventHandler(VSwitch_GotFocus);
+            LostFocus += new EventHandler(VSwitch_LostFocus);
         }
 
-        private void Switch_LostFocus(object sender, EventArgs e)
+        private void VSwitch_LostFocus(object sender, EventArgs e)
         {
             Invalidate();
         }
 
-        private void Switch_GotFocus(object sender, EventArgs e)
+        private void VSwitch_GotFocus(object sender, EventArgs e)
         {
             Invalidate();
         }
 
         /// <summary>
-        /// Gets or sets a value indicating whether the CheckBox is in the checked state.
+        /// Gets or sets a value indicating whether the switch is in the checked state.
         /// </summary>
         public bool Checked
         {
