@@ -172,7 +172,7 @@ namespace BoardLib
                 }
             } else if (buzzing)
             {
-                // Clearing the flag and pulsing under the lock wakes the beep thread's two-second
+                // Clearing the flag and pulsing under the lock wakes the beep thread's 50 ms
                 // wait at once rather than at its timeout.
                 lock (buzzLock)
                 {
