@@ -37,9 +37,7 @@ namespace CAN
         /// </summary>
         private void AddPacketToList(PacketData pd)
         {
-            PacketVisualization pv = new PacketVisualization(pd);
-
-            incomingList.Add(pv);
+            incomingList.Add(new PacketVisualization(pd));
             // Mono does not size AllCells columns again when a bound row is added.
             incomingListView.AutoResizeColumn(idCol.Index);
             incomingListView.AutoResizeColumn(dataCol.Index);
