@@ -194,7 +194,7 @@ namespace DataLogger
             abort = true;
         }
 
-        internal LogEntry[] FetchLog(bool m_fetchtag, sbyte m_tagval, bool m_fetchtime, DateTime start, DateTime end,
+        internal LogEntry[] FetchLog(bool fetchTag, sbyte tagValue, bool fetchTime, DateTime start, DateTime end,
             out int cols)
         {
             sbyte tag;
@@ -203,14 +203,14 @@ namespace DataLogger
             int last_linsec = 0;
             int[] vals;
             int stat;
-            bool doit = false;
+            bool canRead = false;
             cols = 0;
 
             // Reset on each fetch, so a cancel sent before the fetch starts has no effect.
             abort = false;
 
             // Check time parameters
-            if (m_fetchtime)
+            if (fetchTime)
             {
                 // Seconds since the 1980-01-01 epoch, truncated toward zero by the int cast.
                 // Example: 1980-01-02 00:00:30 gives 86430. Dates before the epoch give negative
@@ -233,18 +233,18 @@ namespace DataLogger
             // with logPrev. If logLast fails, nothing is read and an empty array is returned.
             if (LogCalls.logLast(LogCalls.LogIds.LOG_EMU) == LogCalls.LOGRC_OK)
             {
-                doit = true;
-                if (m_fetchtime)
+                canRead = true;
+                if (fetchTime)
                 {
                     // Moves the cursor back to the newest record at or before the range end.
                     // LOGRC_EOD is accepted like LOGRC_OK, so reading still goes ahead.
                     stat = LogCalls.logGotoLinsec(LogCalls.LogIds.LOG_EMU, LogCalls.LogDir.LOG_DIR_BACK, last_linsec);
                     if (stat != LogCalls.LOGRC_OK && stat != LogCalls.LOGRC_EOD)
-                        doit = false;
+                        canRead = false;
                 }
             }
 
-            if (doit)
+            if (canRead)
             {
                 // allocate a temp buffer for fetching the lines
                 int cnt = LogCalls.logGetValuesPerRecord();
@@ -270,13 +270,13 @@ namespace DataLogger
 
                     // Because records come newest-first, the first one at or before the range
                     // start ends the walk. A record exactly at first_linsec is excluded.
-                    if (m_fetchtime && (first_linsec >= linsec))
+                    if (fetchTime && (first_linsec >= linsec))
                         break;
 
                     // The upper bound is inclusive, so a record at last_linsec is kept. This check
                     // also covers records newer than the end that logGotoLinsec may leave under
                     // the cursor.
-                    if ((!m_fetchtag || (m_tagval == tag)) && (!m_fetchtime || (last_linsec >= linsec)))
+                    if ((!fetchTag || (tagValue == tag)) && (!fetchTime || (last_linsec >= linsec)))
                     {
                         LogEntry entry = new LogEntry();
                         TimeSpan span = TimeSpan.FromSeconds(linsec);
