@@ -8,8 +8,6 @@ namespace DataLogger
 {
     public class DataLogger : GuiLibBase, ILibLoader
     {
-        private const LogCalls.LogIds logid = LogCalls.LogIds.LOG_EMU;
-
         private DataForm form;
         private static DateTime epoch = new DateTime(1980, 1, 1, 0, 0, 0);
 
@@ -257,8 +255,8 @@ namespace DataLogger
                 {
                     // A failed read is written to the console and ends the walk, so no entry is
                     // built from a tag, linsec and buffer it did not fill. Entries so far are kept.
-                    stat = LogCalls.logRead(logid, out tag, out linsec, vals);
-                    if (stat != 0)
+                    stat = LogCalls.logRead(LogCalls.LogIds.LOG_EMU, out tag, out linsec, vals);
+                    if (stat != LogCalls.LOGRC_OK)
                     {
                         Console.WriteLine("Log read failed: " + stat);
                         break;
