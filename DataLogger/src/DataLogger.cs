@@ -277,10 +277,7 @@ namespace DataLogger
                     if ((!fetchTag || (tagValue == tag)) && (!fetchTime || (last_linsec >= linsec)))
                     {
                         LogEntry entry = new LogEntry();
-                        TimeSpan span = TimeSpan.FromSeconds(linsec);
-                        DateTime date = epoch.Add(span);
-
-                        entry.Date = date;
+                        entry.Date = epoch.Add(TimeSpan.FromSeconds(linsec));
                         entry.Tag = tag;
                         // The buffer is reused on every read, so each entry gets its own copy.
                         // Without it, all entries would share the last record's values.
