@@ -319,12 +319,12 @@ namespace DataLogger
         {
             #region Properties
 
-            private DateTime time;
+            private DateTime date;
 
             public DateTime Date
             {
-                get { return time; }
-                set { time = value; }
+                get { return date; }
+                set { date = value; }
             }
 
             /// <summary>
@@ -332,7 +332,7 @@ namespace DataLogger
             /// </summary>
             public TimeSpan Time
             {
-                get { return time.TimeOfDay; }
+                get { return date.TimeOfDay; }
             }
 
             private sbyte tag;
