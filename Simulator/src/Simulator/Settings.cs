@@ -16,16 +16,16 @@ namespace Simulator
         [XmlElement("libraries")]
         public List<Library> Libraries
         {
-            get { return ls; }
+            get { return libraryList; }
             // A null assignment is ignored, so the list is never null.
-            set { if (value == null) return; ls = value; }
+            set { if (value == null) return; libraryList = value; }
         }
 
         public Point position;
         public Size size = Size.Empty;
 
-        private Dictionary<string, Dictionary<string, Library>> libs = new Dictionary<string, Dictionary<string, Library>>();
-        private List<Library> ls = new List<Library>();
+        private Dictionary<string, Dictionary<string, Library>> libsByBus = new Dictionary<string, Dictionary<string, Library>>();
+        private List<Library> libraryList = new List<Library>();
 
 
         /// <summary>
@@ -34,10 +34,10 @@ namespace Simulator
         /// </summary>
         public void CreateTree()
         {
-            libs.Clear();
-            List<Library> tmp = ls;
-            ls = new List<Library>();
-            foreach(Library l in tmp)
+            libsByBus.Clear();
+            List<Library> oldList = libraryList;
+            libraryList = new List<Library>();
+            foreach(Library l in oldList)
             {
                 AddLibrary(l);
             }
@@ -45,39 +45,39 @@ namespace Simulator
 
         public void Clear()
         {
-            ls.Clear();
-            libs.Clear();
+            libraryList.Clear();
+            libsByBus.Clear();
         }
 
         public void AddLibrary(Library lib)
         {
-            if (!libs.ContainsKey(lib.bus))
+            if (!libsByBus.ContainsKey(lib.bus))
             {
-                libs.Add(lib.bus, new Dictionary<string, Library>());
+                libsByBus.Add(lib.bus, new Dictionary<string, Library>());
             }
-            if (libs[lib.bus].ContainsKey(lib.name))
+            if (libsByBus[lib.bus].ContainsKey(lib.name))
             {
                 // The old entry is dropped from the flat list so that the list and the index stay
                 // in step. The new one is appended at the end.
-                ls.Remove(libs[lib.bus][lib.name]);
-                libs[lib.bus][lib.name] = lib;
+                libraryList.Remove(libsByBus[lib.bus][lib.name]);
+                libsByBus[lib.bus][lib.name] = lib;
             }
             else
             {
-                libs[lib.bus].Add(lib.name, lib);
+                libsByBus[lib.bus].Add(lib.name, lib);
             }
-            ls.Add(lib);
+            libraryList.Add(lib);
         }
         /// <summary>
         /// Returns null when either the bus or the name is unknown.
         /// </summary>
         public Library GetLib(string libBus, string libName)
         {
-            if (libs.ContainsKey(libBus))
+            if (libsByBus.ContainsKey(libBus))
             {
-                if(libs[libBus].ContainsKey(libName))
+                if(libsByBus[libBus].ContainsKey(libName))
                 {
-                    return libs[libBus][libName];
+                    return libsByBus[libBus][libName];
                 }
             }
 
@@ -90,9 +90,9 @@ namespace Simulator
         /// </summary>
         public Dictionary<string,Library> GetBusLibs(string libBus)
         {
-            if (libs.ContainsKey(libBus))
+            if (libsByBus.ContainsKey(libBus))
             {
-                return libs[libBus];
+                return libsByBus[libBus];
             }
 
             return null;
