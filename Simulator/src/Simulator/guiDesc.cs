@@ -35,7 +35,7 @@ namespace Simulator
         [XmlElement("desc")]
         public string desc;
 
-        private EventHandler bc;
+        private EventHandler statusChanged;
         /// <summary>
         /// Lock-free add and remove: the combined delegate is swapped in only if the field still
         /// holds the value it was built from, otherwise the loop retries with the newer value, so
@@ -45,25 +45,25 @@ namespace Simulator
         {
             add
             {
-                EventHandler handler = bc;
+                EventHandler handler = statusChanged;
                 EventHandler comparand;
                 do
                 {
                     comparand = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref bc, value2, comparand);
+                    EventHandler newHandler = (EventHandler)Delegate.Combine(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref statusChanged, newHandler, comparand);
                 }
                 while (handler != comparand);
             }
             remove
             {
-                EventHandler handler = bc;
+                EventHandler handler = statusChanged;
                 EventHandler comparand;
                 do
                 {
                     comparand = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref bc, value2, comparand);
+                    EventHandler newHandler = (EventHandler)Delegate.Remove(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref statusChanged, newHandler, comparand);
                 }
                 while (handler != comparand);
             }
@@ -83,7 +83,7 @@ namespace Simulator
         {
             // The field is read once, so a handler removed on another thread cannot make it null
             // between the check and the call.
-            bc?.Invoke(this, e);
+            statusChanged?.Invoke(this, e);
         }
 
         [XmlIgnore]
