@@ -22,35 +22,35 @@ namespace Simulator.data
         /// <summary>
         /// Prepares the folder for the current serial. When oldSerial is non-zero and differs, the
         /// old folder is moved to the new name, which is how a rename keeps the device's other
-        /// files. With overwrite an existing target is deleted first.
+        /// files. With overwrite an existing folder of the new name is deleted first.
         /// </summary>
         private SaveResult CheckFolders(String folder, UInt32 oldSerial, UInt32 newSerial, bool overwrite)
         {
-            String target = Path.Combine(folder, Serial.ToString("D9"));
+            String newFolder = Path.Combine(folder, Serial.ToString("D9"));
             try
             {
                 if ((oldSerial != 0) && (oldSerial != Serial))
                 {
 
-                    String oldTarget = Path.Combine(folder, oldSerial.ToString("D9"));
-                    if (Directory.Exists(oldTarget))
+                    String oldFolder = Path.Combine(folder, oldSerial.ToString("D9"));
+                    if (Directory.Exists(oldFolder))
                     {
-                        if (Directory.Exists(target))
+                        if (Directory.Exists(newFolder))
                         {
                             if (!overwrite) return SaveResult.ALREADY_EXISTS;
-                            else Directory.Delete(target, true);
+                            else Directory.Delete(newFolder, true);
                         }
-                        Directory.Move(oldTarget, target);
+                        Directory.Move(oldFolder, newFolder);
                         return SaveResult.SUCCESS;
                     }
                 }
 
                 // Reached on first save, on an unchanged serial, or when the old folder no longer
                 // exists; an existing folder counts as success only with overwrite.
-                if (Directory.Exists(target))
+                if (Directory.Exists(newFolder))
                 {
                     if (!overwrite) return SaveResult.ALREADY_EXISTS;
-                } else Directory.CreateDirectory(target);
+                } else Directory.CreateDirectory(newFolder);
                 return SaveResult.SUCCESS;
             }
             catch (IOException)
@@ -69,13 +69,13 @@ namespace Simulator.data
         /// </summary>
         public SaveResult Save(String folder, bool overwrite, UInt32 oldSerial = 0)
         {
-            String target = Path.Combine(folder, Serial.ToString("D9"));
+            String deviceFolder = Path.Combine(folder, Serial.ToString("D9"));
 
             SaveResult chk = CheckFolders(folder, oldSerial, Serial, overwrite);
             if (chk != SaveResult.SUCCESS)
                 return chk;
 
-            if (!Common.SaveData<Device>(Path.Combine(target, "device.xml"), this))
+            if (!Common.SaveData<Device>(Path.Combine(deviceFolder, "device.xml"), this))
                 return SaveResult.ERROR;
             else
                 return SaveResult.SUCCESS;
