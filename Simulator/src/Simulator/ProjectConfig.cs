@@ -147,22 +147,19 @@ namespace Simulator
                 int.TryParse(app.InnerText.Trim(), out config.ProjectVer);
             }
 
-            var iages = xdoc.DocumentElement.SelectNodes("/RTCUIDEProject/ioext/ionet");
-            foreach (XmlNode nio in iages)
+            var ioNets = xdoc.DocumentElement.SelectNodes("/RTCUIDEProject/ioext/ionet");
+            foreach (XmlNode ioNet in ioNets)
             {
                 sbyte net;
                 // If the id does not parse, net stays 0, so the netid below becomes -1.
-                if (sbyte.TryParse(nio.Attributes["id"].Value, out net))
-                {
+                sbyte.TryParse(ioNet.Attributes["id"].Value, out net);
 
-                }
-
-                var mode = nio.SelectSingleNode("mode");
+                var mode = ioNet.SelectSingleNode("mode");
                 // A missing mode element leaves netMode null. A missing id, name or type attribute
                 // throws a NullReferenceException.
                 string netMode = mode?.InnerText;
 
-                var devs = nio.SelectNodes("device");
+                var devs = ioNet.SelectNodes("device");
                 foreach (XmlNode dev in devs)
                 {
                     string devName = dev.Attributes["name"].Value;
@@ -176,7 +173,7 @@ namespace Simulator
                             device.netid = (sbyte)(net-1);
                             device.address = addr;
                             device.Name = devName;
-                            int dinn = 0, dout = 0, ain = 0, aout = 0;
+                            int din = 0, dout = 0, ain = 0, aout = 0;
 
                             // Resolution defaults to 16 bits when no bits element is present or it
                             // fails to parse. An unknown item type is ignored, and a repeated type
@@ -196,30 +193,30 @@ namespace Simulator
                                 {
                                     int.TryParse(pinResNode.InnerText, out pinRes);
                                 }
-                                int iou;
-                                if (pinTotal != null && int.TryParse(pinTotal.InnerText, out iou))
+                                int count;
+                                if (pinTotal != null && int.TryParse(pinTotal.InnerText, out count))
                                 {
-                                    System.Console.WriteLine("Io ext {0}:{1}, {2} : {3} = {4}", net, addr, devName, ioType, iou);
+                                    System.Console.WriteLine("Io ext {0}:{1}, {2} : {3} = {4}", net, addr, devName, ioType, count);
                                     switch (ioType)
                                     {
                                         case "AIN":
-                                            ain = iou;
+                                            ain = count;
                                             ainres = pinRes;
                                             break;
                                         case "AOUT":
-                                            aout = iou;
+                                            aout = count;
                                             aoutres = pinRes;
                                             break;
                                         case "DIN":
-                                            dinn = iou;
+                                            din = count;
                                             break;
                                         case "DOUT":
-                                            dout = iou;
+                                            dout = count;
                                             break;
                                     }
                                 }
                             }
-                            device.SetCounts(dinn, dout, ain, aout, 0, 0);
+                            device.SetCounts(din, dout, ain, aout, 0, 0);
                             device.SetRes(ainres, aoutres);
                             config.ioExtDevices.Add(device);
                         }
@@ -239,11 +236,11 @@ namespace Simulator
                     // skip unconfigured io
                     if (configured != null && !string.IsNullOrEmpty(configured.InnerText) && configured.InnerText.Equals("1"))
                     {
-                        var iot = item.SelectSingleNode("type");
-                        if (iot != null)
+                        var typeNode = item.SelectSingleNode("type");
+                        if (typeNode != null)
                         {
-                            int inout;
-                            if (int.TryParse(iot.InnerText, out inout))
+                            int direction;
+                            if (int.TryParse(typeNode.InnerText, out direction))
                             {
                                 string desc = null;
                                 var info = item.SelectSingleNode("var/info");
@@ -256,16 +253,16 @@ namespace Simulator
                                 {
                                     // The nested value element is required here, otherwise the
                                     // line throws.
-                                    string strio = val.SelectSingleNode("value").InnerText;
-                                    int io;
-                                    if (int.TryParse(strio, out io))
+                                    string idText = val.SelectSingleNode("value").InnerText;
+                                    int ioId;
+                                    if (int.TryParse(idText, out ioId))
                                     {
-                                        var cconfig = new IOConfig();
-                                        cconfig.name = varName;
-                                        cconfig.desc = desc;
-                                        cconfig.id = io;
-                                        cconfig.direction = inout;
-                                        config.ioConfigs.Add(cconfig);
+                                        var ioConfig = new IOConfig();
+                                        ioConfig.name = varName;
+                                        ioConfig.desc = desc;
+                                        ioConfig.id = ioId;
+                                        ioConfig.direction = direction;
+                                        config.ioConfigs.Add(ioConfig);
                                     }
                                 }
                             }
@@ -277,10 +274,10 @@ namespace Simulator
             var voices = xdoc.DocumentElement.SelectNodes("/RTCUIDEProject/voice/item");
             foreach(XmlNode voice in voices)
             {
-                var file_node = voice.SelectSingleNode("file");
-                if(file_node != null)
+                var fileNode = voice.SelectSingleNode("file");
+                if(fileNode != null)
                 {
-                    config.Voice.Add(file_node.InnerText.Trim());
+                    config.Voice.Add(fileNode.InnerText.Trim());
                 }
             }
 
