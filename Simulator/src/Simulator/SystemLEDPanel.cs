@@ -22,7 +22,7 @@ namespace Simulator
         private BiLedWithLabel.ILEDControl[] leds   = new BiLedWithLabel.ILEDControl[LED_COUNT];
         private         bool[]      led_cache       = new         bool[LED_COUNT];
         private       string[]      tooltips        = new       string[LED_COUNT];
-        private          int        _count          = 4;
+        private          int        userCount       = 4;
 
                   object UpdateIOLock = new object();
                     bool UpdateIORequested = true;
@@ -49,15 +49,15 @@ namespace Simulator
         {
             get
             {
-                return _count;
+                return userCount;
             }
             set
             {
                 // Accepts 0..4 only; ledA carries user lights 0-1 and ledB lights 2-3, so e.g. a
                 // count of 2 shows ledA and hides ledB.
-                if (value != _count && value >= 0 && value <= 4)
+                if (value != userCount && value >= 0 && value <= 4)
                 {
-                    _count = value;
+                    userCount = value;
                     ledA.Visible = value > 0;
                     ledB.Visible = value > 2;
                 }
@@ -68,7 +68,7 @@ namespace Simulator
         {
             // User indexes 0..3 are valid only below UserCount; system indexes 4..6 always are.
             // Anything else reads as off.
-            if (idx < 0 || (idx >= _count && (idx < 4 || idx >= LED_COUNT)))
+            if (idx < 0 || (idx >= userCount && (idx < 4 || idx >= LED_COUNT)))
             {
                 return false;
             }
@@ -79,7 +79,7 @@ namespace Simulator
         {
             // Same index rule as GetValue; out-of-range writes are dropped, and an unchanged value
             // does not wake the refresh thread.
-            if (idx >= 0 && (idx < _count || (idx >= 4 && idx < LED_COUNT)))
+            if (idx >= 0 && (idx < userCount || (idx >= 4 && idx < LED_COUNT)))
             {
                 if(led_cache[idx] != value)
                 {
