@@ -222,24 +222,24 @@ namespace Simulator.flash
         {
             int i = 0;
             int left = dataLen;
-            IntPtr p = Marshal.AllocHGlobal((int)sectorSize);
+            IntPtr buffer = Marshal.AllocHGlobal((int)sectorSize);
 
             while (left > 0 && i < maxLen)
             {
                 int cnt = (int)(sectorSize > left? (uint)left : sectorSize);
                 int src_pos = (int)(i * sectorSize);
-                Marshal.Copy(data, src_pos, p, cnt);
+                Marshal.Copy(data, src_pos, buffer, cnt);
 
                 UInt32 flashAddr = (uint)(startAddr + (i * sectorSize));
-                if (FujiFlash.fujiflashWrite(flashAddr, p, (cnt + 1) / 2) != 0)
+                if (FujiFlash.fujiflashWrite(flashAddr, buffer, (cnt + 1) / 2) != 0)
                 {
-                    Marshal.FreeHGlobal(p);
+                    Marshal.FreeHGlobal(buffer);
                     return false;
                 }
                 i++;
                 left -= cnt;
             }
-            Marshal.FreeHGlobal(p);
+            Marshal.FreeHGlobal(buffer);
             return true;
         }
 
@@ -276,22 +276,22 @@ namespace Simulator.flash
         /// </summary>
         public static int LoadRPC(string filename)
         {
-            uint p_id;
+            uint containerId;
 
-            int err = PdrvDLL.rpcLoad(filename, out p_id);
+            int err = PdrvDLL.rpcLoad(filename, out containerId);
 
             if (err == 1) return -1;
             else if (err != 0) return -5;
 
-            IntPtr val = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(typeof(PdrvDLL.image_t)));
-            Console.WriteLine("Image size: {0:X}, addr: {1}", System.Runtime.InteropServices.Marshal.SizeOf(typeof(PdrvDLL.image_t)), val.ToString("X"));
-            err = PdrvDLL.cntBuildImage(p_id, IntPtr.Zero, val, IntPtr.Zero, 0);
+            IntPtr imagePtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(typeof(PdrvDLL.image_t)));
+            Console.WriteLine("Image size: {0:X}, addr: {1}", System.Runtime.InteropServices.Marshal.SizeOf(typeof(PdrvDLL.image_t)), imagePtr.ToString("X"));
+            err = PdrvDLL.cntBuildImage(containerId, IntPtr.Zero, imagePtr, IntPtr.Zero, 0);
 
             if (err != 0)
             {
-                PdrvDLL.cntDestroyImage(val);
-                PdrvDLL.rpcClose(p_id);
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+                PdrvDLL.cntDestroyImage(imagePtr);
+                PdrvDLL.rpcClose(containerId);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
                 switch (err)
                 {
                     case -2:
@@ -302,35 +302,35 @@ namespace Simulator.flash
                         return -6;  //failed to process file
                 }
             }
-            PdrvDLL.image_t image = (PdrvDLL.image_t)System.Runtime.InteropServices.Marshal.PtrToStructure(val, typeof(PdrvDLL.image_t));
+            PdrvDLL.image_t image = (PdrvDLL.image_t)System.Runtime.InteropServices.Marshal.PtrToStructure(imagePtr, typeof(PdrvDLL.image_t));
 
             // An empty container is reported as success, and flash is left untouched.
             if (image.numfiles == 0 && 0 == image.numdir)
             {
-                PdrvDLL.cntDestroyImage(val);
-                PdrvDLL.rpcClose(p_id);
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+                PdrvDLL.cntDestroyImage(imagePtr);
+                PdrvDLL.rpcClose(containerId);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
                 return 0;
             }
             byte[] table;
-            int d_len = BuildDirectory(ref image, out table);
+            int tableLen = BuildDirectory(ref image, out table);
             // This erases 19 sectors of 64 KiB from 0x60190000, 1216 KiB in total. That same size
             // is used as the per-file bound below.
             if(!FujiErase(0x60190000, 64 * 1024, 19))
             {
                 Console.WriteLine("Failed to erase flash");
-                PdrvDLL.cntDestroyImage(val);
-                PdrvDLL.rpcClose(p_id);
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+                PdrvDLL.cntDestroyImage(imagePtr);
+                PdrvDLL.rpcClose(containerId);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
                 return -2;
             }
 
-            if(!FujiErase(pdrvFatAddr, pdrvFatSecSize, 1))
+            if(!FujiErase(pdrvFatAddr, pdrvFatSecSize, pdrvFatSecCount))
             {
                 Console.WriteLine("Failed to erase flash2");
-                PdrvDLL.cntDestroyImage(val);
-                PdrvDLL.rpcClose(p_id);
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+                PdrvDLL.cntDestroyImage(imagePtr);
+                PdrvDLL.rpcClose(containerId);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
                 return -2;
             }
 
@@ -345,26 +345,26 @@ namespace Simulator.flash
 
                 if (!FujiWrite(0x60190000 + image.data[i].address, 64 * 1024, max_len, data, data.Length))
                 {
-                    PdrvDLL.cntDestroyImage(val);
-                    PdrvDLL.rpcClose(p_id);
-                    System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+                    PdrvDLL.cntDestroyImage(imagePtr);
+                    PdrvDLL.rpcClose(containerId);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
                     return -3;
                 }
             }
 
             // The table fits in one sector: at most 127 times 32, or 4064 bytes.
-            if (!FujiWrite(pdrvFatAddr, 64 * 1024, 64 * 1024, table, d_len))
+            if (!FujiWrite(pdrvFatAddr, 64 * 1024, 64 * 1024, table, tableLen))
             {
-                PdrvDLL.cntDestroyImage(val);
-                PdrvDLL.rpcClose(p_id);
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+                PdrvDLL.cntDestroyImage(imagePtr);
+                PdrvDLL.rpcClose(containerId);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
                 return -3;
             }
 
-            PdrvDLL.cntDestroyImage(val);
-            PdrvDLL.rpcClose(p_id);
+            PdrvDLL.cntDestroyImage(imagePtr);
+            PdrvDLL.rpcClose(containerId);
             Console.WriteLine("RPC loaded");
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(val);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(imagePtr);
             return 0;
         }
         #endregion
@@ -389,7 +389,7 @@ namespace Simulator.flash
             }
 
             uint startAddr;
-            int segmentsize;
+            int imageSectors;
             uint erasestart;
             int erasesections;
 
@@ -397,19 +397,19 @@ namespace Simulator.flash
             if (nx32)
             {
                 startAddr = 0x601A0000;
-                segmentsize = 9;
+                imageSectors = 9;
                 erasestart = 0x60190000;
                 erasesections = 10;
             }
             else
             {
                 startAddr = 0x60120000;
-                segmentsize = 9;
+                imageSectors = 9;
                 erasestart = 0x60120000;
                 erasesections = 9;
             }
 
-            if ((segmentsize * sectorSize) < data.Length)
+            if ((imageSectors * sectorSize) < data.Length)
             {
                 return -4;  //image too big
             }
@@ -421,14 +421,14 @@ namespace Simulator.flash
 
             if(nx32)
             {
-                if (!FujiErase(pdrvFatAddr, pdrvFatSecSize, 1))
+                if (!FujiErase(pdrvFatAddr, pdrvFatSecSize, pdrvFatSecCount))
                 {
                     Console.WriteLine("Failed to erase flash2");
                     return -2;
                 }
             }
 
-            if(!FujiWrite(startAddr, sectorSize, segmentsize, data, data.Length))
+            if(!FujiWrite(startAddr, sectorSize, imageSectors, data, data.Length))
             {
                 Console.WriteLine("Failed to write flash");
                 return -3;
