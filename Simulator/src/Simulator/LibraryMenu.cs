@@ -79,16 +79,16 @@ namespace Simulator
             activeChild = null;
             oldChild = null;
             sortedChildren = new List<LibImpl>(bus.libraries.Count);
-            foreach(LibImpl i in bus.libraries.Values)
+            foreach(LibImpl child in bus.libraries.Values)
             {
                 // Assumes every bus library name is a key in libs; a missing name throws
                 // KeyNotFoundException. If several are flagged active, the last one enumerated
                 // wins.
-                if (libs[i.name].active)
+                if (libs[child.name].active)
                 {
-                    activeChild = i;
+                    activeChild = child;
                 }
-                sortedChildren.Add(i);
+                sortedChildren.Add(child);
             }
             // Sorted by Order, then by title for equal Order; this fixes both the context menu
             // order and the fallback default.
@@ -235,9 +235,8 @@ namespace Simulator
                 if(sortedChildren.Count > 1)
                 {
                     SetMainText(bus.title, bus.desc);
-                    foreach (LibImpl l in sortedChildren)
+                    foreach (LibImpl child in sortedChildren)
                     {
-                        LibImpl child = l;
                         Library library = libraries[child.name];
                         ToolStripMenuItem childMenu = new ToolStripMenuItem(child.title);
                         childMenu.Tag = child;
