@@ -369,14 +369,7 @@ namespace Simulator
         {
             if (OnShowConfig != null)
             {
-                if(activeChild != null)
-                {
-                    OnShowConfig(this, activeChild);
-                }
-                else
-                {
-                    OnShowConfig(this, activeChild);
-                }
+                OnShowConfig(this, activeChild);
             }
         }
 
