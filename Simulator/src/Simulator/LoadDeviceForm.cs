@@ -203,15 +203,15 @@ namespace Simulator
             // If the folder is missing, the list is left untouched rather than cleared, because
             // listBox1 is only reset below.
             if (!Directory.Exists(folder)) return;
-            foreach (string x in Directory.EnumerateDirectories(folder))
+            foreach (string dir in Directory.EnumerateDirectories(folder))
             {
-                if (File.Exists(Path.Combine(x , "device.xml")))
+                if (File.Exists(Path.Combine(dir , "device.xml")))
                 {
-                    data.Device d = Common.LoadData<data.Device>(Path.Combine(x , "device.xml"));
-                    if (d != null)
+                    data.Device device = Common.LoadData<data.Device>(Path.Combine(dir , "device.xml"));
+                    if (device != null)
                     {
-                        d.trg = targets.Get(d.target);
-                        devices.Add(d);
+                        device.trg = targets.Get(device.target);
+                        devices.Add(device);
                     }
                 }
             }
@@ -348,14 +348,14 @@ namespace Simulator
 
         private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
-            bool idx = listBox1.SelectedIndex >= 0;
-            bool cur = idx && (CurrentDev != null && ((data.Device)listBox1.SelectedItem).Serial == CurrentDev.Serial);
-            deleteButton.Enabled = idx;
-            editButton.Enabled = idx;
-            cloneButton.Enabled = idx;
+            bool selected = listBox1.SelectedIndex >= 0;
+            bool isCurrent = selected && (CurrentDev != null && ((data.Device)listBox1.SelectedItem).Serial == CurrentDev.Serial);
+            deleteButton.Enabled = selected;
+            editButton.Enabled = selected;
+            cloneButton.Enabled = selected;
             // Load stays enabled when nothing is selected; the click handler then returns without
             // doing anything.
-            loadButton.Enabled = !cur;
+            loadButton.Enabled = !isCurrent;
         }
 
         private void editButton_Click(object sender, EventArgs e)
@@ -407,9 +407,9 @@ namespace Simulator
             // The serial column starts one margin past the widest type name measured so far.
             x += margin + maxTargetWidth;
             g.DrawString(dev.Serial.ToString("D9"), font, brush, x, r.Top + margin);
-            SizeF size2 = g.MeasureString(dev.Serial.ToString("D9"), Font);
+            SizeF serialSize = g.MeasureString(dev.Serial.ToString("D9"), Font);
             // The serial is zero-padded to nine digits, so its width stays the same for every row.
-            x += 2 * margin + size2.Width;
+            x += 2 * margin + serialSize.Width;
             g.DrawString(dev.Name, font, brush, x, r.Top + margin);
         }
         private void listBox1_DrawItem(object sender, DrawItemEventArgs e)
