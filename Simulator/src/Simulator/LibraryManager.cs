@@ -823,9 +823,8 @@ namespace Simulator
                             // remaining loading, which is caught in LoadLibraries.
                             libAreas.Add(area.name, area);
                         }
-                        foreach (Simulator.Bus vbus in desc.busses)
+                        foreach (Simulator.Bus bus in desc.busses)
                         {
-                            Simulator.Bus bus = vbus;
                             bus.libraries.Clear();
                             // A bus that already exists is replaced only if it has an empty
                             // description, which is how placeholder buses are created below. The
@@ -845,9 +844,8 @@ namespace Simulator
                                 libBusses.Add(bus.name, bus);
                             }
                         }
-                        foreach (Simulator.LibImpl vibus in desc.libraries)
+                        foreach (Simulator.LibImpl lib in desc.libraries)
                         {
-                            Simulator.LibImpl lib = vibus;
                             // Libraries from descriptions start unloaded. UpdateDescUsage later
                             // removes those that no dll supplied.
                             lib.lib = null;
