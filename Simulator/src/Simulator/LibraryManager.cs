@@ -182,14 +182,14 @@ namespace Simulator
             // catches failures from opening or writing the file. Both paths return false.
             try
             {
-                XmlSerializer serial = new XmlSerializer(typeof(Settings));
+                XmlSerializer serializer = new XmlSerializer(typeof(Settings));
                 FileStream fs = null;
                 try
                 {
                     // FileMode.Create truncates an existing file, so a failed Serialize can leave
                     // a partly written settings.xml behind.
                     fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
-                    serial.Serialize(fs, settings);
+                    serializer.Serialize(fs, settings);
                 }
                 catch (System.Exception)
                 {
@@ -220,12 +220,12 @@ namespace Simulator
             // caller falls back to defaults in both cases.
             try
             {
-                XmlSerializer deserial = new XmlSerializer(typeof(Settings));
+                XmlSerializer deserializer = new XmlSerializer(typeof(Settings));
                 FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 Settings ret = null;
                 try
                 {
-                    ret = (Settings)deserial.Deserialize(fs);
+                    ret = (Settings)deserializer.Deserialize(fs);
                 }
                 catch (System.Exception)
                 {
@@ -359,7 +359,7 @@ namespace Simulator
         {
             String error = null;
             String warning = null;
-            bool result = false;
+            bool anyError = false;
             // Only active libraries are checked. Each checked library gets either a warning or an
             // error stored, and the other field is cleared.
             foreach (Bus bus in libBusses.Values)
@@ -378,16 +378,16 @@ namespace Simulator
                         {
                             library.warning = null;
                             library.error = error;
-                            result = true;
+                            anyError = true;
                         }
 
                     }
                 }
             }
                         
-            // result is set when any library reports an error, so the method returns true only
+            // anyError is set when any library reports an error, so the method returns true only
             // when no active library has a config error.
-            return !result;
+            return !anyError;
         }
         /// <summary>
         /// Loads all enabled libraries.
@@ -766,14 +766,14 @@ namespace Simulator
         {
             try
             {
-                XmlSerializer deserial = new XmlSerializer(typeof(Descriptions));
+                XmlSerializer deserializer = new XmlSerializer(typeof(Descriptions));
                 FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read);
                 Descriptions ret = null;
                 try
                 {
                     // A file that is not a valid description is skipped without a message, because
                     // null makes the caller ignore it.
-                    ret = (Descriptions)deserial.Deserialize(fs);
+                    ret = (Descriptions)deserializer.Deserialize(fs);
                 }
                 catch (Exception)
                 {
