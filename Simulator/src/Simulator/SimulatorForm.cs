@@ -189,7 +189,7 @@ namespace Simulator
                 return;
             }
             string msg = "Fault: {0}";
-            string tit = "Fault";
+            string title = "Fault";
 
             // Only type 0 faults are forwarded to the comm server; asserts are shown as plain
             // errors.
@@ -200,16 +200,16 @@ namespace Simulator
             else
             {
                 msg = "{0}";
-                tit = "Error";
+                title = "Error";
             }
 
             if (d.file != null)
             {
-                MessageBox.Show(string.Format(msg + "\nAt {1}:{2}", d.errMsg, d.file, d.lineNo), tit, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(msg + "\nAt {1}:{2}", d.errMsg, d.file, d.lineNo), title, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else
             {
-                MessageBox.Show(string.Format(msg, d.errMsg), tit, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(msg, d.errMsg), title, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -303,8 +303,8 @@ namespace Simulator
         /// </summary>
         private bool SetFile(string file)
         {
-            string path = Path.GetExtension(file).ToUpper();
-            switch (path)
+            string extension = Path.GetExtension(file).ToUpper();
+            switch (extension)
             {
                 case ".RPC":
                     commServer.RPCPath = file;
@@ -1485,10 +1485,10 @@ namespace Simulator
         private bool ViewableLocation(Point pos, Size sz, Rectangle clientRect)
         {
             int borderWidth = (sz.Width - clientRect.Width) / 2;
-            Rectangle size = new Rectangle(pos.X + borderWidth, pos.Y + 1, clientRect.Width, sz.Height-clientRect.Height- borderWidth -2);
+            Rectangle titleBar = new Rectangle(pos.X + borderWidth, pos.Y + 1, clientRect.Width, sz.Height-clientRect.Height- borderWidth -2);
             foreach (Screen s in Screen.AllScreens)
             {
-                if (s.Bounds.IntersectsWith(size))
+                if (s.Bounds.IntersectsWith(titleBar))
                 {
                     return true;
                 }
