@@ -727,7 +727,7 @@ namespace Simulator
                     continue;
                 }
 
-                if (io.direction == 1)
+                if (io.direction == (int)IODevice.EIODeviceType.IN)
                 {
                     id = type | (chan << 16);
                 }
