@@ -775,7 +775,6 @@ namespace Simulator
         /// </summary>
         private void StopRtcuThread()
         {
-            Action stopComplete = null;
             Monitor.Enter(stopLock);
             if (stoppingRtcuThread)
             {
@@ -793,7 +792,7 @@ namespace Simulator
                 mainThreadStopped.WaitOne();
                 if (!this.IsDisposed)
                 {
-                    if (stopComplete == null) stopComplete = () =>
+                    Action stopComplete = () =>
                     {
                         libMan.OnLibraryEvent(LibraryEvents.EV_STOP, 0);
                         physLEDs.SetValue(4, false);
