@@ -220,11 +220,11 @@ namespace Simulator
             {
                 if (string.IsNullOrEmpty(name))
                 {
-                    this.appStatus.Text = string.Format("Unknown application");
+                    this.appStatus.Text = "Unknown application";
                 }
                 else
                 {
-                    this.appStatus.Text = string.Format("Application: {0} v{1:0.00}", name, (((double)version) / 100.0));
+                    this.appStatus.Text = string.Format("Application: {0} v{1:0.00}", name, version / 100.0);
                 }
             }));
         }

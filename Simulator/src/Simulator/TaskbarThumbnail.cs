@@ -46,12 +46,12 @@ namespace Simulator
         {
             if (string.IsNullOrEmpty(name))
             {
-                this.appName = string.Format("Unknown application");
+                this.appName = "Unknown application";
             }
             else
             {
                 // Version is in hundredths: 123 shows as "v1.23".
-                this.appName = string.Format("{0} v{1:0.00}", name, (((double)version) / 100.0));
+                this.appName = string.Format("{0} v{1:0.00}", name, version / 100.0);
             }
             updateThumb = true;
         }
