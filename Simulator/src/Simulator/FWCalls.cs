@@ -25,8 +25,8 @@ namespace Simulator
         public static FWCalls.DelegateDefs.voice_WriteEnd voice_WriteEnd;
 
         /// <summary>
-        /// Binds each delegate to the export of the same name; the C# field name differs from the
-        /// export only for RtcuStart, which maps to "rtcurt_main".
+        /// Binds each delegate to its export; the fields RtcuStart, RtcuStop, RegisterCb and
+        /// UsesLibrary are bound to "rtcurt_main", "rtcu_stop", "registerCB" and "rtcu_uses_library".
         /// </summary>
         public static void Init()
         {
