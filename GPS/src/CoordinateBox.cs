@@ -321,8 +321,7 @@ namespace GPS
 
             if (converters.ContainsKey(currentSystem))
             {
-                DecimalMinutesData d = converters[currentSystem].Value;
-                currentValue = d;
+                currentValue = converters[currentSystem].Value;
             }
 
             currentSystem = system;

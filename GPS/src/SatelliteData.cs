@@ -147,7 +147,7 @@ namespace GPS
             }
             set 
             {
-                this.id.Value = (decimal)value;
+                this.id.Value = value;
             }
         }
 
@@ -159,7 +159,7 @@ namespace GPS
             }
             set 
             {
-                this.el.Value = (decimal)value;
+                this.el.Value = value;
             }
         }
 
@@ -171,7 +171,7 @@ namespace GPS
             }
             set 
             {
-                this.az.Value = (decimal)value;
+                this.az.Value = value;
             }
         }
 
@@ -183,7 +183,7 @@ namespace GPS
             }
             set 
             {
-                this.snr.Value = (decimal)value;
+                this.snr.Value = value;
             }
         }
 
