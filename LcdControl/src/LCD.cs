@@ -626,15 +626,15 @@ namespace LcdControl
 										// 8, j=0 tests mask 0x80 and j=7 tests 0x01, so any higher
 										// bits in a row value are ignored.
 										if ((bits & (1 << (FONT_WIDTH - j - 1))) != 0) {
-											int xPos = xStart + j;
-											int yPos = yStart + line;
+											int pixelX = xStart + j;
+											int pixelY = yStart + line;
 											// Set glyph pixels toggle what is already in the
 											// buffer. Only the red channel is compared, so a pixel
 											// counts as foreground whenever its red matches
 											// ForeColor's red.
-											if (bmp.GetPixel(xPos, yPos).R == this.ForeColor.R)
-												bmp.SetPixel(xPos, yPos, this.BackColor);
-											else bmp.SetPixel(xPos, yPos, this.ForeColor);
+											if (bmp.GetPixel(pixelX, pixelY).R == this.ForeColor.R)
+												bmp.SetPixel(pixelX, pixelY, this.BackColor);
+											else bmp.SetPixel(pixelX, pixelY, this.ForeColor);
 										}
 									}
 								}
