@@ -18,15 +18,15 @@ namespace LcdControl
 		[Flags]
 		private enum CharState: byte
 		{
-			None = (byte)0,
-	        CHAR_FLAG_HIGHLIGHT = (byte)0x01,
-	        CHAR_FLAG_UNDERLINE = (byte)0x02,
-	        CHAR_FLAG_BLINK1 = (byte)0x04,
-	        CHAR_FLAG_BLINK2 = (byte)0x08,
+			None = 0,
+	        CHAR_FLAG_HIGHLIGHT = 0x01,
+	        CHAR_FLAG_UNDERLINE = 0x02,
+	        CHAR_FLAG_BLINK1 = 0x04,
+	        CHAR_FLAG_BLINK2 = 0x08,
 	        /// <summary>
 	        /// Equal to BLINK1 | BLINK2.
 	        /// </summary>
-	        CHAR_FLAG_ANIMATED = (byte)0x0C
+	        CHAR_FLAG_ANIMATED = 0x0C
 		}
 		
 		private struct LcdPoint
@@ -256,7 +256,6 @@ namespace LcdControl
 			TextState textState = TextState.STATE_CHAR;
 			CharState charFlags = CharState.None;
 
-			int x = xPos;
 			int y = yPos;
 
 			for (int i = 0; i < str.Length; i++) {
@@ -321,7 +320,7 @@ namespace LcdControl
 					}
 				} else {
 					// No control chars
-					Write(str[i], (CharState)0);
+					Write(str[i], CharState.None);
 				}
 			}
 
