@@ -80,7 +80,7 @@ namespace MemoryIO
                 tabIdx = nextToIndex + 1;
                 if (startAddr < 1 && tabControl1.TabPages[oldTab] is MemoryControl)
                 {
-                    newAddr = ((MemoryControl)tabControl1.TabPages[oldTab]).StartValue + 16;
+                    newAddr = ((MemoryControl)tabControl1.TabPages[oldTab]).StartValue + MemoryControl.SHOWN_ENTRIES;
                 }
                 else
                 {
@@ -211,7 +211,7 @@ namespace MemoryIO
         {
             if (oldTab >= 0 && tabControl1.TabPages[oldTab] is MemoryControl)
             {
-                AddTab(((MemoryControl)tabControl1.TabPages[oldTab]).StartValue + 16, oldTab);
+                AddTab(((MemoryControl)tabControl1.TabPages[oldTab]).StartValue + MemoryControl.SHOWN_ENTRIES, oldTab);
             }
             else
             {
