@@ -299,9 +299,8 @@ namespace Acc3D
             }
             else
             {
-                Vector v = vector;
                 lastAcc = vector;
-                v = FixFlippedAndScale(v);
+                Vector v = FixFlippedAndScale(vector);
                 AccCalls.acc_incoming(v.X, v.Y, v.Z, (int)AccCalls.EventTypes.NO_EVENT, 0);
             }
         }
@@ -406,11 +405,11 @@ namespace Acc3D
                     // 0x26 becomes 0x29.
                     if (flipped)
                     {
-                        byte a = (byte)(axes & ~unchecked((byte)0xFC));
-                        byte b = (byte)((axes & ~unchecked((byte)0xF3)) >> 2);
+                        byte xBits = (byte)(axes & ~0xFC);
+                        byte yBits = (byte)((axes & ~0xF3) >> 2);
                         axes &= unchecked((byte)~0xF);
-                        axes |= b;
-                        axes |= (byte)(a << 2);
+                        axes |= yBits;
+                        axes |= (byte)(xBits << 2);
                     }
 
                     v = FixFlippedAndScale(v);

@@ -31,7 +31,7 @@ namespace Acc3D
 		/// </summary>
 		private System.ComponentModel.IContainer components = null;
 
-		public AccForm(Acc a)
+		public AccForm(Acc owner)
 		{
 			InitializeComponent();
 			// Mono sizes an AutoSize group box from the bounds its docked children already have,
@@ -39,7 +39,7 @@ namespace Acc3D
 			groupBox1.AutoSize = group2.AutoSize = groupBox2.AutoSize = false;
 			accPanel.WrapContents = false;
 
-			acc = a;
+			acc = owner;
 			// The starting value is (0, 0, -1000), and it is sent as the startup acceleration on
 			// open.
 			accControl1.Value = new Vector(0, 0, -1000);
