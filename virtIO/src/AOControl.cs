@@ -73,7 +73,7 @@ namespace virtIO
             {
                 // Clamps to 0..valueBar.Maximum. Setting Value does not redraw; UpdateIO does.
                 if (value < 0) _value = 0;
-                else if (value > valueBar.Maximum) _value = (int)valueBar.Maximum;
+                else if (value > valueBar.Maximum) _value = valueBar.Maximum;
                 else _value = value;
             }
         }

@@ -35,8 +35,7 @@ namespace virtIO
             currentDev = null;
             ResetDeviceList();
 
-            ign = (int) IOCore
-                            .Instance.GetIgn();
+            ign = IOCore.Instance.GetIgn();
 
             // Event Handler for dip switch changes
             IOCore.Instance.DipSwChanged += IO_DipSwChanged;
@@ -73,16 +72,16 @@ namespace virtIO
         {
             IODevice onboard = IOCore.Instance.GetOnboard();
             for (int i = 0; i < onboard.AOutCount; i++)
-                onboard.AOutVal[i] = (int) 0;
-            onboard.OutputVal = (uint) 0;
-            onboard.LEDVal = (ushort) 0;
+                onboard.AOutVal[i] = 0;
+            onboard.OutputVal = 0;
+            onboard.LEDVal = 0;
             
             // The outputs are zeroed before UpdateIO, so the redraw it requests shows the cleared
             // state.
             UpdateIO();
-            lib.SetLeds((ushort) 0);
-            SetDCOut((int) 0, false);
-            SetDCOut((int) 1, false);
+            lib.SetLeds(0);
+            SetDCOut(0, false);
+            SetDCOut(1, false);
             SetS0(false);
         }
 
@@ -176,7 +175,7 @@ namespace virtIO
             if (dev == null)
                 return false;
             // Devices with netid 100 are remote and read-only; writes to them are rejected.
-            if (dev.netid == 100)
+            if (dev.netid == IODevice.INVAL_NETID)
                 return false; // remote device
                 
             // After an EV_STOP library event, digital outputs and LEDs are ignored until
@@ -237,7 +236,7 @@ namespace virtIO
             IODevice dev = IOCore.Instance.GetDevice(type, id);
             if (dev == null)
                 return false;
-            if (dev.netid == 100)
+            if (dev.netid == IODevice.INVAL_NETID)
                 return false; // remote device
                 
             int lid = dev.GetLocalId(type, id);
@@ -269,7 +268,7 @@ namespace virtIO
             IODevice dev = IOCore.Instance.GetDevice(type, id);
             if (dev == null)
                 return 0;
-            if (dev.netid == 100)
+            if (dev.netid == IODevice.INVAL_NETID)
                 return 0; // remote device
 
             int lid = dev.GetLocalId(type, id);
@@ -300,7 +299,7 @@ namespace virtIO
             IODevice dev = IOCore.Instance.GetDevice(type, id);
             if (dev == null)
                 return;
-            if (dev.netid == 100)
+            if (dev.netid == IODevice.INVAL_NETID)
                 return; // remote device
 
             int lid = dev.GetLocalId(type, id);
@@ -314,7 +313,7 @@ namespace virtIO
                 // repeated writes of the same value cost nothing.
                 if (dev.AOutVal[lid] != valueRes)
                 {
-                    dev.AOutVal[lid] = (int)valueRes;
+                    dev.AOutVal[lid] = valueRes;
                     if (dev == currentDev)
                     {
                         UpdateIO();
@@ -681,10 +680,10 @@ namespace virtIO
 
                 // Remote devices are shown but their panels are disabled, which matches the netid
                 // checks in the IIOView methods.
-                inputPanel.Enabled = (dev.netid != 100); //REMOTE
-                outputPanel.Enabled = (dev.netid != 100); //REMOTE
-                aInputPanel.Enabled = (dev.netid != 100); //REMOTE
-                aOutputPanel.Enabled = (dev.netid != 100); //REMOTE
+                inputPanel.Enabled = (dev.netid != IODevice.INVAL_NETID); //REMOTE
+                outputPanel.Enabled = (dev.netid != IODevice.INVAL_NETID); //REMOTE
+                aInputPanel.Enabled = (dev.netid != IODevice.INVAL_NETID); //REMOTE
+                aOutputPanel.Enabled = (dev.netid != IODevice.INVAL_NETID); //REMOTE
 
                 ledPanel.Count = dev.LedCount;
 
@@ -721,7 +720,7 @@ namespace virtIO
             for (i = 0; i < dev.DigInCount; i++)
             {
                 // The shift is an int shift, so only bits 0–31 are meaningful.
-                inputPanel.SetValue(i, (((long) dev.InputVal) & (1 << i)) != 0);
+                inputPanel.SetValue(i, (dev.InputVal & (1 << i)) != 0);
             }
             // Unused slots are cleared, so values from the previously shown device are not left
             // visible.
@@ -732,7 +731,7 @@ namespace virtIO
 
             for (i = 0; i < dev.DigOutCount; i++)
             {
-                outputPanel.SetValue(i, (((long) dev.OutputVal) & (1 << i)) != 0);
+                outputPanel.SetValue(i, (dev.OutputVal & (1 << i)) != 0);
             }
             for (i = dev.DigOutCount; i < outputPanel.MaxCount; i++)
             {
@@ -784,7 +783,7 @@ namespace virtIO
             int i;
             for (i = 0; i < dev.DigOutCount; i++)
             {
-                outputPanel.SetValue(i, (((long) dev.OutputVal) & (1 << i)) != 0);
+                outputPanel.SetValue(i, (dev.OutputVal & (1 << i)) != 0);
             }
 
             for (i = 0; i < dev.LedCount; i++)
