@@ -81,8 +81,8 @@ namespace virtIO
 
         private void AIValueChanged(object sender, EventArgs e)
         {
-            AIControl s = (AIControl)sender;
-            if (ValueChanged != null) ValueChanged(s.ID, s.Value);
+            AIControl control = (AIControl)sender;
+            if (ValueChanged != null) ValueChanged(control.ID, control.Value);
         }
     }
 }

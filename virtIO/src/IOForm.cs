@@ -58,11 +58,11 @@ namespace virtIO
                 return; // avoid circular calls
             }
                         
-            ushort ds = IOCore.Instance.GetOnboard().DipVal;
+            ushort dipVal = IOCore.Instance.GetOnboard().DipVal;
             // Bit j of DipVal drives switch j. For example, DipVal 0b0101 turns on switches 0 and
             // 2.
             for (int j = 0; j < swPanel.MaxCount; j++)
-                swPanel.SetValue(j, (ds & (1 << j)) != 0);
+                swPanel.SetValue(j, (dipVal & (1 << j)) != 0);
         }
 
         /// <summary>
@@ -444,14 +444,14 @@ namespace virtIO
                     // when requests arrive continuously.
                     Thread.Sleep(10);
                     SyncValues(currentDev);
-                    var ia = BeginInvoke(new Action(UpdateOutputVals));
+                    var call = BeginInvoke(new Action(UpdateOutputVals));
                     // The update thread waits at most 2000 ms for the UI thread to run
                     // UpdateOutputVals. EndInvoke is called only when the call completed in that
                     // time; otherwise the loop goes on without it.
-                    if (ia.AsyncWaitHandle.WaitOne(2000))
+                    if (call.AsyncWaitHandle.WaitOne(2000))
                     {
-                        EndInvoke(ia);
-                        ia.AsyncWaitHandle.Close();
+                        EndInvoke(call);
+                        call.AsyncWaitHandle.Close();
                     }
                 }
                 lock (UpdateIOLock)
@@ -550,13 +550,13 @@ namespace virtIO
                     List<IODevice.IOName> igName = dev.GetName(IO_TYPES.TYPE_DIN, 9999);
                     if (igName != null)
                     {
-                        var n = new List<IODevice.IOName>();
-                        n.AddRange(igName);
+                        var combined = new List<IODevice.IOName>();
+                        combined.AddRange(igName);
                         if (inName != null)
                         {
-                            n.AddRange(inName);
+                            combined.AddRange(inName);
                         }
-                        inName = n;
+                        inName = combined;
                     }
                 }
 

@@ -13,10 +13,10 @@ namespace virtIO
 
             controls = new LEDControl[0];
             SetControls(controls);
-            MaxCountChanged += new CountEventHandler(LEDControl_MaxCountChanged);
+            MaxCountChanged += new CountEventHandler(LEDPanel_MaxCountChanged);
         }
 
-        private void LEDControl_MaxCountChanged(int newCount)
+        private void LEDPanel_MaxCountChanged(int newCount)
         {
             // Any count change rebuilds all lamps, and every value is reset to off.
             if (newCount != controls.Length)

@@ -21,11 +21,11 @@ namespace virtIO
             controls = new SWControl[0];
             swChangedEvent = new EventHandler(SWValueChanged);
             SetControls(controls);
-            MaxCountChanged += new CountEventHandler(DIPanel_MaxCountChanged);
+            MaxCountChanged += new CountEventHandler(SWPanel_MaxCountChanged);
         }
         #region Resize helpers
 
-        private void DIPanel_MaxCountChanged(int newCount)
+        private void SWPanel_MaxCountChanged(int newCount)
         {
             // Any count change rebuilds all switches and resets them to false. An unchanged count
             // keeps their states.
@@ -64,8 +64,8 @@ namespace virtIO
 
         private void SWValueChanged(object sender, EventArgs e)
         {
-            SWControl s = (SWControl)sender;
-            if (ValueChanged != null) ValueChanged(s.ID, s.Value);
+            SWControl control = (SWControl)sender;
+            if (ValueChanged != null) ValueChanged(control.ID, control.Value);
         }
     }
 }
