@@ -101,7 +101,7 @@ namespace virtIO
             // AOPanel
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.Name = "DOPanel";
+            this.Name = "AOPanel";
             this.ResumeLayout(false);
         }
     }

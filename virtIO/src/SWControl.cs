@@ -50,7 +50,6 @@ namespace virtIO
         {
             base.OnEnabledChanged(e);
             this.switchWithLabel1.Enabled = this.Enabled;
-            this.switchWithLabel1.Enabled = this.Enabled;
         }
 
         /// <summary>
