@@ -69,7 +69,7 @@ namespace GSMLib
         GSMCalls.sim_gsmSetProviderHandler sim_gsmSetProvider = null;
         GSMCalls.sim_gsmPlayDTMFHandler sim_gsmPlayDTMF = null;
         GSMCalls.sim_gsmSendSMSHandler sim_gsmSendSMS = null;
-        GSMCalls.sim_gsmPeekSMSHandler sim_gmsPeekSMS = null;
+        GSMCalls.sim_gsmPeekSMSHandler sim_gsmPeekSMS = null;
         GSMCalls.sim_gsmReadSMSHandler sim_gsmReadSMS = null;
         GSMCalls.sim_setAntenna sim_setAntenna = null;
         GSMCalls.sim_getICCID sim_getICCID = null;
@@ -87,7 +87,7 @@ namespace GSMLib
 
         bool[] simPresent = new bool[2];
         bool dualSim = false;
-        bool voiceSuport = true;
+        bool voiceSupport = true;
 
         struct SMSData
         {
@@ -162,11 +162,11 @@ namespace GSMLib
             GSMCalls.Init();
 
             // Config bits: 0x02 voice support, 0x04 antenna shown, 0x08 dual SIM.
-            voiceSuport = (config & 0x02) == 0 ? false : true;
+            voiceSupport = (config & 0x02) == 0 ? false : true;
             dualSim = (config & 0x08) == 0 ? false : true;
 
             form.SetDualSim(dualSim);
-            form.SetVoiceSupport(voiceSuport);
+            form.SetVoiceSupport(voiceSupport);
             form.ShowAntenna((config & 0x04) == 0 ? false : true);
             form.SetNetworkTypes(GSMCalls.gsm_available_network());
 
@@ -268,7 +268,7 @@ namespace GSMLib
             this.sim_gsmSetProvider = new GSMCalls.sim_gsmSetProviderHandler(gsmSetProvider);
             this.sim_gsmPlayDTMF = new GSMCalls.sim_gsmPlayDTMFHandler(PlayDTMF);
             this.sim_gsmSendSMS = new GSMCalls.sim_gsmSendSMSHandler(gsmSendSMS);
-            this.sim_gmsPeekSMS = new GSMCalls.sim_gsmPeekSMSHandler(peekSMS);
+            this.sim_gsmPeekSMS = new GSMCalls.sim_gsmPeekSMSHandler(peekSMS);
             this.sim_gsmReadSMS = new GSMCalls.sim_gsmReadSMSHandler(readSMS);
             this.sim_setAntenna = new GSMCalls.sim_setAntenna(setAntenna);
             this.sim_getICCID = new GSMCalls.sim_getICCID(getICCID);
@@ -283,7 +283,7 @@ namespace GSMLib
                 sim_gsmMakeCall,
                 sim_gsmSetProvider,
                 sim_gsmPlayDTMF,
-                sim_gmsPeekSMS,
+                sim_gsmPeekSMS,
                 sim_gsmReadSMS,
                 sim_setAntenna,
                 sim_getICCID);
