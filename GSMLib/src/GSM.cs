@@ -183,13 +183,13 @@ namespace GSMLib
 
             for (int i = 0; i < 2; i++)
             {
-                string stword32 = "123456789012345";
+                string iccid = "123456789012345";
                     
-                // TryGetValue overwrites stword32 even when the key is missing, so the initial
+                // TryGetValue overwrites iccid even when the key is missing, so the initial
                 // value is never used; the form is only told an ICCID when the setting exists.
-                if (settings.TryGetValue("ICCID" + i, out stword32))
+                if (settings.TryGetValue("ICCID" + i, out iccid))
                 {
-                    form.SetICCID(i, stword32);
+                    form.SetICCID(i, iccid);
                 }
 
                 if (settings.TryGetValue(String.Format("SIM{0}_present", i), out s))
@@ -561,12 +561,12 @@ namespace GSMLib
         public int SendSMS(string number, string message)
         {
             SMSData sms = new SMSData();
-            byte[] num = Common.StringToArr(number, Encoding.ASCII);
-            byte[] msg = Common.StringToArr(message, Encoding.Default, 160);
+            byte[] numberBytes = Common.StringToArr(number, Encoding.ASCII);
+            byte[] text = Common.StringToArr(message, Encoding.Default, 160);
 
-            sms.Number = num;
-            sms.Length = msg.Length;
-            sms.Message = msg;
+            sms.Number = numberBytes;
+            sms.Length = text.Length;
+            sms.Message = text;
             sms.Type = 2;
 
             lock (smsLock)
@@ -607,14 +607,14 @@ namespace GSMLib
 
         private void UpdatePending()
         {
-            int num;
+            int count;
 
             lock (smsLock)
             {
-                num = msgQueue.Count;
+                count = msgQueue.Count;
             }
 
-            this.form.UpdatePending(num);
+            this.form.UpdatePending(count);
         }
 
         public void ClearPending()
