@@ -587,8 +587,7 @@ namespace GSMLib
         {
             SMSData sms = new SMSData();
 
-            byte[] num = Common.StringToArr(number, Encoding.ASCII);
-            sms.Number = num;
+            sms.Number = Common.StringToArr(number, Encoding.ASCII);
             // The stored length is capped at 161 but the array is kept whole, so readSMS copies at
             // most 161 bytes of it.
             sms.Length = len > 161 ? 161 : len;

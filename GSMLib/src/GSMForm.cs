@@ -378,9 +378,8 @@ namespace GSMLib
             keypad = new FlowLayoutPanel { Width = 130, Height = 124 };
             foreach (char key in "123456789*0#")
             {
-                char k = key;
-                Button button = new Button { Text = k.ToString(), Size = new Size(36, 26), Margin = new Padding(2) };
-                button.Click += (s, e) => gsm.SendDTMF(k);
+                Button button = new Button { Text = key.ToString(), Size = new Size(36, 26), Margin = new Padding(2) };
+                button.Click += (s, e) => gsm.SendDTMF(key);
                 keypad.Controls.Add(button);
             }
             AddRow(call, NewLabel("Caller ID"), callerIdBox, new Label(), callButton, hangupButton, callLabel, keypad, NewLabel("DTMF from the device:"), dtmfLabel);
