@@ -179,9 +179,9 @@ namespace realSer
         /// </summary>
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            foreach(SerData porti in confForms.Values)
+            foreach(SerData portData in confForms.Values)
             {
-                if(sender == porti.port)
+                if(sender == portData.port)
                 {
                     if(e.EventType == SerialData.Chars)
                     {
@@ -197,7 +197,7 @@ namespace realSer
                             len = ((SerialPort)sender).BytesToRead;
                             outdata = new byte[len];
                             int count = ((SerialPort)sender).Read(outdata, 0, len);
-                            send(porti.id, outdata, count);
+                            send(portData.id, outdata, count);
                         }
                         catch(InvalidOperationException)
                         {
@@ -254,24 +254,24 @@ namespace realSer
         /// </summary>
         private void writeStuffToPort(sbyte id, IntPtr data, short size, byte sof, byte eof, byte stuff)
         {
-            byte[] temp;
-            List<byte> buf;
+            byte[] buffer;
+            List<byte> stuffed;
 
             if(PortIsValid(id))
             {
-                temp = new byte[size];
-                Marshal.Copy(data, temp, 0, size);
-                buf = new List<byte>(temp.Length);
-                foreach(byte val in temp)
+                buffer = new byte[size];
+                Marshal.Copy(data, buffer, 0, size);
+                stuffed = new List<byte>(buffer.Length);
+                foreach(byte val in buffer)
                 {
                     // A zero byte is never escaped, so a marker set to 0 has no effect. Example:
                     // with sof 0x7E, eof 0x7F and stuff 0x7D, the input 01 7E 02 becomes 01 7D 7E
                     // 02.
                     if((val != 0) && ((val == sof) || (val == eof) || (val == stuff)))
                     {
-                        buf.Add(stuff);
+                        stuffed.Add(stuff);
                     }
-                    buf.Add(val);
+                    stuffed.Add(val);
                 }
                 while(RSer.isRunning)
                 {
@@ -287,7 +287,7 @@ namespace realSer
                                     System.Threading.Thread.Sleep(1000);
                                 }
                             }
-                            confForms[id].port.Write(buf.ToArray(), 0, buf.Count);
+                            confForms[id].port.Write(stuffed.ToArray(), 0, stuffed.Count);
                             break;
                         }
                         catch(Exception)
@@ -388,9 +388,9 @@ namespace realSer
         private void send(sbyte port, byte[] data, int length)
         {
             QData qd;
-            SerData p = confForms[port];
+            SerData portData = confForms[port];
 
-            lock(p.sendQueue)
+            lock(portData.sendQueue)
             {
                 if(RSer.isRunning)
                 {
@@ -398,8 +398,8 @@ namespace realSer
                     qd.data = data;
                     qd.len = length;
                     qd.port = port;
-                    p.sendQueue.Enqueue(qd);
-                    Monitor.PulseAll(p.sendQueue);
+                    portData.sendQueue.Enqueue(qd);
+                    Monitor.PulseAll(portData.sendQueue);
                 }
             }
         }
@@ -540,11 +540,11 @@ namespace realSer
         private bool ValidatePortUsage(sbyte id, string port, out int collision)
         {
             collision = -1;
-            foreach(SerData ports in confForms.Values)
+            foreach(SerData other in confForms.Values)
             {
-                if((ports.id != id) && !String.IsNullOrEmpty(ports.portName) && storedManager.IsEnabled(RSer.GetBusName(ports.id), LIB_NAME) && ports.portName.Equals(port))
+                if((other.id != id) && !String.IsNullOrEmpty(other.portName) && storedManager.IsEnabled(RSer.GetBusName(other.id), LIB_NAME) && other.portName.Equals(port))
                 {
-                    collision = ports.id;
+                    collision = other.id;
                     return false;
                 }
             }

@@ -39,14 +39,14 @@ namespace realSer
 
         private void updatePortList()
         {
-            List<string> old;
+            List<string> names;
 
             realPort.Items.Clear();
-            old = new List<string>(SerialPort.GetPortNames());
-            old.Add(NoPort);
+            names = new List<string>(SerialPort.GetPortNames());
+            names.Add(NoPort);
             // Natural sorting applied here
-            old.Sort(NaturalSort.NatCompare);
-            realPort.Items.AddRange(old.ToArray());
+            names.Sort(NaturalSort.NatCompare);
+            realPort.Items.AddRange(names.ToArray());
         }
 
         private void refreshPorts_Click(object sender, EventArgs e)
