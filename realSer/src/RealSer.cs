@@ -105,7 +105,7 @@ namespace realSer
                 confForms[id].port = new SerialPort(confForms[id].portName,
                                                     baud,
                                                     par,
-                                                    (int)bit,
+                                                    bit,
                                                     stp);
                 confForms[id].port.DataReceived += port_DataReceived;
                 confForms[id].port.WriteTimeout = 5000;
