@@ -127,7 +127,7 @@ namespace realSer
                 confForms[id].sender.RunWorkerAsync(confForms[id]);
             }
             // The port is opened either way; sys_open only decides whether the bus is shown as
-            // Active or Off.
+            // running or off.
             if(sys_open == 1)
             {
                 storedManager.SetBusStatus(RSer.GetBusName(id), Status.RUNNING);
