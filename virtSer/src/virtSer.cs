@@ -293,8 +293,8 @@ namespace virtSer
 
 		private int getReg(sbyte id, byte regId)
 		{
-			// Register 15 reads as 1 for any id, even an unknown or closed port.
-			if (regId == 15)
+			// The TXDONE register reads as 1 for any id, even an unknown or closed port.
+			if (regId == SerCalls.PortRegConsts.VCOM_REG_UART_TXDONE)
 			{
 				return 1;
 			}
