@@ -341,7 +341,7 @@ namespace virtSer
 
 			while (!worker.CancellationPending)
 			{
-				QData item = new QData();
+				QData item;
 				lock (sendQueue)
 				{
 					while (sendQueue.Count == 0)
