@@ -171,9 +171,9 @@ namespace virtMdt
 
         private void setReg(sbyte id, byte regid, int value)
         {
-            // Register 14 sets power on ports other than 0, and the power is inverted: a value of
-            // 0 turns the terminal on. It assumes a form exists for the id.
-            if (regid == 14 && id != 0)
+            // The RTS register sets power on ports other than 0, and the power is inverted: a value
+            // of 0 turns the terminal on. It assumes a form exists for the id.
+            if (regid == SerCalls.PortRegConsts.VCOM_REG_UART_RTS && id != 0)
             {
                 forms[id].MDT.MdtPower = value == 0;
             }
@@ -181,8 +181,8 @@ namespace virtMdt
 
         private int getReg(sbyte id, byte regId)
         {
-            // Register 15 always reads 1 and every other register reads 0.
-            if (regId == 15)
+            // The TXDONE register always reads 1 and every other register reads 0.
+            if (regId == SerCalls.PortRegConsts.VCOM_REG_UART_TXDONE)
                 return 1;
             return 0;
         }
@@ -190,7 +190,7 @@ namespace virtMdt
         public int run_library(int index)
         {
             SerCalls.serSetupCB((sbyte)index, openHandler, enaHandler, closeHandler, wrHandler, wrStuffHandler, setRegHandler, getRegHandler);
-            // Port 0 is never powered through register 14, so it is powered on here when it runs.
+            // Port 0 is never powered through RTS, so it is powered on here when it runs.
             if (index == 0 && forms.ContainsKey(0))
             {
                 forms[0].MDT.MdtPower = true;
