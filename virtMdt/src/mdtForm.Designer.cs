@@ -40,7 +40,7 @@ namespace virtMdt
             this.Name = "mdtForm";
             this.Text = "MDTForm";
             this.TopicId = "140200";
-            this.Load += this.SerForm_Load;
+            this.Load += this.mdtForm_Load;
             this.VisibleChanged += new EventHandler(this.mdtForm_VisibleChanged);
             this.ResumeLayout(false);
         }

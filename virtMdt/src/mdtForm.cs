@@ -71,7 +71,7 @@ namespace virtMdt
             }
         }
 
-        void SerForm_Load(object sender, EventArgs e)
+        void mdtForm_Load(object sender, EventArgs e)
         {
         }
 
