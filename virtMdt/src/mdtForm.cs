@@ -81,7 +81,7 @@ namespace virtMdt
         }
 
         sbyte portNumber;
-        new public sbyte PortNumber
+        public sbyte PortNumber
         {
             get { return portNumber; }
             set
