@@ -71,7 +71,7 @@ namespace virtMdt
             }
         }
 
-        void SerForm_Load(object sender, EventArgs e)
+        void mdtForm_Load(object sender, EventArgs e)
         {
         }
 
@@ -81,7 +81,7 @@ namespace virtMdt
         }
 
         sbyte portNumber;
-        new public sbyte PortNumber
+        public sbyte PortNumber
         {
             get { return portNumber; }
             set
