@@ -213,10 +213,10 @@ namespace Persistent
         private void FetchAll(bool uiThread)
         {
             // Reads indices 1.._maxRange. A null result leaves the grid unchanged.
-            PersistentEntry[] pearr = PersistentMem.ReadMemory(uiThread, Type, 1, _maxRange);
-            if (pearr != null)
+            PersistentEntry[] entries = PersistentMem.ReadMemory(uiThread, Type, 1, _maxRange);
+            if (entries != null)
             {
-                UpdateEntries(pearr);
+                UpdateEntries(entries);
             }
         }
 

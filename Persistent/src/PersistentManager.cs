@@ -269,10 +269,10 @@ namespace Persistent
                     uint seq = PersistCalls.persistentIteratorSeq(connection_id);
                     {
                         int readSize = 0;
-                        List<PersistentEntry> tmp = new List<PersistentEntry>();
+                        List<PersistentEntry> entries = new List<PersistentEntry>();
                         // Numbering starts from the caller's start, not real_start, so returned
                         // indexes use the same numbering the caller passed in.
-                        uint real_index = start;
+                        uint index = start;
                         while (PersistCalls.persistentIteratorRead(connection_id, data_block, out readSize, data_block.Length) == 0)
                         {
                             // Each record is laid out as a two-byte marker, a length byte at
@@ -280,14 +280,14 @@ namespace Persistent
                             // marks an empty slot, so it is skipped but still uses up one index.
                             if (data_block[2] == 0)
                             {
-                                real_index++;
+                                index++;
                                 continue;
                             }
                             PersistentEntry item = new PersistentEntry();
                             // The index advances before the marker is checked, so a record with an
                             // unknown marker is dropped without shifting the numbering of the
                             // records after it.
-                            item.index = real_index++;
+                            item.index = index++;
                             if (data_block[0] == 0xCA && data_block[1] == 0xFE)
                             {
                                 item.type = PersistentEntryType.TEXT;
@@ -306,10 +306,10 @@ namespace Persistent
                                 item.data = new byte[item.len];
                                 Array.Copy(data_block, 3, item.data, 0, item.len);
                                 item.DataChanged();
-                                tmp.Add(item);
+                                entries.Add(item);
                             }
                         }
-                        res = tmp.ToArray();
+                        res = entries.ToArray();
                     }
                     Common.MpkExit();
                 }
