@@ -44,7 +44,7 @@ namespace PwrMan
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             public delegate void bat_notifyChargeEnabledHandler(bool enabled);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-            public delegate void bat_notifyBatteryLevelHandler(sbyte leve);
+            public delegate void bat_notifyBatteryLevelHandler(sbyte level);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             public delegate void bat_initHandler();
 
@@ -130,8 +130,8 @@ namespace PwrMan
         private bool _batPresent = false;
 
         private bool powerDownMode = false;
-        private WakeSources powerDownWakeSources = 0;
-        private PWR_ISR_TYPES powerDownWakeReason = 0;
+        private WakeSources powerDownWakeSources = WakeSources.PM_NONE;
+        private PWR_ISR_TYPES powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
         private bool suspended = false;
 
         private object thLock = new object();
@@ -348,7 +348,7 @@ namespace PwrMan
                         {
                             if (arg1 == Simulator.IOCore.Instance.GetIgn() && arg2 != 0)
                             {
-                                powerDownWakeReason = 0;
+                                powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
                                 storedManager.DoWakePowerDown(true);
                                 break;
                             }
@@ -357,7 +357,7 @@ namespace PwrMan
                         {
                             if (arg1 == 0 && (dipVal & 0x4) != 0)
                             {
-                                powerDownWakeReason = 0;
+                                powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
                                 storedManager.DoWakePowerDown(true);
                                 break;
                             }
@@ -366,7 +366,7 @@ namespace PwrMan
                         {
                             if (arg1 == 1 && (dipVal & 0x8) != 0)
                             {
-                                powerDownWakeReason = 0;
+                                powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
                                 storedManager.DoWakePowerDown(true);
                                 break;
                             }
@@ -377,7 +377,7 @@ namespace PwrMan
                         // UpdatePowerFail sends when power is restored.
                         if ((powerDownWakeSources & WakeSources.PM_POWERAPPLY) != 0 && arg1 == 0)
                         {
-                            powerDownWakeReason = 0;
+                            powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
                             storedManager.DoWakePowerDown(true);
                         }
                         break;
@@ -409,7 +409,7 @@ namespace PwrMan
         }
 
         /// <summary>
-        /// This delivers the reason recorded at wake-up. A value of 0 means the wake was not tied
+        /// This delivers the reason recorded at wake-up. PM_ISR_NONE means the wake was not tied
         /// to a specific interrupt type.
         /// </summary>
         private void SetInterrupts()
@@ -420,10 +420,10 @@ namespace PwrMan
         
         private byte pm_eventNotif(int eventID, uint parm1, uint parm2)
         {
-            pm_pwr_event pPmEvt = (pm_pwr_event)eventID;
-            Console.WriteLine("PM event: {0}: {1}, {2}", pPmEvt, parm1, parm2);
+            pm_pwr_event pmEvent = (pm_pwr_event)eventID;
+            Console.WriteLine("PM event: {0}: {1}, {2}", pmEvent, parm1, parm2);
 
-            switch (pPmEvt)
+            switch (pmEvent)
             {
                 // When parm2 is non-zero the device stays suspended. Otherwise the suspension is
                 // cleared and the event is reported onward as PM_SLEEP_READY.
@@ -437,14 +437,14 @@ namespace PwrMan
                     {
                         suspended = false;
                         form.SetWakeupSources(WakeSources.PM_NONE);
-                        pPmEvt = pm_pwr_event.PM_SLEEP_READY;
+                        pmEvent = pm_pwr_event.PM_SLEEP_READY;
                     }
                     break;
                 // A shutdown powers down with no wake sources and no wake time, so only events
                 // handled unconditionally, such as housekeeping, can end it.
                 case pm_pwr_event.PM_SLEEP_SHUTDOWN:
                     powerDownWakeSources = WakeSources.PM_NONE;
-                    powerDownWakeReason = 0;
+                    powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
                     form.SetWakeupSources(powerDownWakeSources);
                     powerDownMode = true;
                     form.SetWakeTime(DateTime.MaxValue);
@@ -490,7 +490,7 @@ namespace PwrMan
                     {
                         wakeTime = DateTime.MaxValue;
                     }
-                    powerDownWakeReason = 0;
+                    powerDownWakeReason = PWR_ISR_TYPES.PM_ISR_NONE;
                     form.SetWakeupSources(powerDownWakeSources);
                     powerDownMode = true;
                     form.SetWakeTime(wakeTime);
@@ -546,12 +546,11 @@ namespace PwrMan
                     
                     break;
             }
-            form.SetStatus(pPmEvt);
-            storedManager.OnPowerStateChanged(pPmEvt);
+            form.SetStatus(pmEvent);
+            storedManager.OnPowerStateChanged(pmEvent);
 
             // The notification always answers 0 to the native caller.
-            byte suspendLevel = 0;
-            return suspendLevel;
+            return 0;
         }
 
         private void pmWakeTime(uint time)
@@ -561,8 +560,7 @@ namespace PwrMan
 
         private void pmSelectEvents(uint event1, uint event2)
         {
-            WakeSources src = (WakeSources)event1;
-            form.SetWakeupSources(src);
+            form.SetWakeupSources((WakeSources)event1);
         }
 
         internal WakeSources GetAvailableWakeSources()
