@@ -105,7 +105,7 @@ namespace PwrMan
             }
 
             // The track bar runs from 0 to 100, and setting Value outside that range throws.
-            batteryLevel.Value = (int)pwr.BatteryLevel;
+            batteryLevel.Value = pwr.BatteryLevel;
         }
 
         /// <summary>
@@ -431,7 +431,7 @@ namespace PwrMan
         /// </summary>
         public void FetchValues()
         {
-            batteryLevel.Value = (int)pwr.BatteryLevel;
+            batteryLevel.Value = pwr.BatteryLevel;
             // This is the inverse of UpdateSupplyVoltage: 120 becomes 12.0 V. NumericUpDown throws
             // if the result is outside 0 to 40, so the manager must keep its voltage in that
             // range.
